@@ -1,0 +1,14 @@
+using Base.UI.Components.MivoTor;
+using Microsoft.AspNetCore.Components;
+
+namespace Base.UI.Components.Complex.NotUnauthorized
+{
+    public partial class BuiNotAuthorized : MgBaseComponent
+    {
+        /// <summary>
+        /// Used by Back to Home to force a full page reload.
+        /// </summary>
+        [Inject]
+        private NavigationManager _navigationManager { get; set; } = null!;
+    }
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+ 
+namespace BrameLin.Shared.Features.Auth.Contracts.Requests;
+ 
+public record UnarchiveRequest
+{
+  /// <summary>
+  /// Accepts either an email shape or a plain alphanumeric user name.
+  /// </summary>
+  [Required(ErrorMessage = "You need to enter a valid user name or email address.")]
+  [RegularExpression(@"^([a-zA-Z0-9._-]+@([a-zA-Z0-9-]+\.)+[a-zA-Z0-9]+|[a-zA-Z0-9]+)$", ErrorMessage = "The user name cannot contain special characters or an empty space.")]
+  public required string UserNameOrEmailAddress { get; set; }
+}

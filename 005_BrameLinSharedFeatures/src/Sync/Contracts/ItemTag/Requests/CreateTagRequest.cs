@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+using BrameLin.Shared.Data.Abstractions;
+
+namespace BrameLin.Shared.Features.Sync.Contracts.ItemTag.Requests;
+
+public record CreateTagRequest : SyncableDto
+{
+    /// <summary>
+    /// Rejects null, empty or whitespace-only names, not just missing ones.
+    /// </summary>
+    [Required]
+    public required string Name { get; set; }
+}
