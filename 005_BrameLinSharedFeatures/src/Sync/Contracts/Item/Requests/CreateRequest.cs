@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using BrameLin.Shared.Data.Abstractions;
 
 namespace BrameLin.Shared.Features.Sync.Contracts.Item.Requests;
 

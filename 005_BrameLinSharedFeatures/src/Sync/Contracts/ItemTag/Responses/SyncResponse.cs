@@ -1,4 +1,3 @@
-using BrameLin.Shared.Data.Abstractions;
 
 namespace BrameLin.Shared.Features.Sync.Contracts.ItemTag.Responses;
 
