@@ -1,0 +1,3 @@
+namespace BrameLin.Shared.Features.Following.Contracts.Responses;
+
+public record UserForFollowingListResponse : FollowingPageResponse.Following;
