@@ -1,0 +1,1 @@
+export { initialize } from '../SignIn/BuiSignIn.razor.js';
