@@ -398,7 +398,7 @@ public class ProfilePage : MgBasePageComponent
                 buttons.OpenComponent<BuiButton>(49);
                 buttons.AddComponentParameter(50, "Id", "ToolbarButton_UpdateProfile");
                 buttons.AddComponentParameter(51, "TestId", "ToolbarButton_UpdateProfile_Button");
-                buttons.AddComponentParameter(52, "ElementType", ElementType.Link);
+                buttons.AddComponentParameter(52, "ElementType", ElementType.Anchor);
                 buttons.AddComponentParameter(53, "LinkUrl", "/Profile/Update");
                 buttons.AddComponentParameter(54, "Style", Style.Primary);
                 buttons.AddComponentParameter(55, "Text", _l["Update"].Value);
@@ -409,7 +409,7 @@ public class ProfilePage : MgBasePageComponent
                 buttons.OpenComponent<BuiButton>(59);
                 buttons.AddComponentParameter(60, "Id", "ToolbarButton_Settings");
                 buttons.AddComponentParameter(61, "TestId", "ToolbarButton_Settings_Button");
-                buttons.AddComponentParameter(62, "ElementType", ElementType.Link);
+                buttons.AddComponentParameter(62, "ElementType", ElementType.Anchor);
                 buttons.AddComponentParameter(63, "LinkUrl", "/Settings");
                 buttons.AddComponentParameter(64, "Style", Style.Primary);
                 buttons.AddComponentParameter(65, "Text", _l["Settings"].Value);

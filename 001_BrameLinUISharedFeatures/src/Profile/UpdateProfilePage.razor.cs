@@ -95,7 +95,7 @@ public partial class UpdateProfilePage : MgBaseComponent
         {
             // Falls back to an empty string so the alert always gets a non-null body.
             await _alertService.ShowAlert("An error occurred while updating your profile. It was not updated.",
-                e.Message ?? "", AlertType.Danger);
+                e.Message ?? "", AlertType.Error);
         }
 
         // Cleared after both the success path and the caught failure.

@@ -536,7 +536,7 @@ public class SettingsPage : MgBaseComponent
 
         // No offline hint here, but the button is still disabled offline by AddActionCard.
         AddActionCard(builder, 5, _l["Sync Data for Offline Use"].Value, _l["Sync"].Value,
-            "SyncButton", "Sync_Button", Sync, Icon.Sync, _l["Sync"].Value,
+            "SyncButton", "Sync_Button", Sync, Icon.Rotate, _l["Sync"].Value,
             _l["Sync your data for offline access."].Value,
             null);
     }

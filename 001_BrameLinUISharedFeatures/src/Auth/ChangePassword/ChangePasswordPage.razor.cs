@@ -48,7 +48,7 @@ public partial class ChangePasswordPage : MgBasePageComponent
     {
         if (!QueryParameters.ContainsKey("Id") || !QueryParameters.ContainsKey("Token"))
         {
-            await _alertService.ShowAlert("Something went wrong", "We were unable to process your verification request.",  AlertType.Danger);
+            await _alertService.ShowAlert("Something went wrong", "We were unable to process your verification request.",  AlertType.Error);
             _navigationManager.NavigateTo("/SignIn");
             return;
         }

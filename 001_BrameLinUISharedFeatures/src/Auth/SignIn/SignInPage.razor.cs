@@ -375,7 +375,7 @@ public class SignInPage : MgBasePageComponent
         }
         catch (Exception ex)
         {
-            await _alertService.ShowAlert(_l["Something went wrong"], ex.Message ?? "", AlertType.Danger);
+            await _alertService.ShowAlert(_l["Something went wrong"], ex.Message ?? "", AlertType.Error);
         }
 
         _signInFormSubmitButtonText = _l["Sign In"];
@@ -401,7 +401,7 @@ public class SignInPage : MgBasePageComponent
         }
         catch (Exception ex)
         {
-            await _alertService.ShowAlert(_l["Something went wrong"], ex.Message ?? "", AlertType.Danger);
+            await _alertService.ShowAlert(_l["Something went wrong"], ex.Message ?? "", AlertType.Error);
         }
 
         _signInFormSubmitButtonText = _l["Sign In"];
@@ -427,7 +427,7 @@ public class SignInPage : MgBasePageComponent
         }
         catch (Exception ex)
         {
-            await _alertService.ShowAlert(_l["Something went wrong"], ex.Message ?? "", AlertType.Danger);
+            await _alertService.ShowAlert(_l["Something went wrong"], ex.Message ?? "", AlertType.Error);
         }
 
         _signInFormSubmitButtonText = _l["Sign In"];

@@ -306,12 +306,12 @@ public class DetailsPage: MgBasePageComponent
                     _l["Someone has indicated that they have purchased this item. Are you sure you want to make changes to it?"],
                     "Yes",
                     "No",
-                    AlertType.Cancel
+                    AlertType.Error
                 );
                 
                 if (cancel)
                 {
-                    await _alertService.ShowAlert(_l["Cancelled"], _l["Your changes have not been saved."], AlertType.Cancel);
+                    await _alertService.ShowAlert(_l["Cancelled"], _l["Your changes have not been saved."], AlertType.Error);
                     IsProcessing = false;
                     return;
                 }
@@ -433,12 +433,12 @@ public class DetailsPage: MgBasePageComponent
             ? _l["Someone has indicated that they have purchased this item. Are you sure you want to delete it?"]
             : _l["You will not be able to recover the data once it has been deleted!"];
         
-        var delete = await _alertService.ShowPrompt(title, text, _l["Yes, delete it!"], _l["No"], AlertType.Danger);
+        var delete = await _alertService.ShowPrompt(title, text, _l["Yes, delete it!"], _l["No"], AlertType.Error);
 
         // Declining ends processing here because the later reset sits only in the catch block.
         if (!delete)
         {
-            await _alertService.ShowAlert(_l["Cancelled"], _l["Your item is safe."], AlertType.Cancel);
+            await _alertService.ShowAlert(_l["Cancelled"], _l["Your item is safe."], AlertType.Error);
             IsProcessing = false;
             return;
         }
@@ -1018,7 +1018,7 @@ public class DetailsPage: MgBasePageComponent
                 buttons.AddComponentParameter(3, "Text", string.Empty);
                 buttons.AddComponentParameter(4, "Style", Style.Primary);
                 buttons.AddComponentParameter(5, "IsOutlined", true);
-                buttons.AddComponentParameter(6, "Icon", new FontAwesomeIcon(Icon.ExternalLinkAlt));
+                buttons.AddComponentParameter(6, "Icon", new FontAwesomeIcon(Icon.ExternalLinkAlternative));
                 buttons.AddComponentParameter(7, "Parent", this);
                 buttons.CloseComponent();
 

@@ -220,7 +220,7 @@ public class MinePage : MgBasePageComponent
                 await _alertService.ShowAlert(
                     _l["An error occurred while creating the item. It was not created."],
                     e.Message ?? "",
-                    AlertType.Danger);
+                    AlertType.Error);
             }
             finally
             {
@@ -549,7 +549,7 @@ public class MinePage : MgBasePageComponent
         builder.AddComponentParameter(111, "Id", "SearchModal");
         builder.AddComponentParameter(112, "TestId", "SearchModal");
         builder.AddComponentParameter(113, "ModalButtonText", _l["Search"].Value);
-        builder.AddComponentParameter(114, "ModalButtonIcon", new FontAwesomeIcon(Icon.MagnifyingGlass));
+        builder.AddComponentParameter(114, "ModalButtonIcon", new FontAwesomeIcon(Icon.Search));
         builder.AddComponentParameter(115, "Parent", this);
         builder.AddComponentParameter(116, "BodyContent", (RenderFragment)(body =>
         {

@@ -52,11 +52,11 @@ namespace BrameLin.UI.Shared.Features.Item.Mine
                         new UpdateTagCommand { Name = TagListItem.Name });
                 }
 
-                await _alertService.ShowAlert(_l["Success"], _l["The tag has been saved."], AlertType.SUCCESS);
+                await _alertService.ShowAlert(_l["Success"], _l["The tag has been saved."], AlertType.Success);
             }
             catch (Exception)
             {
-                await _alertService.ShowAlert(_l["Something went wrong."], _l["It was not possible to save the tag."], AlertType.DANGER);
+                await _alertService.ShowAlert(_l["Something went wrong."], _l["It was not possible to save the tag."], AlertType.Error);
             }
 
             IsProcessing = false;
@@ -71,7 +71,7 @@ namespace BrameLin.UI.Shared.Features.Item.Mine
                 ArgumentNullException.ThrowIfNull(TagListItem, nameof(TagListItem));
 
                 await _mineFacade.DeleteTag(TagListItem.Id);
-                await _alertService.ShowAlert(_l["Success"], _l["The tag has been deleted."], AlertType.SUCCESS);
+                await _alertService.ShowAlert(_l["Success"], _l["The tag has been deleted."], AlertType.Success);
                 // The parent is notified only after the delete and its success alert have
                 // completed.
                 await TagDeleted.InvokeAsync(TagListItem);
@@ -85,7 +85,7 @@ namespace BrameLin.UI.Shared.Features.Item.Mine
                     return;
                 }
 
-                await _alertService.ShowAlert(_l["Something went wrong."], _l["It was not possible to delete the tag."], AlertType.DANGER);
+                await _alertService.ShowAlert(_l["Something went wrong."], _l["It was not possible to delete the tag."], AlertType.Error);
             }
 
             IsProcessing = false;

@@ -153,7 +153,7 @@ public partial class ItemPage : MgBasePageComponent
                 $"{_l["Please do not purchase this item if you are not definitely purchasing it, or have purchased it. Other people and"]} {_itemPageResponse?.User.FirstName} {_l["will see this item marked as 'purchased' if you choose 'Yes'."]}",
                 _l["Yes"],
                 _l["No"],
-                AlertType.Danger
+                AlertType.Error
             );
 
             if (!userConfirmed)
@@ -200,7 +200,7 @@ public partial class ItemPage : MgBasePageComponent
                 _l["Please do not unpurchase this item if you were not the person who first purchased it."],
                 _l["Yes"],
                 _l["No"],
-                AlertType.Danger
+                AlertType.Error
             );
 
             if (!userConfirmed)

@@ -57,7 +57,7 @@ public class     NbsAboutMe:     MgBaseComponent
             {
                 __builder2.OpenElement(6, "strong");
                 __builder2.OpenComponent<BuiIcon>(7);
-                __builder2.AddComponentParameter(8, "FontAwesomeIcon", new FontAwesomeIcon(Icon.Cake));
+                __builder2.AddComponentParameter(8, "FontAwesomeIcon", new FontAwesomeIcon(Icon.BirthdayCake));
                 __builder2.CloseComponent();
                 
                 __builder2.AddContent(9, " ");
@@ -113,7 +113,7 @@ public class     NbsAboutMe:     MgBaseComponent
             {
                 __builder2.OpenElement(25, "strong");
                 __builder2.OpenComponent<BuiIcon>(26);
-                __builder2.AddComponentParameter(27, "FontAwesomeIcon", new FontAwesomeIcon(Icon.MapMarkerAlt));
+                __builder2.AddComponentParameter(27, "FontAwesomeIcon", new FontAwesomeIcon(Icon.MapMarkerAlternate));
                 __builder2.CloseComponent();
                 
                 __builder2.AddContent(28, " ");

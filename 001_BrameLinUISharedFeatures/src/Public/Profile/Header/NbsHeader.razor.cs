@@ -158,17 +158,17 @@ public class NbsHeader : MgBaseComponent
 						buttons.OpenComponent<BuiButton>(45);
 						buttons.AddComponentParameter(46, "ElementType", ElementType.Button);
 						buttons.AddComponentParameter(47, "Style", Style.Secondary);
-						buttons.AddComponentParameter(48, "Icon", new FontAwesomeIcon(Icon.Home));
+						buttons.AddComponentParameter(48, "Icon", new FontAwesomeIcon(Icon.House));
 						buttons.AddComponentParameter(49, "Text", (string)_l["Home"]);
 						buttons.AddComponentParameter(50, "OnClickCallback", EventCallback.Factory.Create<string>(this, HandleHomeNavigation));
 						buttons.AddComponentParameter(51, "Parent", this);
 						buttons.CloseComponent();
 
 						buttons.OpenComponent<BuiButton>(53);
-						buttons.AddComponentParameter(54, "ElementType", ElementType.Link);
+						buttons.AddComponentParameter(54, "ElementType", ElementType.Anchor);
 						buttons.AddComponentParameter(55, "LinkUrl", "https://www.producthelp.example/help/");
 						buttons.AddComponentParameter(56, "Style", Style.Secondary);
-						buttons.AddComponentParameter(57, "Icon", new FontAwesomeIcon(Icon.CircleQuestion));
+						buttons.AddComponentParameter(57, "Icon", new FontAwesomeIcon(Icon.QuestionCircle));
 						buttons.AddComponentParameter(58, "Text", (string)_l["Need Help?"]);
 						// Opens in a new window, so the public page is not replaced.
 						buttons.AddComponentParameter(59, "OpenInNewWindow", true);

@@ -196,7 +196,7 @@ public class NbsItems : MgBaseComponent
                 buttons.OpenComponent<BuiButton>(61);
                 buttons.AddComponentParameter(62, "Style", Style.Secondary);
                 buttons.AddComponentParameter(63, "Text", _l["Clear"].Value);
-                buttons.AddComponentParameter(64, "Icon", new FontAwesomeIcon(Icon.Xmark));
+                buttons.AddComponentParameter(64, "Icon", new FontAwesomeIcon(Icon.Times));
                 // This clears the list in place rather than assigning a new one, so the instance
                 // handed to NbsTags stays the one this component filters by.
                 buttons.AddComponentParameter(65, "OnClickCallback", EventCallback.Factory.Create<string>(this, () => _selectedTags.Clear()));
@@ -223,7 +223,7 @@ public class NbsItems : MgBaseComponent
         builder.AddComponentParameter(18, "Id", "SearchModal");
         builder.AddComponentParameter(19, "TestId", "SearchModal");
         builder.AddComponentParameter(20, "ModalButtonText", _l["Search"].Value);
-        builder.AddComponentParameter(21, "ModalButtonIcon", new FontAwesomeIcon(Icon.MagnifyingGlass));
+        builder.AddComponentParameter(21, "ModalButtonIcon", new FontAwesomeIcon(Icon.Search));
         builder.AddComponentParameter(22, "Title", _l["Search"].Value);
         builder.AddComponentParameter(23, "Parent", this);
         builder.AddAttribute(24, "BodyContent", (RenderFragment)(modalBody =>
@@ -253,7 +253,7 @@ public class NbsItems : MgBaseComponent
             buttons.AddComponentParameter(40, "TestId", "SearchModal_ClearSearch_Button");
             buttons.AddComponentParameter(41, "Style", Style.Secondary);
             buttons.AddComponentParameter(42, "Text", _l["Clear"].Value);
-            buttons.AddComponentParameter(43, "Icon", new FontAwesomeIcon(Icon.Xmark));
+            buttons.AddComponentParameter(43, "Icon", new FontAwesomeIcon(Icon.Times));
             // Clearing sets an empty string rather than null; both match every item.
             buttons.AddComponentParameter(44, "OnClickCallback", EventCallback.Factory.Create<string>(this, () => _searchFormModel.SearchTerm = string.Empty));
             buttons.AddComponentParameter(45, "IsDisabled", IsProcessing);

@@ -65,7 +65,7 @@ public partial class NbsProfile : MgBaseComponent
         // Checked before IsProcessing is set, so returning here leaves nothing to reset.
         if (!_connectivityService.IsOnline)
         {
-            await _alertService.ShowAlert(_l["No connection"], _l["You need an internet connection to follow."], AlertType.Danger);
+            await _alertService.ShowAlert(_l["No connection"], _l["You need an internet connection to follow."], AlertType.Error);
             return;
         }
 
@@ -107,7 +107,7 @@ public partial class NbsProfile : MgBaseComponent
         }
         catch (Exception ex)
         {
-            await _alertService.ShowAlert(_l["Something went wrong."], $"{_l["It was not possible to follow"]} {FirstName} {LastName}. {ex.Message}", AlertType.Danger);
+            await _alertService.ShowAlert(_l["Something went wrong."], $"{_l["It was not possible to follow"]} {FirstName} {LastName}. {ex.Message}", AlertType.Error);
         }
 
         _followText = _l["Follow"];
@@ -118,7 +118,7 @@ public partial class NbsProfile : MgBaseComponent
     {
         if (!_connectivityService.IsOnline)
         {
-            await _alertService.ShowAlert(_l["No connection"], _l["You need an internet connection to unfollow."], AlertType.Danger);
+            await _alertService.ShowAlert(_l["No connection"], _l["You need an internet connection to unfollow."], AlertType.Error);
             return;
         }
 
@@ -141,7 +141,7 @@ public partial class NbsProfile : MgBaseComponent
             }
             catch (Exception)
             {
-                await _alertService.ShowAlert(_l["Something went wrong."], $"{_l["It was not possible to unfollow"]} {FirstName} {LastName}.", AlertType.Danger);
+                await _alertService.ShowAlert(_l["Something went wrong."], $"{_l["It was not possible to unfollow"]} {FirstName} {LastName}.", AlertType.Error);
             }
         }
 

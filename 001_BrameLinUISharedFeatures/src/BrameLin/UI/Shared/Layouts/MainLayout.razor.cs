@@ -81,7 +81,7 @@ public partial class MainLayout : LayoutComponentBase
                 _l["You will have to sign in again to access your content."],
                 _l["Yes"],
                 _l["No"],
-                AlertType.Information);
+                AlertType.Info);
 
             if (!response)
                 return;
