@@ -98,10 +98,6 @@ app.Run();
 static Task Problem(HttpContext context, int status, string title) =>
     Results.Problem(title: title, statusCode: status).ExecuteAsync(context);
 
-public partial class Program
-{
-}
-
 namespace BrameLinApi
 {
     public static class Caller

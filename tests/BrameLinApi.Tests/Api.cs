@@ -13,7 +13,8 @@ namespace BrameLinApi.Tests;
 public sealed class Api : IDisposable
 {
     public static readonly JsonSerializerOptions Json = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase };
-    private readonly WebApplicationFactory<Program> _factory;
+    // Any type of the API's assembly names its entry point; its Program stays internal.
+    private readonly WebApplicationFactory<Db> _factory;
     private readonly bool _ownsFolder;
     public string Folder { get; }
     public HttpClient Http { get; }
@@ -22,7 +23,7 @@ public sealed class Api : IDisposable
     {
         _ownsFolder = folder is null;
         Folder = folder ?? Directory.CreateTempSubdirectory("bramelin-api-").FullName;
-        _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b.UseSetting("DataFolder", Folder));
+        _factory = new WebApplicationFactory<Db>().WithWebHostBuilder(b => b.UseSetting("DataFolder", Folder));
         Http = _factory.CreateClient();
     }
 
