@@ -132,6 +132,11 @@ public static class SyncEndpoints
         {
             var me = principal.Id();
             var items = await Scope.Items(db, me, await Scope.Followed(db, me)).ToListAsync();
+            // Besides deleted items, the client's copies of items it may no longer see (after an unfollow):
+            // out of scope and not public. Unknown ids are left alone: they may be items whose Create failed.
+            var sent = request.LocalItems.Select(i => i.Id).ToList();
+            var hidden = await db.Items.Where(i => sent.Contains(i.Id)
+                && (i.IsPrivate || !db.Users.Any(u => u.Id == i.UserId && u.AllowPublicLink && !u.Archived))).Select(i => i.Id).ToListAsync();
             return new ItemSync.Responses.SyncResponse
             {
                 Items = items.Select(i => new ItemSync.Responses.SyncResponse.ItemDto
@@ -139,7 +144,7 @@ public static class SyncEndpoints
                     Id = i.Id, RowVersion = i.RowVersion, UserId = i.UserId, Name = i.Name, Details = i.Details,
                     IsPrivate = i.IsPrivate, AllowMultiplePurchases = i.AllowMultiplePurchases, Links = i.Links, Images = i.Images,
                 }).ToList(),
-                DeletedItemIds = await Scope.Tombstoned(db, request.LocalItems.Select(i => i.Id)),
+                DeletedItemIds = [.. await Scope.Tombstoned(db, sent), .. hidden.Where(id => !items.Any(i => i.Id == id))],
             };
         });
 

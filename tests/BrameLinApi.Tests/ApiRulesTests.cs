@@ -80,7 +80,9 @@ public class ApiRulesTests
         await api.Post<object>("V1/Features/Sync/ItemTagJunction/Create", new { id = junction, rowVersion = "", itemId = item, tagId = tag }, anna.AccessToken);
 
         var local = new { localItems = new[] { new { id = item, rowVersion = "" }, new { id = unknown, rowVersion = "" } } };
-        Assert.Empty((await api.Post<ItemSync>("V1/Features/Sync/Item/Sync", local, bob.AccessToken)).Items);
+        var bobs = await api.Post<ItemSync>("V1/Features/Sync/Item/Sync", local, bob.AccessToken);
+        Assert.Empty(bobs.Items);
+        Assert.Equal([item], bobs.DeletedItemIds); // Anna's item is private: Bob's copy of it goes.
         Assert.Equal(item, Assert.Single((await api.Post<ItemSync>("V1/Features/Sync/Item/Sync", local, anna.AccessToken)).Items).Id);
         Assert.Equal(HttpStatusCode.Unauthorized, (await api.Send(HttpMethod.Post, "V1/Features/Sync/Item/Sync", local)).StatusCode);
 
