@@ -35,7 +35,6 @@ using BrameLin.UI.Shared.Features._Shared;
 using BrameLin.UI.Shared.Features._Shared.QuestionAnswers;
 using static BrameLin.UI.Shared.Features._Shared.QuestionAnswers.NbsQuestionAnswers;
 using BrameLin.UI.Shared.Features.Auth._Shared;
-using BrameLin.UI.Shared.Features.Item._Shared;
 using BrameLin.UI.Shared.Layouts;
 using BrameLin.UI.Shared.Localization;
 using BrameLin.UI.Shared.Persistence;

@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace BrameLin.UI.Shared.Features.Item.Details;
+
+internal class ImageLinksFormModel
+{
+    /// <summary>
+    /// The link of an image to download and upload; the form's valid submit is the only gate.
+    /// </summary>
+    [Required]
+    [Url]
+    public string? Link { get; set; }
+}
