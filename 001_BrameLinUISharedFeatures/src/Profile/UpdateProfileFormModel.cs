@@ -13,7 +13,7 @@ public class UpdateProfileFormModel
     /// </summary>
     [Required(ErrorMessageResourceType = typeof(SharedResource), ErrorMessageResourceName = nameof(SharedResource.A_user_name_is_required_))]
     [Display(Name = "User name")]
-    [RegularExpression("^[a-zA-Z0-9][a-zA-Z0-9]*$", ErrorMessageResourceType = typeof(SharedResource), ErrorMessageResourceName = "The user name cannot contain special characters or an empty space.")]
+    [RegularExpression("^[a-zA-Z0-9][a-zA-Z0-9]*$", ErrorMessageResourceType = typeof(SharedResource), ErrorMessageResourceName = nameof(SharedResource.The_user_name_cannot_contain_special_characters_or_an_empty_space_))]
     public string? UserName { get; set; }
 
     [Required(ErrorMessageResourceType = typeof(SharedResource), ErrorMessageResourceName = nameof(SharedResource.A_first_name_is_required_))]

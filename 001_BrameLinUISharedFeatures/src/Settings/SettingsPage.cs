@@ -526,7 +526,7 @@ public class SettingsPage : MgBaseComponent
 
         AddActionCard(builder, 3, _l["Archive Account"].Value, _l["Archive Account"].Value,
             "ArchiveAccountButton", "ArchiveAccount_Button", ArchiveAccount, Icon.Archive, _l["Archive"].Value,
-            _l["Your account will be archived for two weeks during which you will not be able to access the platform unless you unarchive the account igen. After two weeks your account will be deleted. This is not reversible and you will lose access to any data in your account. You will also be signed out immediately."].Value,
+            _l["Your account will be archived for two weeks during which you will not be able to access the platform unless you unarchive the account again. After two weeks your account will be deleted. This is not reversible and you will lose access to any data in your account. You will also be signed out immediately."].Value,
             _l["You must be online to archive your account."].Value);
 
         AddActionCard(builder, 4, _l["Email My Data"].Value, _l["Email my data"].Value,

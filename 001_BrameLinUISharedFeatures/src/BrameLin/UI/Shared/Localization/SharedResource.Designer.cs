@@ -1986,6 +1986,15 @@ namespace BrameLin.UI.Shared.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The user name cannot contain special characters or an empty space..
+        /// </summary>
+        public static string The_user_name_cannot_contain_special_characters_or_an_empty_space_ {
+            get {
+                return ResourceManager.GetString("The user name cannot contain special characters or an empty space.", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to There are no questions..
         /// </summary>
         public static string There_are_no_questions_ {
