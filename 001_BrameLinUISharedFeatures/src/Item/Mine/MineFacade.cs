@@ -4,7 +4,6 @@ using Base.UI.Services.InternalApiBaseService;
 using Microsoft.EntityFrameworkCore;
 using BrameLin.Shared.Features.Item.Mine.Contracts.Responses;
 using BrameLin.UI.Shared.Features.Auth._Shared;
-using BrameLin.UI.Shared.Features.Item.Mine.Contracts.Requests;
 using BrameLin.UI.Shared.Persistence;
 using BrameLin.UI.Shared.Persistence.Entities;
 using System.Text.Json;

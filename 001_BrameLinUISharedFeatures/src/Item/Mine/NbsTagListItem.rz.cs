@@ -11,10 +11,7 @@ namespace BrameLin.UI.Shared.Features.Item.Mine
     using Microsoft.AspNetCore.Components.Routing;
     using Microsoft.AspNetCore.Components.Web;
     using Microsoft.JSInterop;
-    using BrameLin.UI.Shared.Features.Item.Mine.Services;
-    using BrameLin.Shared.Features.Item.Mine.Services.TagService;
     using BrameLin.UI.Shared.Features.Item.Mine;
-    using BrameLin.UI.Shared.Features.Item.Mine.Models;
     using System.ComponentModel.DataAnnotations;
     using BrameLin.UI.Shared.Localization;
     using Base.UI.Components.Bootstrap.Components.Alert;

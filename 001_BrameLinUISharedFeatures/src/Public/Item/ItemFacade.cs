@@ -1,4 +1,3 @@
-using Base.Shared.Entities;
 using Base.Shared.Services;
 using Base.UI.Clients.InternalApiHttpClient;
 using Base.UI.Services.InternalApiBaseService;

@@ -3,7 +3,6 @@ using Base.UI.Services.InternalApiBaseService;
 using Base.Shared.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Components;
-using BrameLin.Shared.Features.Public.Profile.Sync;
 using BrameLin.Shared.Features.Public.Profile.Contracts.Responses;
 using BrameLin.UI.Shared.Features.Sync;
 using System.Net.Http.Json;

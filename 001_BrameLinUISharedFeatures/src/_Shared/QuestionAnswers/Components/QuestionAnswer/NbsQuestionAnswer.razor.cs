@@ -19,7 +19,6 @@ using Microsoft.Extensions.Logging;
 using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
 using BrameLin.UI.Shared.Features.Public.Item;
 using BrameLin.UI.Shared.Localization;
-using BrameLin.UI.Shared.PersistenceServices;
 
 namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers.Components.QuestionAnswer;
 
