@@ -21,6 +21,9 @@ using System;
 
 namespace BrameLin.UI.Shared.Features.Profile;
 
+// Without this alias a bare Item here would name the BrameLin.UI.Shared.Features.Item namespace.
+using Item = BrameLin.UI.Shared.Persistence.Entities.Item;
+
 
 
 /// <summary>

@@ -12,6 +12,9 @@ using BrameLin.UI.Shared.Persistence.Entities;
 
 namespace BrameLin.UI.Shared.Features.Sync;
 
+// Without this alias a bare Item here would name the BrameLin.UI.Shared.Features.Item namespace.
+using Item = BrameLin.UI.Shared.Persistence.Entities.Item;
+
 /// <summary>
 /// Coordinates pushing pending local changes and re-downloading server data, per entity type or for
 /// all types. Concurrent callers of the same sync share one result instead of starting a second

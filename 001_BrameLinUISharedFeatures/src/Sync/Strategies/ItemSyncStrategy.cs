@@ -12,6 +12,9 @@ using BrameLin.UI.Shared.Persistence.Entities;
 
 namespace BrameLin.UI.Shared.Features.Sync.Strategies;
 
+// Without this alias a bare Item here would name the BrameLin.UI.Shared.Features.Item namespace.
+using Item = BrameLin.UI.Shared.Persistence.Entities.Item;
+
 /// <summary>
 /// Sync strategy for Item entity with bidirectional sync support.
 /// </summary>
