@@ -1,3 +1,9 @@
+using Base.UI.Components.MivoTor;
+using Base.UI.Services.AlertService;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using BrameLin.UI.Shared.Localization;
+
 namespace BrameLin.UI.Shared.Features.Following;
 
 public partial class FollowerUserCard : MgBaseComponent

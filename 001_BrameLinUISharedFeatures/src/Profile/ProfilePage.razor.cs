@@ -8,6 +8,7 @@ using Base.UI.Components.Bootstrap.Components.Forms.FormGroup;
 using Base.UI.Components.Bootstrap.Components.ListGroup;
 using Base.UI.Components.Bootstrap.Components.ListGroup.ListGroupItem;
 using Base.UI.Components.Bootstrap.Layout.Column;
+using Size = Base.UI.Components.Bootstrap.Layout.Column.Size;
 using Base.UI.Components.Bootstrap.Layout.Container;
 using Base.UI.Components.Bootstrap.Layout.Row;
 using Base.UI.Components.Bootstrap.Utilities.Colors;
@@ -179,21 +180,21 @@ public class ProfilePage : MgBasePageComponent
                     ItemId = itemEvent.ItemId,
                     EventTitle = itemEvent.EventType switch
                     {
-                        ItemEventType.Event => $"<strong>{itemEvent.EventTitle}</strong> {_l["Event"]}",
-                        ItemEventType.Create => $"<strong>{itemEvent.EventTitle}</strong> {_l["Created"]}",
+                        ItemEventType.Generic => $"<strong>{itemEvent.EventTitle}</strong> {_l["Event"]}",
+                        ItemEventType.Created => $"<strong>{itemEvent.EventTitle}</strong> {_l["Created"]}",
                         ItemEventType.Purchased => $"<strong>{itemEvent.EventTitle}</strong> {_l["Purchased"]}",
                         ItemEventType.Unpurchased => $"<strong>{itemEvent.EventTitle}</strong> {_l["Unpurchased"]}",
-                        ItemEventType.Update => $"<strong>{itemEvent.EventTitle}</strong> {_l["Updated"]}",
+                        ItemEventType.Updated => $"<strong>{itemEvent.EventTitle}</strong> {_l["Updated"]}",
                         _ => $"<strong>{itemEvent.EventTitle}</strong> {_l["Event"]}"
                     },
                     EventDetails = itemEvent.EventDetails ?? string.Empty,
                     Icon = itemEvent.EventType switch
                     {
-                        ItemEventType.Event => new FontAwesomeIcon(Icon.ListUl),
-                        ItemEventType.Create => new FontAwesomeIcon(Icon.Pencil),
+                        ItemEventType.Generic => new FontAwesomeIcon(Icon.ListUl),
+                        ItemEventType.Created => new FontAwesomeIcon(Icon.Pencil),
                         ItemEventType.Purchased => new FontAwesomeIcon(Icon.ShoppingCart),
                         ItemEventType.Unpurchased => new FontAwesomeIcon(Icon.StoreAlt),
-                        ItemEventType.Update => new FontAwesomeIcon(Icon.Edit),
+                        ItemEventType.Updated => new FontAwesomeIcon(Icon.Edit),
                         _ => new FontAwesomeIcon(Icon.Check)
                     },
                 };

@@ -24,7 +24,6 @@ using Base.UI.Services.AlertService;
 using BrameLin.UI.Shared.Features.Auth._Shared;
 using Microsoft.Extensions.Primitives;
 using Base.Shared.Services;
-using Base.UI.Components.Bootstrap.Components.Form;
 using Base.UI.Components.Bootstrap.Components.InputGroup;
 using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.UI.Shared.Layouts;

@@ -1,4 +1,3 @@
-using Base.UI.Components.Bootstrap.Components.Alerts;
 using Base.UI.Components.Bootstrap.Components.Breadcrumb;
 using Base.UI.Components.Bootstrap.Components.Button;
 using Base.UI.Components.Bootstrap.Components.ButtonGroup;

@@ -19,7 +19,6 @@ namespace BrameLin.UI.Shared.Features.Item.Mine
     using Base.UI.Components.Bootstrap.Components.Button;
     using Base.UI.Components.Bootstrap.Components.Card;
     using Base.UI.Components.Bootstrap.Components.Forms.FormGroup;
-    using Base.UI.Components.Bootstrap.Components.Forms.Input;
     using Base.UI.Components.Bootstrap.Components.Forms.InputText;
     using Base.UI.Components.Bootstrap.Components.Badge;
 

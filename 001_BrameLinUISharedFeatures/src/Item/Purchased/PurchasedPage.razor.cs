@@ -16,7 +16,6 @@ using Base.UI.Components.Complex.NotUnauthorized;
 using Base.UI.Components.MivoTor;
 using Base.UI.Components.MivoTor.Headings;
 using Base.UI.Components.MivoTor.LoadingIndicator;
-using Base.UI.Components.MivoTor.PageComponents;
 using Base.UI.Icons.FontAwesomeIcon;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -9,7 +9,6 @@ using Base.UI.Components.MivoTor.ConnectivityIndicator;
 using Base.UI.Components.MivoTor.Headings;
 using Base.UI.Components.MivoTor.LoadingIndicator;
 using Base.UI.Icons.FontAwesomeIcon;
-using Base.UI.Localization;
 using Base.UI.Services.AlertService;
 using Base.UI.Services.KeyValueStorageService;
 using Microsoft.AspNetCore.Components;

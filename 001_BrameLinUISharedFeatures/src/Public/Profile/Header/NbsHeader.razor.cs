@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using BrameLin.UI.Shared.Localization;
+using SharedResource = BrameLin.UI.Shared.Localization.SharedResource;
 
 namespace BrameLin.UI.Shared.Features.Public.Profile.Header;
 /// <summary>
