@@ -8,6 +8,5 @@ internal class ImageLinksFormModel
     /// The link of an image to download and upload; the form's valid submit is the only gate.
     /// </summary>
     [Required]
-    [Url]
     public string? Link { get; set; }
 }
