@@ -1,4 +1,3 @@
-using Base.UI.Components.Bootstrap.Components.Alerts;
 using Base.UI.Components.Bootstrap.Components.Breadcrumb;
 using Base.UI.Components.Bootstrap.Components.Button;
 using Base.UI.Components.Bootstrap.Components.ButtonGroup;
@@ -35,7 +34,6 @@ using BrameLin.UI.Shared.Features._Shared;
 using BrameLin.UI.Shared.Features._Shared.QuestionAnswers;
 using static BrameLin.UI.Shared.Features._Shared.QuestionAnswers.NbsQuestionAnswers;
 using BrameLin.UI.Shared.Features.Auth._Shared;
-using BrameLin.UI.Shared.Features.Item._Shared;
 using BrameLin.UI.Shared.Layouts;
 using BrameLin.UI.Shared.Localization;
 using BrameLin.UI.Shared.Persistence;

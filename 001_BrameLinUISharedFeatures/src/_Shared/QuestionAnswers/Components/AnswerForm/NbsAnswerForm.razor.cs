@@ -4,14 +4,12 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Web;
 using Base.Shared.Services;
-using Base.UI.Attributes;
 using Base.UI.Components.Bootstrap.Components.Button;
 using Base.UI.Components.Bootstrap.Components.Forms;
 using Base.UI.Components.Bootstrap.Components.Forms.InputText;
 using Base.UI.Components.Bootstrap.Components.InputGroup;
 using Base.UI.Components.Bootstrap.Utilities.Colors;
 using Base.UI.Components.MivoTor;
-using Base.UI.Components.MivoTor.Forms;
 using Base.UI.Services.AlertService;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -24,7 +22,6 @@ using Microsoft.Extensions.Logging;
 using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
 using BrameLin.UI.Shared.Features.Public.Item;
 using BrameLin.UI.Shared.Localization;
-using BrameLin.UI.Shared.PersistenceServices;
 
 namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers.Components.AnswerForm;
 

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web;
 using Base.Shared.Services;
-using Base.UI.Attributes;
 using Base.UI.Components.MivoTor;
-using Base.UI.Components.MivoTor.Forms;
-using Base.UI.Pages;
 using Base.UI.Services.AlertService;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -19,7 +16,6 @@ using Microsoft.Extensions.Logging;
 using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
 using BrameLin.UI.Shared.Features.Public.Item;
 using BrameLin.UI.Shared.Localization;
-using BrameLin.UI.Shared.PersistenceServices;
 
 namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers.Components.QuestionAnswer;
 
