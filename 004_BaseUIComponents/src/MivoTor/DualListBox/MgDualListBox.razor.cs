@@ -62,7 +62,7 @@ public class MgDualListBox<T>: MgBaseComponent, IAsyncDisposable where T : struc
     {
         IJSObjectReference module = await _moduleTask.Value;
 
-        _selfReference = DotNetObjectReference.Create(this);
+        _selfReference ??= DotNetObjectReference.Create(this);
 
         if (firstRender)
         {

@@ -92,10 +92,10 @@ public partial class BuiGrid<TItem> : MgBaseComponent
         ArgumentNullException.ThrowIfNull(headers);
         ArgumentNullException.ThrowIfNull(rows);
 
-        // This sets a process-wide resolver on every call. Core builds need one for the "OpenSans"
+        // PDFsharp takes the process-wide resolver once. Core builds need one for the "OpenSans"
         // fonts below to resolve.
         if(Capabilities.Build.IsCoreBuild)
-            GlobalFontSettings.FontResolver = new FailsafeFontResolver();
+            GlobalFontSettings.FontResolver ??= new FailsafeFontResolver();
 
         using var document = new PdfDocument();
 
@@ -219,6 +219,7 @@ public partial class BuiGrid<TItem> : MgBaseComponent
 
         using var memoryStream = new MemoryStream();
         await document.SaveAsync(memoryStream);
+        memoryStream.Position = 0;
 
         await DownloadFile(fileName + ".pdf", memoryStream);
     }

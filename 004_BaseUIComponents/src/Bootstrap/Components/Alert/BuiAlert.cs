@@ -147,9 +147,9 @@ public class BuiAlert : MgBaseComponent
         }
         if (Dismissible)
         {
-            // Closing relies on Bootstrap's script handling data-bs-dismiss. The component itself
+            // Closing relies on Bootstrap 4's script handling data-dismiss. The component itself
             // keeps no dismissed state.
-            builder.AddMarkupContent(15, "<button type=\"button\" class=\"btn-close\" data-bs-dismiss=\"alert\" aria-label=\"Close\"></button>");
+            builder.AddMarkupContent(15, "<button type=\"button\" class=\"close\" data-dismiss=\"alert\" aria-label=\"Close\"><span aria-hidden=\"true\">&times;</span></button>");
         }
         builder.CloseElement();
     }
