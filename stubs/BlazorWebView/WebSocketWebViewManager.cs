@@ -1,0 +1,112 @@
+// Stand-in for the platform part of MAUI's BlazorWebView handler: a WebViewManager (from the real
+// Microsoft.AspNetCore.Components.WebView) whose web view is a browser page connected over a
+// WebSocket. A script put into the host page points blazor.webview.js's window.external at that
+// socket.
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading.Channels;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.FileProviders;
+
+namespace Microsoft.AspNetCore.Components.WebView.Maui;
+
+sealed class WebSocketWebViewManager : WebViewManager
+{
+    public const string SocketPath = "/_blazorwebview";
+
+    const string ExternalScript = """
+        <script>
+            (function () {
+                var socket = new WebSocket('ws://' + location.host + '/_blazorwebview');
+                var unsent = [], receivers = [];
+                socket.onopen = function () { unsent.forEach(function (m) { socket.send(m); }); unsent = null; };
+                socket.onmessage = function (e) { receivers.forEach(function (r) { r(e.data); }); };
+                window.external = {
+                    sendMessage: function (m) { if (unsent) unsent.push(m); else socket.send(m); },
+                    receiveMessage: function (r) { receivers.push(r); }
+                };
+            })();
+        </script>
+        """;
+
+    readonly WebSocket? _socket;
+    readonly Channel<string> _outgoing = Channel.CreateUnbounded<string>(new UnboundedChannelOptions { SingleReader = true });
+
+    public WebSocketWebViewManager(WebSocket? socket, IServiceProvider services, Uri appBaseUri, IFileProvider fileProvider, string hostPageRelativePath)
+        : base(services, Dispatcher.CreateDefault(), appBaseUri, fileProvider, new JSComponentConfigurationStore(), hostPageRelativePath)
+    {
+        _socket = socket;
+    }
+
+    /// <summary>Passes the page's messages in until it goes, and the manager's out meanwhile.</summary>
+    public async Task ReceiveMessagesAsync(Uri pageOrigin, CancellationToken cancellationToken)
+    {
+        var sending = SendMessagesAsync(cancellationToken);
+        var buffer = new byte[16 * 1024];
+        var message = new MemoryStream();
+        try
+        {
+            while (true)
+            {
+                var result = await _socket!.ReceiveAsync(buffer, cancellationToken);
+                if (result.MessageType == WebSocketMessageType.Close)
+                    break;
+                message.Write(buffer, 0, result.Count);
+                if (!result.EndOfMessage)
+                    continue;
+                MessageReceived(pageOrigin, Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+                message.SetLength(0);
+            }
+        }
+        catch (Exception e) when (e is WebSocketException or OperationCanceledException)
+        {
+            // The page went away without closing the socket.
+        }
+        _outgoing.Writer.TryComplete();
+        await sending;
+    }
+
+    async Task SendMessagesAsync(CancellationToken cancellationToken)
+    {
+        try
+        {
+            await foreach (var message in _outgoing.Reader.ReadAllAsync(cancellationToken))
+                await _socket!.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, cancellationToken);
+        }
+        catch (Exception e) when (e is WebSocketException or OperationCanceledException)
+        {
+        }
+    }
+
+    protected override void SendMessage(string message) => _outgoing.Writer.TryWrite(message);
+
+    protected override void NavigateCore(Uri absoluteUri) => throw new NotSupportedException();
+
+    /// <summary>Answers a request for a file, or for the host page, which gets the socket script.</summary>
+    public async Task WriteResponseAsync(Uri uri, bool allowFallbackOnHostPage, HttpResponse response)
+    {
+        if (!TryGetResponseContent(uri.AbsoluteUri, allowFallbackOnHostPage, out var statusCode, out _, out var content, out var headers))
+        {
+            response.StatusCode = StatusCodes.Status404NotFound;
+            return;
+        }
+
+        response.StatusCode = statusCode;
+        if (content is null)
+            return;
+        foreach (var header in headers)
+            response.Headers[header.Key] = header.Value;
+        await using (content)
+        {
+            if (!response.ContentType!.StartsWith("text/html"))
+            {
+                await content.CopyToAsync(response.Body);
+                return;
+            }
+            var page = await new StreamReader(content).ReadToEndAsync();
+            var head = page.IndexOf("</head>", StringComparison.OrdinalIgnoreCase);
+            await response.WriteAsync(page.Insert(head < 0 ? 0 : head, ExternalScript));
+        }
+    }
+}
