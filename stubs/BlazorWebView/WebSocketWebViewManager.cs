@@ -1,7 +1,8 @@
 // Stand-in for the platform part of MAUI's BlazorWebView handler: a WebViewManager (from the real
 // Microsoft.AspNetCore.Components.WebView) whose web view is a browser page connected over a
 // WebSocket. A script put into the host page points blazor.webview.js's window.external at that
-// socket.
+// socket and, as the platforms do, starts Blazor once the page has loaded (so host pages load
+// blazor.webview.js with autostart="false").
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading.Channels;
@@ -26,6 +27,7 @@ sealed class WebSocketWebViewManager : WebViewManager
                     sendMessage: function (m) { if (unsent) unsent.push(m); else socket.send(m); },
                     receiveMessage: function (r) { receivers.push(r); }
                 };
+                window.addEventListener('DOMContentLoaded', function () { Blazor.start(); });
             })();
         </script>
         """;
