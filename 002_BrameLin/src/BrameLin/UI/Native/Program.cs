@@ -32,7 +32,6 @@ using BrameLin.UI.Shared.Features.Public.Item;
 using BrameLin.UI.Shared.Features.Auth._Shared;
 using BrameLin.UI.Shared.Features.Sync.Strategies;
 using BrameLin.UI.Shared.Features.Sync;
-using BrameLin.UI.Shared.Features.Sync.Entities;
 using System.Reflection;
 
 namespace BrameLin.UI.Native;
