@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Microsoft.JSInterop;
 using Microsoft.Maui.Controls;
 
 namespace Microsoft.AspNetCore.Components.WebView.Maui;
@@ -49,11 +50,26 @@ public class BlazorWebView : View
             if (context.WebSockets.IsWebSocketRequest && context.Request.Path == WebSocketWebViewManager.SocketPath)
             {
                 using var socket = await context.WebSockets.AcceptWebSocketAsync();
-                await using var page = new WebSocketWebViewManager(socket, services, appBaseUri, fileProvider, hostPageRelativePath);
-                foreach (var component in RootComponents)
-                    await page.Dispatcher.InvokeAsync(() => page.AddRootComponentAsync(component.ComponentType!, component.Selector!, ParameterView.Empty));
-                // The manager ignores messages unless they come from a page at its own address.
-                await page.ReceiveMessagesAsync(new Uri(context.Request.Headers.Origin + "/"), context.RequestAborted);
+                var page = new WebSocketWebViewManager(socket, services, appBaseUri, fileProvider, hostPageRelativePath);
+                try
+                {
+                    foreach (var component in RootComponents)
+                        await page.Dispatcher.InvokeAsync(() => page.AddRootComponentAsync(component.ComponentType!, component.Selector!, ParameterView.Empty));
+                    // The manager ignores messages unless they come from a page at its own address.
+                    await page.ReceiveMessagesAsync(new Uri(context.Request.Headers.Origin + "/"), context.RequestAborted);
+                }
+                finally
+                {
+                    try
+                    {
+                        await page.DisposeAsync();
+                    }
+                    catch (JSException)
+                    {
+                        // The page has gone: a component whose disposal calls JS fails, and there is
+                        // no page left to show that on.
+                    }
+                }
                 return;
             }
 

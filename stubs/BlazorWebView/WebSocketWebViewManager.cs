@@ -5,6 +5,7 @@
 // blazor.webview.js with autostart="false").
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Channels;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
@@ -32,8 +33,15 @@ sealed class WebSocketWebViewManager : WebViewManager
         </script>
         """;
 
+    const string BeginInvokeJS = "__bwv:[\"BeginInvokeJS\",";
+    const string EndInvokeJS = "__bwv:[\"EndInvokeJS\",";
+
     readonly WebSocket? _socket;
     readonly Channel<string> _outgoing = Channel.CreateUnbounded<string>(new UnboundedChannelOptions { SingleReader = true });
+    // The JS calls the page has not answered yet, and whether the page has gone.
+    readonly HashSet<long> _unansweredCalls = [];
+    bool _pageGone;
+    Uri? _pageOrigin;
 
     public WebSocketWebViewManager(WebSocket? socket, IServiceProvider services, Uri appBaseUri, IFileProvider fileProvider, string hostPageRelativePath)
         : base(services, Dispatcher.CreateDefault(), appBaseUri, fileProvider, new JSComponentConfigurationStore(), hostPageRelativePath)
@@ -44,6 +52,7 @@ sealed class WebSocketWebViewManager : WebViewManager
     /// <summary>Passes the page's messages in until it goes, and the manager's out meanwhile.</summary>
     public async Task ReceiveMessagesAsync(Uri pageOrigin, CancellationToken cancellationToken)
     {
+        _pageOrigin = pageOrigin;
         var sending = SendMessagesAsync(cancellationToken);
         var buffer = new byte[16 * 1024];
         var message = new MemoryStream();
@@ -57,8 +66,14 @@ sealed class WebSocketWebViewManager : WebViewManager
                 message.Write(buffer, 0, result.Count);
                 if (!result.EndOfMessage)
                     continue;
-                MessageReceived(pageOrigin, Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+                var text = Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length);
                 message.SetLength(0);
+                if (text.StartsWith(EndInvokeJS))
+                {
+                    lock (_unansweredCalls)
+                        _unansweredCalls.Remove(CallId(text));
+                }
+                MessageReceived(pageOrigin, text);
             }
         }
         catch (Exception e) when (e is WebSocketException or OperationCanceledException)
@@ -67,6 +82,11 @@ sealed class WebSocketWebViewManager : WebViewManager
         }
         _outgoing.Writer.TryComplete();
         await sending;
+        lock (_unansweredCalls)
+        {
+            _pageGone = true;
+            FailUnansweredCalls();
+        }
     }
 
     async Task SendMessagesAsync(CancellationToken cancellationToken)
@@ -81,7 +101,38 @@ sealed class WebSocketWebViewManager : WebViewManager
         }
     }
 
-    protected override void SendMessage(string message) => _outgoing.Writer.TryWrite(message);
+    protected override void SendMessage(string message)
+    {
+        lock (_unansweredCalls)
+        {
+            if (message.StartsWith(BeginInvokeJS) && CallId(message) != 0)
+                _unansweredCalls.Add(CallId(message));
+            if (_pageGone)
+                FailUnansweredCalls();
+            else
+                _outgoing.Writer.TryWrite(message);
+        }
+    }
+
+    /// <summary>
+    /// Once the page has gone, its JS calls fail, as they do when a Blazor Server circuit has
+    /// disconnected. Otherwise components that call JS while they are disposed wait forever.
+    /// </summary>
+    void FailUnansweredCalls()
+    {
+        foreach (var id in _unansweredCalls)
+        {
+            var result = JsonSerializer.Serialize<object[]>([id, false, "The page has gone."]);
+            MessageReceived(_pageOrigin!, "__bwv:" + JsonSerializer.Serialize<object[]>(["EndInvokeJS", id, false, result]));
+        }
+        _unansweredCalls.Clear();
+    }
+
+    static long CallId(string message)
+    {
+        using var json = JsonDocument.Parse(message.AsMemory(6));
+        return json.RootElement[1].GetInt64();
+    }
 
     protected override void NavigateCore(Uri absoluteUri) => throw new NotSupportedException();
 
