@@ -105,8 +105,8 @@ sealed class WebSocketWebViewManager : WebViewManager
     {
         lock (_unansweredCalls)
         {
-            if (message.StartsWith(BeginInvokeJS) && CallId(message) != 0)
-                _unansweredCalls.Add(CallId(message));
+            if (message.StartsWith(BeginInvokeJS) && CallId(message) is var id and not 0)
+                _unansweredCalls.Add(id);
             if (_pageGone)
                 FailUnansweredCalls();
             else
