@@ -1,7 +1,7 @@
 // Stand-in for MAUI's BlazorWebView control and its platform handler. MAUI has no Linux platform
 // and no web view here, so the page is shown by a browser instead: Start serves the host page,
 // the app's static web assets and _framework/blazor.webview.js on 127.0.0.1 (the port the
-// BLAZORWEBVIEW_PORT environment variable names, 5070 if unset), and for each page that connects
+// BLAZORWEBVIEW_PORT environment variable names, 5000 if unset), and for each page that connects
 // runs a WebViewManager over the app's services, passing blazor.webview.js's messages across a
 // WebSocket.
 using System.Net;
@@ -30,7 +30,7 @@ public class BlazorWebView : View
     /// <summary>Starts serving this view and returns the address a browser opens it at.</summary>
     public Uri Start(IServiceProvider services)
     {
-        var port = int.Parse(Environment.GetEnvironmentVariable(PortSetting) ?? "5070");
+        var port = int.Parse(Environment.GetEnvironmentVariable(PortSetting) ?? "5000");
         var appBaseUri = new Uri($"http://127.0.0.1:{port}/");
         var contentRoot = Path.GetDirectoryName(HostPage) ?? "";
         var hostPageRelativePath = Path.GetRelativePath(contentRoot, HostPage!);
