@@ -25,6 +25,7 @@ public class StartTests
 
         await using var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
+        // bUnit's placeholders for these would hide the program's own services.
         foreach (var type in new[] { typeof(AuthenticationStateProvider), typeof(IAuthorizationService), typeof(IAuthorizationPolicyProvider), typeof(IStringLocalizer<>), typeof(HttpClient) })
             context.Services.RemoveAll(type);
         context.Services.AddFallbackServiceProvider(page.ServiceProvider);
