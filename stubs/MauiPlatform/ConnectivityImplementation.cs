@@ -1,5 +1,5 @@
 // Stand-in for MAUI Essentials' platform Connectivity: this machine is taken to be connected, so it
-// reports Internet access over Ethernet and never raises a change.
+// reports Internet access over Ethernet, and raises a change when told the network has changed.
 using Microsoft.Maui.Networking;
 
 namespace MauiPlatform;
@@ -10,9 +10,7 @@ sealed class ConnectivityImplementation : IConnectivity
 
     public NetworkAccess NetworkAccess => NetworkAccess.Internet;
 
-    public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged
-    {
-        add { }
-        remove { }
-    }
+    public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged;
+
+    public void Changed() => ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
 }

@@ -33,11 +33,16 @@ public static class MauiPlatform
         var fileSystem = new FileSystemImplementation(Path.GetFullPath(appDataDirectory));
         Set(typeof(FileSystem), "SetCurrent", fileSystem);
         Set(typeof(Preferences), "SetDefault", new PreferencesImplementation(Path.Combine(fileSystem.AppDataDirectory, "preferences.json")));
-        Set(typeof(Connectivity), "SetCurrent", new ConnectivityImplementation());
+        Set(typeof(Connectivity), "SetCurrent", connectivity = new ConnectivityImplementation());
         Set(typeof(Browser), "SetDefault", new BrowserImplementation());
         Set(typeof(Share), "SetDefault", new ShareImplementation());
         DispatcherProvider.SetCurrent(new DispatcherProviderImplementation());
     }
+
+    static ConnectivityImplementation connectivity = new();
+
+    /// <summary>Tells the app that the network has changed, as a platform does when a cable is plugged in.</summary>
+    public static void NetworkChanged() => connectivity.Changed();
 
     static void Set(Type essentialsType, string method, object implementation) =>
         essentialsType.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!

@@ -1,0 +1,104 @@
+using System.Text.RegularExpressions;
+using BrameLin.UI.Native;
+using BrameLin.UI.Shared.Features.Auth._Shared;
+using BrameLin.Shared.Features.Auth.Contracts.Requests;
+using Bunit;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Localization;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BrameLin.App.Tests;
+
+/// <summary>
+/// The program as its start builds it (platform stand-in, CreateMauiApp over a new data folder),
+/// pointed at the API stand-in running in-process on a free loopback port.
+/// </summary>
+public sealed class AppHarness : IAsyncDisposable
+{
+    public string ApiFolder { get; } = Directory.CreateTempSubdirectory("bramelin-api-").FullName;
+    public string DataFolder { get; } = Directory.CreateTempSubdirectory("bramelin-app-").FullName;
+    public MauiApp Maui { get; private set; } = null!;
+    public int ApiPort { get; private set; }
+    private WebApplicationFactory<BrameLinApi.Db>? _api;
+
+    public static async Task<AppHarness> Start()
+    {
+        var harness = new AppHarness();
+        harness.StartApi();
+        MauiPlatform.MauiPlatform.Init(harness.DataFolder);
+        harness.Maui = MauiProgram.CreateMauiApp();
+        harness.Maui.Configuration["AppSettings:BackEndAppUrl"] = $"http://127.0.0.1:{harness.ApiPort}/";
+        await harness.NetworkChanged();
+        return harness;
+    }
+
+    /// <summary>Starts the API stand-in (again, on the same port and data folder).</summary>
+    public void StartApi()
+    {
+        _api = new WebApplicationFactory<BrameLinApi.Db>().WithWebHostBuilder(b => b.UseSetting("DataFolder", ApiFolder));
+        _api.UseKestrel(ApiPort);
+        _api.StartServer();
+        ApiPort = _api.ClientOptions.BaseAddress.Port;
+    }
+
+    public async Task StopApi()
+    {
+        await _api!.DisposeAsync();
+        _api = null;
+    }
+
+    /// <summary>The platform reports a network change, so the app checks the API's health again.</summary>
+    public async Task NetworkChanged()
+    {
+        MauiPlatform.MauiPlatform.NetworkChanged();
+        await Task.Delay(500);
+    }
+
+    /// <summary>A page's scope, as one BlazorWebView has.</summary>
+    public AsyncServiceScope Page() => Maui.Services.CreateAsyncScope();
+
+    /// <summary>bUnit in the web view's place, over the program's own services of one page.</summary>
+    public BunitContext Browser(AsyncServiceScope page)
+    {
+        var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        foreach (var type in new[] { typeof(AuthenticationStateProvider), typeof(IAuthorizationService), typeof(IAuthorizationPolicyProvider), typeof(IStringLocalizer<>), typeof(HttpClient) })
+            context.Services.RemoveAll(type);
+        context.Services.AddFallbackServiceProvider(page.ServiceProvider);
+        return context;
+    }
+
+    /// <summary>The last link to the app's page that the API mailed to the address.</summary>
+    public Uri MailedLink(string email, string page)
+    {
+        var mail = File.ReadAllText(Path.Combine(ApiFolder, "mails.txt")).Split("--- Mail").Last(m => m.Contains($"To: {email}"));
+        return new Uri(Regex.Match(mail, $@"http://\S+/{page}\?\S+").Value);
+    }
+
+    /// <summary>Signs a new user up through AuthFacade, confirms the mailed link and signs in.</summary>
+    public async Task SignUpAndIn(AsyncServiceScope page, string userName, string password = "Secret123!")
+    {
+        var auth = page.ServiceProvider.GetRequiredService<AuthFacade>();
+        var email = $"{userName}@example.com";
+        await auth.SignUp(new SignUpRequest
+        {
+            UserName = userName, EmailAddress = email, ConfirmEmailAddress = email, Password = password, ConfirmPassword = password,
+            FirstName = userName, LastName = "Tester", AgreeToTermsOfUseAndPrivacyPolicy = true,
+        });
+        var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(MailedLink(email, "ConfirmEmailAddress").Query);
+        await auth.ConfirmEmailAddress(new ConfirmEmailAddressRequest { Id = Guid.Parse(query["Id"]!), Token = query["Token"]! });
+        await auth.SignIn(new SignInRequest { UserNameOrEmailAddress = userName, Password = password });
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        if (_api != null) await _api.DisposeAsync();
+        await Maui.DisposeAsync();
+    }
+}
