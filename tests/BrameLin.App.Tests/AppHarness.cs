@@ -17,7 +17,7 @@ namespace BrameLin.App.Tests;
 
 /// <summary>
 /// The program as its start builds it (platform stand-in, CreateMauiApp over a new data folder),
-/// pointed at the API stand-in running in-process on a free loopback port.
+/// and the API stand-in running in-process at the loopback address the program's settings name.
 /// </summary>
 public sealed class AppHarness : IAsyncDisposable
 {
@@ -29,11 +29,13 @@ public sealed class AppHarness : IAsyncDisposable
 
     public static async Task<AppHarness> Start()
     {
-        var harness = new AppHarness();
+        // The API stand-in listens where the program's embedded settings say the back end is.
+        using var settings = typeof(MauiProgram).Assembly.GetManifestResourceStream("BrameLin.UI.Native.wwwroot.appsettings.json")!;
+        var backEnd = System.Text.Json.JsonDocument.Parse(settings).RootElement.GetProperty("AppSettings").GetProperty("BackEndAppUrl").GetString()!;
+        var harness = new AppHarness { ApiPort = new Uri(backEnd).Port };
         harness.StartApi();
         MauiPlatform.MauiPlatform.Init(harness.DataFolder);
         harness.Maui = MauiProgram.CreateMauiApp();
-        harness.Maui.Configuration["AppSettings:BackEndAppUrl"] = $"http://127.0.0.1:{harness.ApiPort}/";
         await harness.NetworkChanged();
         return harness;
     }
@@ -41,10 +43,9 @@ public sealed class AppHarness : IAsyncDisposable
     /// <summary>Starts the API stand-in (again, on the same port and data folder).</summary>
     public void StartApi()
     {
-        _api = new WebApplicationFactory<BrameLinApi.Db>().WithWebHostBuilder(b => b.UseSetting("DataFolder", ApiFolder));
+        _api = new WebApplicationFactory<BrameLinApi.Db>().WithWebHostBuilder(b => b.UseSetting("DataFolder", ApiFolder).UseSetting("Urls", $"http://127.0.0.1:{ApiPort}"));
         _api.UseKestrel(ApiPort);
         _api.StartServer();
-        ApiPort = _api.ClientOptions.BaseAddress.Port;
     }
 
     public async Task StopApi()
@@ -53,11 +54,16 @@ public sealed class AppHarness : IAsyncDisposable
         _api = null;
     }
 
-    /// <summary>The platform reports a network change, so the app checks the API's health again.</summary>
-    public async Task NetworkChanged()
+    /// <summary>
+    /// The platform reports a network change, so the app checks the API's health again; waits
+    /// until the app sees the API as reachable or not, as expected.
+    /// </summary>
+    public async Task NetworkChanged(bool online = true)
     {
+        var connectivity = Maui.Services.GetRequiredService<Base.Shared.Services.IConnectivityService>();
         MauiPlatform.MauiPlatform.NetworkChanged();
-        await Task.Delay(500);
+        for (var i = 0; i < 100 && connectivity.IsOnline != online; i++) await Task.Delay(100);
+        Assert.Equal(online, connectivity.IsOnline);
     }
 
     /// <summary>A page's scope, as one BlazorWebView has.</summary>

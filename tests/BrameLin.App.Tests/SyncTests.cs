@@ -20,7 +20,8 @@ public class SyncTests
         await using var page = app.Page();
         await app.SignUpAndIn(page, "anna");
         var sync = page.ServiceProvider.GetRequiredService<SyncCoordinator>();
-        Assert.True((await sync.SyncAllAsync()).Success);
+        var first = await sync.SyncAllAsync();
+        Assert.True(first.Success, first.Message);
         var itemId = await page.ServiceProvider.GetRequiredService<MineFacade>().CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false });
 
         var result = await sync.SyncAllAsync();
