@@ -271,7 +271,7 @@ public class ItemFacade(IInternalApiHttpClient internalApiHttpService, IConnecti
         {
             Name = localItem.Name,
             Details = localItem.Details,
-            PurchasedByUserIds = [.. localItem.ItemPurchases.Select(x => x.UserId)],
+            PurchasedByUserIds = [.. localItem.ItemPurchases.Where(x => x.SyncStatus != SyncStatus.Deleted).Select(x => x.UserId)],
             Images = localItem.Images?.Urls ?? [],
             Links = localItem.Links?.Urls ?? [],
             Questions = questionDtos

@@ -116,6 +116,7 @@ public class ProfileFacade : InternalApiBaseService
                 targetUser.LastName = response.LastName;
                 targetUser.ProfilePictureUrl = response.ProfilePictureUrl;
             }
+            targetUser.ApproveFollowers = response.ApproveFollowers;
 
             // AboutMe arrives null for unapproved viewers. In that case the stored personal
             // details are left as they were, not cleared.
@@ -291,7 +292,7 @@ public class ProfileFacade : InternalApiBaseService
             // Double check isApproved dynamically
             var isApprovedFollower = await context.Followers
                 .Where(f => f.SyncStatus != SyncStatus.Deleted)
-                .FirstOrDefaultAsync(f => f.FollowerUserId == targetUser.Id && f.BeingFollowedUserId == userId.Value && f.IsApproved);
+                .FirstOrDefaultAsync(f => f.FollowerUserId == userId.Value && f.BeingFollowedUserId == targetUser.Id && f.IsApproved);
                 
             if (isApprovedFollower != null)
             {
@@ -335,7 +336,7 @@ public class ProfileFacade : InternalApiBaseService
             UserId = item.UserId,
             Name = item.Name,
             Details = item.Details,
-            PurchasedByUserIds = item.ItemPurchases?.Select(x => x.UserId).ToList() ?? [],
+            PurchasedByUserIds = item.ItemPurchases?.Where(x => x.SyncStatus != SyncStatus.Deleted).Select(x => x.UserId).ToList() ?? [],
             Tags = itemTagJunctions.Where(itj => itj.ItemId == item.Id).Select(itj => itj.TagId).ToList(),
             IsPrivate = item.IsPrivate,
             AllowMultiplePurchases = item.AllowMultiplePurchases
