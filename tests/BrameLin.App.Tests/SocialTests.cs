@@ -1,0 +1,185 @@
+using BrameLin.Shared.Features.Auth.Contracts.Requests;
+using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
+using BrameLin.Shared.Features.Settings.Contracts.Requests;
+using BrameLin.UI.Shared.Features.Auth._Shared;
+using BrameLin.UI.Shared.Features._Shared.Share;
+using BrameLin.UI.Shared.Features.Following;
+using BrameLin.UI.Shared.Features.Item.Mine;
+using BrameLin.UI.Shared.Features.Public.Item;
+using BrameLin.UI.Shared.Features.Settings;
+using BrameLin.UI.Shared.Features.Sync;
+using BrameLin.UI.Shared.Persistence;
+using BrameLin.UI.Shared.Persistence.Entities;
+using Bunit;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Public = BrameLin.UI.Shared.Features.Public.Profile;
+
+namespace BrameLin.App.Tests;
+
+/// <summary>Following, public profiles and public items between users of one program, one signed in at a time.</summary>
+public class SocialTests
+{
+    private static T Get<T>(AsyncServiceScope page) where T : notnull => page.ServiceProvider.GetRequiredService<T>();
+
+    private static async Task<AsyncServiceScope> Users(AppHarness app, params string[] users)
+    {
+        var page = app.Page();
+        foreach (var user in users) await app.SignUpAndIn(page, user);
+        await Get<SyncCoordinator>(page).SyncAllAsync();
+        return page;
+    }
+
+    /// <summary>Signs in and syncs, as the sign-in page does.</summary>
+    private static async Task As(AsyncServiceScope page, string user)
+    {
+        await Get<AuthFacade>(page).SignIn(new SignInRequest { UserNameOrEmailAddress = user, Password = "Secret123!" });
+        await Get<SyncCoordinator>(page).SyncAllAsync();
+    }
+
+    private static async Task<Guid> Item(AsyncServiceScope page, string name, bool isPrivate = false)
+    {
+        var id = await Get<MineFacade>(page).CreateItem(new CreateItemCommand { Name = name, IsPrivate = isPrivate, AllowMultiplePurchases = false });
+        await Get<SyncCoordinator>(page).SyncAllAsync();
+        return id;
+    }
+
+    private static async Task Settings(AsyncServiceScope page, bool allowPublicLink)
+    {
+        await Get<SettingsFacade>(page).UpdateSettings(new UpdateSettingsRequest { AllowPublicLink = allowPublicLink, ApproveFollowers = true });
+        await Get<SyncCoordinator>(page).SyncAllAsync();
+    }
+
+    private static IRenderedComponent<Public.ProfilePage> Profile(BunitContext browser, string userName) =>
+        browser.Render<Public.ProfilePage>(p => p.Add(x => x.UserName, userName));
+
+    [Fact]
+    public async Task Following_searches_users_invites_on_no_match_and_approves_rejects_and_unfollows()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "alice", "bob");
+        await As(page, "alice");
+        await Settings(page, allowPublicLink: true);
+        await As(page, "bob");
+        var following = Get<FollowingFacade>(page);
+        using var browser = app.Browser(page);
+        browser.AddAuthorization().SetAuthorized("bob").SetRoles("Standard");
+        browser.Services.AddScoped<IShareProvider, ShareProvider>();
+        var view = browser.Render<FollowingPage>();
+        view.WaitForElement("form");
+
+        view.Find("form").Submit();
+        Assert.Contains("The search term is required.", view.Markup);
+        view.Find("input#SearchUsersModal_SearchTerm").Input("zzz");
+        view.Find("form").Submit();
+        view.WaitForAssertion(() => Assert.Contains("No users matching your search were found.", view.Markup));
+        view.Find("a[href='javascript:void(0)']").Click();
+        browser.JSInterop.VerifyInvoke("jsinterop.share.shareText");
+        Assert.Equal("alice", Assert.Single(await following.SearchUsers("ali")).UserName);
+
+        await Get<Public.ProfileFacade>(page).FollowUser("alice");
+        await As(page, "alice");
+        var pending = Assert.Single((await following.GetPage()).Followers);
+        Assert.False(pending.IsApproved);
+        await following.ApproveFollower(pending.Id);
+        Assert.True(Assert.Single((await following.GetFollowers()).Followers).IsApproved);
+
+        await As(page, "bob");
+        Assert.Equal("alice", Assert.Single((await following.GetPage()).Followings).UserName);
+        await following.UnfollowUser("alice");
+        Assert.Empty((await following.GetFollowings()).Followings);
+
+        await Get<Public.ProfileFacade>(page).FollowUser("alice");
+        await As(page, "alice");
+        await following.RejectFollower(Assert.Single((await following.GetPage()).Followers).Id);
+        Assert.Empty((await following.GetFollowers()).Followers);
+    }
+
+    /// <summary>
+    /// alice approves followers and follows bob herself: that grants bob nothing on her page. Pending, bob sees
+    /// the pending text; approved, her private item and about me. Signed out, a hidden or unknown user shows the message.
+    /// </summary>
+    [Fact]
+    public async Task A_public_profile_shows_a_viewer_what_the_follow_allows()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "bob", "alice");
+        await Settings(page, allowPublicLink: true);
+        await Item(page, "Kettle");
+        await Item(page, "Diary", isPrivate: true);
+        await Get<Public.ProfileFacade>(page).FollowUser("bob");
+        await As(page, "bob");
+        var profile = Get<Public.ProfileFacade>(page);
+        using var browser = app.Browser(page);
+
+        var stranger = await profile.GetPage("alice");
+        Assert.False(stranger.IsApproved);
+        Assert.Equal("Kettle", Assert.Single(stranger.Items!).Name);
+        await profile.FollowUser("alice");
+        var pending = Profile(browser, "alice");
+        pending.WaitForAssertion(() => Assert.Contains("but they have not approved your follow request yet.", pending.Markup));
+
+        await As(page, "alice");
+        await Get<FollowingFacade>(page).ApproveFollower(Assert.Single((await Get<FollowingFacade>(page).GetPage()).Followers).Id);
+        await Settings(page, allowPublicLink: false);
+        await As(page, "bob");
+        var approved = await profile.GetPage("alice");
+        Assert.True(approved.IsApproved);
+        Assert.NotNull(approved.AboutMe);
+        Assert.Equal(["Diary", "Kettle"], approved.Items!.Select(i => i.Name).Order());
+
+        await Get<AuthFacade>(page).SignOutUser();
+        await Get<SyncCoordinator>(page).SyncAllAsync();
+        foreach (var hidden in new[] { Profile(browser, "alice"), Profile(browser, "nobody") })
+            hidden.WaitForAssertion(() => Assert.Contains("This user either does not exist, or has not permitted public viewing of their list.", hidden.Markup));
+    }
+
+    [Fact]
+    public async Task A_public_item_is_purchased_and_unpurchased_only_by_its_purchaser_and_takes_questions_the_owner_answers()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "carol", "bob", "alice");
+        var kettle = await Item(page, "Kettle");
+        await As(page, "bob");
+        var bob = (await Get<AuthFacade>(page).GetSignedInUserId())!.Value;
+        var items = Get<ItemFacade>(page);
+        await items.Purchase(kettle);
+        Assert.Equal([bob], (await items.GetPage(kettle))!.Item.PurchasedByUserIds);
+        await items.CreateItemQuestion(new CreateQuestionRequest { ItemId = kettle, QuestionText = "Which colour?" });
+
+        await As(page, "carol");
+        Assert.Contains("Forbidden", (await Assert.ThrowsAnyAsync<Exception>(() => items.Unpurchase(kettle))).Message);
+
+        await As(page, "alice");
+        var question = Assert.Single((await items.GetPage(kettle))!.Item.Questions);
+        await items.CreateItemQuestionAnswer(new CreateQuestionAnswerRequest { QuestionId = question.Id, ItemId = kettle, AnswerText = "Blue" });
+        Assert.Equal("Blue", Assert.Single((await items.GetPage(kettle))!.Item.Questions).Answer!.Text);
+        await items.DeleteItemQuestion(question.Id);
+        Assert.Empty((await items.GetPage(kettle))!.Item.Questions);
+
+        await As(page, "bob");
+        await items.Unpurchase(kettle);
+        Assert.Empty((await items.GetPage(kettle))!.Item.PurchasedByUserIds);
+    }
+
+    /// <summary>A purchase marked deleted locally (not yet synced) no longer counts on either public page.</summary>
+    [Fact]
+    public async Task The_public_pages_do_not_count_a_purchase_marked_deleted()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "bob", "alice");
+        var kettle = await Item(page, "Kettle");
+        await As(page, "bob");
+        await Get<ItemFacade>(page).Purchase(kettle);
+        await using (var db = await Get<IDbContextFactory<AppDbContext>>(page).CreateDbContextAsync())
+        {
+            (await db.ItemPurchases.SingleAsync()).SyncStatus = SyncStatus.Deleted;
+            await db.SaveChangesAsync();
+        }
+        await app.StopApi();
+        await app.NetworkChanged();
+
+        Assert.Empty((await Get<ItemFacade>(page).GetPage(kettle))!.Item.PurchasedByUserIds);
+        Assert.Empty(Assert.Single((await Get<Public.ProfileFacade>(page).GetPage("alice")).Items!).PurchasedByUserIds);
+    }
+}
