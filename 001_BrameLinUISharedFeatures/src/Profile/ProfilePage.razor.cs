@@ -32,6 +32,7 @@ using BrameLin.UI.Shared;
 using BrameLin.UI.Shared.Features;
 using BrameLin.UI.Shared.Features.Profile;
 using BrameLin.UI.Shared.Features._Shared.Share;
+using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.UI.Shared.Layouts;
 using BrameLin.UI.Shared.Localization;
 
@@ -45,6 +46,7 @@ namespace BrameLin.UI.Shared.Features.Profile;
 public class ProfilePage : MgBasePageComponent
 {
     [Inject] private ProfileFacade _profileFacade { get; set; }
+    [Inject] private ISyncHelper _syncHelper { get; set; }
     [Inject] private IJSRuntime _jsRuntime { get; set; }
     [Inject] private IShareProvider _shareService { get; set; }
     [Inject] private NavigationManager _navigationManager { get; set; }
@@ -168,6 +170,8 @@ public class ProfilePage : MgBasePageComponent
         // must stay the last step.
         if (IsLoading)
         {
+            // Pending local edits go up first, so the server copy GetPage takes holds them.
+            await _syncHelper.EnsureSyncedAsync();
             _profilePageResponse = await _profileFacade.GetPage();
 
             // TimelineEvents is only ever added to here. Running this loop a second time would
@@ -236,7 +240,7 @@ public class ProfilePage : MgBasePageComponent
             "BrameLin",
             "View my public link on BrameLin!",
             "BrameLin Public Link",
-            _navigationManager.BaseUri);
+            _profilePageResponse.PublicLink);
     }
 
     /// <summary>

@@ -18,6 +18,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using BrameLin.Shared.Features.Profile.Contracts.Responses;
 using BrameLin.UI.Shared.Features.Auth._Shared;
+using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.UI.Shared.Layouts;
 using BrameLin.UI.Shared.Localization;
 using Microsoft.Extensions.Localization;
@@ -29,6 +30,7 @@ public partial class UpdateProfilePage : MgBaseComponent
     [Inject] private IAlertService _alertService { get; set; } = null!;
     [Inject] private AuthFacade _authFacade { get; set; } = null!;
     [Inject] private UpdateProfileFacade _updateProfileFacade { get; set; } = null!;
+    [Inject] private ISyncHelper _syncHelper { get; set; } = null!;
     [Inject] private IConnectivityService _connectivityService { get; set; } = null!;
 
     private readonly UpdateProfileFormModel _updateProfileFormModel = new();
@@ -113,6 +115,8 @@ public partial class UpdateProfilePage : MgBaseComponent
             if (!await _authFacade.IsInPolicy("StandardPolicy"))
                 _navigationManager.NavigateTo("/SignIn", false, false);
 
+            // Pending local edits go up first, so the server copy GetPage takes holds them.
+            await _syncHelper.EnsureSyncedAsync();
             var data = await _updateProfileFacade.GetPage();
 
             _updateProfileFormModel.UserName = data.UserName;

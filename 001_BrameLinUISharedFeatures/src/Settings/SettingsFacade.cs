@@ -87,7 +87,7 @@ public class SettingsFacade : InternalApiBaseService
         user.AllowPublicLink = request.AllowPublicLink;
         user.ApproveFollowers = request.ApproveFollowers;
         user.HideFromSearch = request.HideFromSearch;
-        user.HideItemUpdates = request.HidePurchasedItems;
+        user.HideItemUpdates = request.ItemUpdates;
         user.HidePurchasedItems = request.HidePurchasedItems;
         user.HideAge = request.HideAge;
         user.ReceiveEmailNotifications = request.ReceiveEmailNotifications;

@@ -49,6 +49,7 @@ public class SettingsPage : MgBaseComponent
     [Inject] private NavigationManager _navigationManager { get; set; } = default!;
     [Inject] private IStringLocalizer<SharedResource> _l { get; set; } = default!;
     [Inject] private SyncCoordinator _syncCoordinator { get; set; } = default!;
+    [Inject] private ISyncHelper _syncHelper { get; set; } = default!;
     [Inject] private IConnectivityService _connectivityService { get; set; } = default!;
 
     #endregion
@@ -216,6 +217,8 @@ public class SettingsPage : MgBaseComponent
             }
 
 
+            // Pending local edits go up first, so the server copy GetPage takes holds them.
+            await _syncHelper.EnsureSyncedAsync();
             var page = await _settingsFacade.GetPage();
 
 
@@ -605,7 +608,7 @@ public class SettingsPage : MgBaseComponent
             }
             // Inputs are disabled from the connectivity state at render time. The state only
             // changes on screen when the page renders again.
-            group.AddComponentParameter(5, "IsDisabled", !_connectivityService.IsOnline);
+            group.AddComponentParameter(5, "Disabled", !_connectivityService.IsOnline);
             group.AddComponentParameter(6, "Parent", this);
             group.AddComponentParameter(7, "Value", getValue());
             group.AddComponentParameter(8, "ValueChanged", EventCallback.Factory.Create<string?>(this, setValue));
