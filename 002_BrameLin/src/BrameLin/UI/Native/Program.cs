@@ -127,7 +127,7 @@ public static class MauiProgram
         builder.Services.AddScoped<ISyncStrategy<Shared.Persistence.Entities.Follower>, FollowerSyncStrategy>();
 
         // Sync coordinator
-        builder.Services.AddScoped<SyncCoordinator>();
+        builder.Services.AddSingleton<SyncCoordinator>();
         builder.Services.AddScoped<ISyncHelper, SyncHelper>();
         
         var host = builder.Build();
