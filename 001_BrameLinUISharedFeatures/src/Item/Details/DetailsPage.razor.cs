@@ -34,6 +34,7 @@ using BrameLin.UI.Shared.Features._Shared;
 using BrameLin.UI.Shared.Features._Shared.QuestionAnswers;
 using static BrameLin.UI.Shared.Features._Shared.QuestionAnswers.NbsQuestionAnswers;
 using BrameLin.UI.Shared.Features.Auth._Shared;
+using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.UI.Shared.Layouts;
 using BrameLin.UI.Shared.Localization;
 using BrameLin.UI.Shared.Persistence;
@@ -57,6 +58,7 @@ public class DetailsPage: MgBasePageComponent
     #region Services
 
     [Inject] private DetailsFacade _detailsFacade { get; set; } = null!;
+    [Inject] private ISyncHelper _syncHelper { get; set; } = null!;
     [Inject] private NavigationManager _navigationManager { get; set; } = null!;
     [Inject] private IAlertService _alertService { get; set; } = null!;
     [Inject] private IBrowserService _browserService { get; set; } = null!;
@@ -234,6 +236,9 @@ public class DetailsPage: MgBasePageComponent
     {
         if (IsLoading)
         {
+            // Pending local changes go up first (a new item too), so the page's pull finds the
+            // item and does not overwrite them.
+            await _syncHelper.EnsureSyncedAsync();
             // Load from local 
             await LoadUserFromLocalAsync();
             await RefreshItem();

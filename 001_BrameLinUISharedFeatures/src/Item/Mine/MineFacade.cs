@@ -120,7 +120,8 @@ public class MineFacade : InternalApiBaseService
 
         // This is a soft delete: the row stays so the deletion can be uploaded later, and reads
         // skip it.
-        var tag = await appDbContext.ItemTags.FirstAsync(e => e.Id == id);
+        var tag = await appDbContext.ItemTags.FirstOrDefaultAsync(e => e.Id == id)
+            ?? throw new InvalidOperationException("Tag not found.");
         tag.SyncStatus = SyncStatus.Deleted;
         await appDbContext.SaveChangesAsync();
         Console.WriteLine($"Tag soft deleted with ID: {id}");

@@ -32,6 +32,7 @@ using Microsoft.JSInterop;
 using BrameLin.Shared.Features.Item.Mine.Contracts.Responses;
 using BrameLin.UI.Shared.Features._Shared;
 using BrameLin.UI.Shared.Features.Item.Mine;
+using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.UI.Shared.Layouts;
 using BrameLin.UI.Shared.Localization;
 
@@ -78,6 +79,9 @@ public class MinePage : MgBasePageComponent
 
     [Inject]
     private MineFacade _mineFacade { get; set; } = null!;
+
+    [Inject]
+    private ISyncHelper _syncHelper { get; set; } = null!;
 
     [Inject]
     private IJSRuntime _jsRuntime { get; set; } = null!;
@@ -207,7 +211,7 @@ public class MinePage : MgBasePageComponent
                     _l["The item was successfully created."],
                     AlertType.Success);
 
-                await _jsRuntime.InvokeVoidAsync("jsinterop.application.hideModal", "createItemModal");
+                await _jsRuntime.InvokeVoidAsync("jsinterop.application.hideModal", "CreateItemModal");
 
                 // Navigation happens only after a successful create. On failure the user stays on
                 // this page with the alert.
@@ -248,6 +252,8 @@ public class MinePage : MgBasePageComponent
             return;
         }
 
+        // Pending local changes go up first, so the page's pull does not overwrite them.
+        await _syncHelper.EnsureSyncedAsync();
         _minePageResponse = await _mineFacade.GetPage();
 
         // Must come after the response is assigned, because the per-tag counts are taken from its

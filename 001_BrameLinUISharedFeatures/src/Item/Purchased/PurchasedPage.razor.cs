@@ -26,6 +26,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using BrameLin.Shared.Features.Item.Purchased.Contracts.Responses;
 using BrameLin.UI.Shared.Features._Shared;
+using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.UI.Shared.Layouts;
 using BrameLin.UI.Shared.Localization;
 
@@ -37,6 +38,9 @@ public class PurchasedPage : MgBasePageComponent
 {
     [Inject]
     private PurchasedFacade _purchasedFacade { get; set; } = default!;
+
+    [Inject]
+    private ISyncHelper _syncHelper { get; set; } = default!;
 
     [Inject]
     private IStringLocalizer<SharedResource> _l { get; set; } = default!;
@@ -118,6 +122,7 @@ public class PurchasedPage : MgBasePageComponent
         // must already be set by then.
         if (IsLoading)
         {
+            await _syncHelper.EnsureSyncedAsync();
             _purchasedPageResponse = await _purchasedFacade.GetPage();
 
             // Flips the starting ZToA to AToZ. Without this call the page opens in descending
