@@ -1,0 +1,136 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Base.Shared.Services;
+using Base.UI.Clients.InternalApiHttpClient;
+using BrameLin.Shared.Features.Auth.Contracts.Responses;
+using BrameLin.Shared.Features.Item.Mine.Contracts.Responses;
+using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
+using BrameLin.UI.Shared.Features.Item.Details;
+using BrameLin.UI.Shared.Features.Item.Mine;
+using BrameLin.UI.Shared.Features.Item.Purchased;
+using BrameLin.UI.Shared.Features.Public.Item;
+using BrameLin.UI.Shared.Features.Sync;
+using BrameLin.UI.Shared.Persistence;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace BrameLin.App.Tests;
+
+public class ItemTests
+{
+    /// <summary>Another person, straight against the API: signed up, confirmed, signed in.</summary>
+    private static async Task<HttpClient> OtherUser(AppHarness app, string name)
+    {
+        var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{app.ApiPort}/") };
+        var email = $"{name}@example.com";
+        (await http.PostAsJsonAsync("Auth/SignUp", new { userName = name, emailAddress = email, confirmEmailAddress = email, password = "Secret123!", confirmPassword = "Secret123!", firstName = name, lastName = "Other", agreeToTermsOfUseAndPrivacyPolicy = true })).EnsureSuccessStatusCode();
+        var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(app.MailedLink(email, "ConfirmEmailAddress").Query);
+        (await http.PostAsJsonAsync("Auth/ConfirmEmailAddress", new { id = query["Id"].ToString(), token = query["Token"].ToString() })).EnsureSuccessStatusCode();
+        var signIn = await (await http.PostAsJsonAsync("Auth/SignIn", new { userNameOrEmailAddress = name, password = "Secret123!" })).Content.ReadFromJsonAsync<SignInResponse>();
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", signIn!.AccessToken);
+        return http;
+    }
+
+    private static BunitContext Browser(AppHarness app, AsyncServiceScope page)
+    {
+        var browser = app.Browser(page);
+        browser.AddAuthorization().SetAuthorized("me").SetRoles("Standard");
+        return browser;
+    }
+
+    /// <summary>
+    /// Changes made offline (an item deleted, a tag renamed, a tag created, a tag linked) survive
+    /// opening /Items online, and the page's load takes them to the API; a tag never saved deletes
+    /// as "Tag not found.".
+    /// </summary>
+    [Fact]
+    public async Task Items_page_keeps_offline_changes_and_uploads_them()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = app.Page();
+        await app.SignUpAndIn(page, "mia");
+        var sync = page.ServiceProvider.GetRequiredService<SyncCoordinator>();
+        Assert.True((await sync.SyncAllAsync()).Success);
+        var mine = page.ServiceProvider.GetRequiredService<MineFacade>();
+        var details = page.ServiceProvider.GetRequiredService<DetailsFacade>();
+        var kept = await mine.CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false });
+        var gone = await mine.CreateItem(new CreateItemCommand { Name = "Drum", IsPrivate = false, AllowMultiplePurchases = false });
+        var tag = await mine.CreateTag(new CreateTagCommand { Name = "Old" });
+        Assert.True((await sync.SyncAllAsync()).Success);
+
+        await app.StopApi();
+        await app.NetworkChanged();
+        await details.DeleteItem(gone);
+        await mine.UpdateTag(tag, new UpdateTagCommand { Name = "Kitchen" });
+        var toys = await mine.CreateTag(new CreateTagCommand { Name = "Toys" });
+        await details.UpdateItem(kept, new UpdateItemCommand { Name = "Kettle", Tags = [tag, toys], IsPrivate = false, AllowMultiplePurchases = false });
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() => mine.DeleteTag(Guid.Empty));
+        Assert.StartsWith("Tag not found.", error.Message);
+        app.StartApi();
+        await app.NetworkChanged();
+        while (!page.ServiceProvider.GetRequiredService<IConnectivityService>().IsOnline) await Task.Delay(100);
+
+        using var browser = Browser(app, page);
+        var cut = browser.Render<MinePage>();
+        cut.WaitForAssertion(() => Assert.Contains("Kettle", cut.Markup), TimeSpan.FromSeconds(30));
+        Assert.DoesNotContain("Drum", cut.Markup);
+        while (AppDbContext.SyncCoordinatorService!.IsSyncing) await Task.Delay(100);
+        var onServer = await page.ServiceProvider.GetRequiredService<IInternalApiHttpClient>().GetAsync<MinePageResponse>("V1/Features/Item/Mine/GetPage");
+        Assert.Equal(["Kettle"], onServer!.Items.Select(i => i.Name));
+        Assert.Equal(["Kitchen", "Toys"], onServer.Tags.Select(t => t.Name));
+        Assert.Equal([tag, toys], onServer.Items[0].Tags.Order());
+    }
+
+    /// <summary>
+    /// /ItemDetails opens an item made a moment ago (not yet uploaded); another person purchases it
+    /// and asks twice; the owner answers one question, removes the other and unpurchases.
+    /// </summary>
+    [Fact]
+    public async Task Details_page_opens_a_new_item_and_the_owner_answers_removes_and_unpurchases()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = app.Page();
+        await app.SignUpAndIn(page, "mia");
+        Assert.True((await page.ServiceProvider.GetRequiredService<SyncCoordinator>().SyncAllAsync()).Success);
+        var id = await page.ServiceProvider.GetRequiredService<MineFacade>().CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false });
+
+        using var browser = Browser(app, page);
+        var cut = browser.Render<DetailsPage>(p => p.Add(d => d.ItemId, id));
+        cut.WaitForAssertion(() => Assert.Equal("Kettle", cut.Find("[data-testid=NameInput]").GetAttribute("value")), TimeSpan.FromSeconds(30));
+
+        var nils = await OtherUser(app, "nils");
+        (await nils.PatchAsync($"Public/Item/Purchase/{id}", null)).EnsureSuccessStatusCode();
+        foreach (var text in new[] { "Which colour?", "What size?" })
+            (await nils.PostAsJsonAsync("Public/Item/Question", new CreateQuestionRequest { ItemId = id, QuestionText = text })).EnsureSuccessStatusCode();
+        var details = page.ServiceProvider.GetRequiredService<DetailsFacade>();
+        var items = page.ServiceProvider.GetRequiredService<ItemFacade>();
+        var questions = (await details.GetPage(id)).Item.Questions;
+        await items.CreateItemQuestionAnswer(new CreateQuestionAnswerRequest { ItemId = id, QuestionId = questions[0].Id, AnswerText = "Red" });
+        await items.DeleteItemQuestion(questions[1].Id);
+        await details.UnpurchaseItem(id);
+
+        var item = (await details.GetPage(id)).Item;
+        Assert.Equal("Red", item.Questions.Single().Answer?.Text);
+        Assert.Empty(item.PurchasedByUserIds);
+    }
+
+    /// <summary>/Items/Purchased lists what I purchased, with the owner and the link to the public item.</summary>
+    [Fact]
+    public async Task Purchased_page_lists_my_purchase_with_its_public_link()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = app.Page();
+        await app.SignUpAndIn(page, "pia");
+        var otto = await OtherUser(app, "otto");
+        var id = Guid.CreateVersion7();
+        (await otto.PostAsJsonAsync("V1/Features/Sync/Item/Create", new { id, rowVersion = Array.Empty<byte>(), name = "Lamp", isPrivate = false, allowMultiplePurchases = false, images = Array.Empty<string>(), links = Array.Empty<string>() })).EnsureSuccessStatusCode();
+        await page.ServiceProvider.GetRequiredService<ItemFacade>().Purchase(id);
+
+        using var browser = Browser(app, page);
+        var cut = browser.Render<PurchasedPage>();
+
+        cut.WaitForAssertion(() => Assert.Contains("Lamp", cut.Markup), TimeSpan.FromSeconds(30));
+        Assert.Contains($"/Public/otto/{id}", cut.Markup);
+        Assert.Contains("otto Other", cut.Markup);
+    }
+}
