@@ -59,7 +59,7 @@ public class ItemTests
         Assert.True((await sync.SyncAllAsync()).Success);
 
         await app.StopApi();
-        await app.NetworkChanged();
+        await app.NetworkChanged(online: false);
         await details.DeleteItem(gone);
         await mine.UpdateTag(tag, new UpdateTagCommand { Name = "Kitchen" });
         var toys = await mine.CreateTag(new CreateTagCommand { Name = "Toys" });

@@ -165,7 +165,7 @@ public class ProfileSettingsTests
         var sync = Get<SyncCoordinator>(page);
         await sync.SyncAllAsync();
         await app.StopApi();
-        await app.NetworkChanged();
+        await app.NetworkChanged(online: false);
         Assert.False(Get<IConnectivityService>(page).IsOnline);
         await using var browser = app.Browser(page);
         var indicator = browser.Render<SyncStatusIndicator>();

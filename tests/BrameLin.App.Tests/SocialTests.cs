@@ -177,7 +177,7 @@ public class SocialTests
             await db.SaveChangesAsync();
         }
         await app.StopApi();
-        await app.NetworkChanged();
+        await app.NetworkChanged(online: false);
 
         Assert.Empty((await Get<ItemFacade>(page).GetPage(kettle))!.Item.PurchasedByUserIds);
         Assert.Empty(Assert.Single((await Get<Public.ProfileFacade>(page).GetPage("alice")).Items!).PurchasedByUserIds);

@@ -153,9 +153,11 @@ public class SyncCoordinator : IAsyncDisposable
             // make then must see no run in progress.
             IsSyncing = false;
 
-            // Complete the waiting task with the result
-            _currentSyncTask?.SetResult(result);
+            // Complete the waiting task with the result. It is taken off first: a waiter resuming
+            // inline may start the next run, whose task must not be cleared here.
+            var currentSyncTask = _currentSyncTask;
             _currentSyncTask = null;
+            currentSyncTask?.SetResult(result);
 
             // Raised for every run that got past the offline check, whether it succeeded or
             // failed.
