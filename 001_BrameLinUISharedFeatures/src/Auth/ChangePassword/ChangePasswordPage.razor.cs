@@ -82,7 +82,7 @@ public partial class ChangePasswordPage : MgBasePageComponent
             
             await _authFacade.ChangePassword(request);
 
-            await _alertService.ShowAlert("Success", $"We have reset your password. You can now sign in <a href=\"{_navigationManager.BaseUri}/SignIn\">here</a>.", AlertType.Success);
+            await _alertService.ShowAlert("Success", $"We have reset your password. You can now sign in <a href=\"{_navigationManager.BaseUri}SignIn\">here</a>.", AlertType.Success);
         }
         catch (Exception ex)
         {
