@@ -1,13 +1,16 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Base.UI.Components.MivoTor;
 
 /// <summary>
-/// An ErrorBoundary around a component's content, so one failing component does not take down the
-/// page. ChildContent and ErrorContent come from ErrorBoundary.
+/// Wraps a component's content. It catches nothing: an exception from the content reaches the
+/// app's own ErrorBoundary (the root component's), whose error screens replace the whole view.
 /// </summary>
-public class MgBaseErrorBoundary : ErrorBoundary
+public class MgBaseErrorBoundary : ComponentBase
 {
     [Parameter] public MgBaseComponent? Parent { get; set; }
+    [Parameter] public RenderFragment? ChildContent { get; set; }
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder) => builder.AddContent(0, ChildContent);
 }

@@ -133,7 +133,7 @@ public class Main : ComponentBase
                     __builder2.AddAttribute(sequence: 45, name: "class", value: "text-center");
                     __builder2.AddMarkupContent(sequence: 46, markupContent: "<h1 class=\"display-1\">Session Invalid</h1>\r\n                ");
                     __builder2.AddMarkupContent(sequence: 47, markupContent: "<p>Your session is not valid. This usually occurs when you are signing into the same account on multiple devices at once which is not supported.</p>\r\n                ");
-                    __builder2.AddMarkupContent(sequence: 48, markupContent: "<p>You can sign in again here, but this with invalidate the other session.</p>\r\n                ");
+                    __builder2.AddMarkupContent(sequence: 48, markupContent: "<p>You can sign in again here, but this will invalidate the other session.</p>\r\n                ");
                     __builder2.AddMarkupContent(sequence: 49, markupContent: "<p>If you believe this is an error, please contact us.</p>\r\n                ");
                     __builder2.OpenElement(sequence: 50, elementName: "div");
                     __builder2.AddAttribute(sequence: 51, name: "class", value: "btn-group");
