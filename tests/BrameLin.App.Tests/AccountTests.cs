@@ -60,7 +60,7 @@ public class AccountTests
         }
 
         Fill("Other123!", DateTime.Today.AddYears(-10).ToString("yyyy-MM-dd"), false);
-        Assert.Contains("The passwords do not match.", form.Markup);
+        form.WaitForAssertion(() => Assert.Contains("The passwords do not match.", form.Markup));
         Assert.Contains("You must be at least 18 years old", form.Markup);
         Assert.Contains("You need to agree to all the Terms of Use", form.Markup);
 

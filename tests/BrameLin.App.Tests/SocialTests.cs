@@ -69,7 +69,7 @@ public class SocialTests
         view.WaitForElement("form");
 
         view.Find("form").Submit();
-        Assert.Contains("The search term is required.", view.Markup);
+        view.WaitForAssertion(() => Assert.Contains("The search term is required.", view.Markup));
         view.Find("input#SearchUsersModal_SearchTerm").Input("zzz");
         view.Find("form").Submit();
         view.WaitForAssertion(() => Assert.Contains("No users matching your search were found.", view.Markup));
