@@ -87,6 +87,14 @@ public class AccountTests
         await auth.SignIn(new SignInRequest { UserNameOrEmailAddress = "bo", Password = "Secret123!" });
     }
 
+    /// <summary>Fills and submits the form in one dispatch, so a re-render cannot come between.</summary>
+    private static Task SignIn(IRenderedComponent<SignInPage> form, string user, string password) => form.InvokeAsync(() =>
+    {
+        form.Find("input#UserNameOrEmailAddress").Change(user);
+        form.Find("input#Password").Change(password);
+        form.Find("form").Submit();
+    });
+
     [Fact]
     public async Task Sign_in_by_email_syncs_and_opens_the_return_url_and_shows_the_apis_refusals()
     {
@@ -98,17 +106,12 @@ public class AccountTests
         using var browser = Browser(app, page, alerts);
         var form = Open<SignInPage>(browser, "/SignIn?ReturnUrl=Items/Mine");
 
-        form.Find("input#UserNameOrEmailAddress").Change("nobody");
-        form.Find("input#Password").Change("Secret123!");
-        form.Find("form").Submit();
+        await SignIn(form, "nobody", "Secret123!");
         form.WaitForAssertion(() => Assert.Contains("This user does not exist.", form.Markup));
-        form.Find("input#UserNameOrEmailAddress").Change("cleo@example.com");
-        form.Find("input#Password").Change("Wrong123!");
-        form.Find("form").Submit();
+        await SignIn(form, "cleo@example.com", "Wrong123!");
         form.WaitForAssertion(() => Assert.Contains("The password is incorrect.", form.Markup));
 
-        form.Find("input#Password").Change("Secret123!");
-        form.Find("form").Submit();
+        await SignIn(form, "cleo@example.com", "Secret123!");
         var nav = browser.Services.GetRequiredService<NavigationManager>();
         form.WaitForAssertion(() => Assert.EndsWith("/Items/Mine", nav.Uri), TimeSpan.FromSeconds(20));
         await using var db = await page.ServiceProvider.GetRequiredService<IDbContextFactory<AppDbContext>>().CreateDbContextAsync();

@@ -72,6 +72,8 @@ public sealed class AppHarness : IAsyncDisposable
     /// <summary>bUnit in the web view's place, over the program's own services of one page.</summary>
     public BunitContext Browser(AsyncServiceScope page)
     {
+        // The program's own services answer over loopback HTTP, slower than bUnit's one-second default.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(30);
         var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         foreach (var type in new[] { typeof(AuthenticationStateProvider), typeof(IAuthorizationService), typeof(IAuthorizationPolicyProvider), typeof(IStringLocalizer<>), typeof(HttpClient) })

@@ -74,7 +74,7 @@ public class SocialTests
         view.Find("form").Submit();
         view.WaitForAssertion(() => Assert.Contains("No users matching your search were found.", view.Markup));
         view.Find("a[href='javascript:void(0)']").Click();
-        browser.JSInterop.VerifyInvoke("jsinterop.share.shareText");
+        view.WaitForAssertion(() => browser.JSInterop.VerifyInvoke("jsinterop.share.shareText"));
         Assert.Equal("alice", Assert.Single(await following.SearchUsers("ali")).UserName);
 
         await Get<Public.ProfileFacade>(page).FollowUser("alice");
