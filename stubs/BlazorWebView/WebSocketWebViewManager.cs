@@ -120,12 +120,14 @@ sealed class WebSocketWebViewManager : WebViewManager
     /// </summary>
     void FailUnansweredCalls()
     {
-        foreach (var id in _unansweredCalls)
+        // Taken out first: failing a call can make another JS call, which adds to the set.
+        var ids = _unansweredCalls.ToArray();
+        _unansweredCalls.Clear();
+        foreach (var id in ids)
         {
             var result = JsonSerializer.Serialize<object[]>([id, false, "The page has gone."]);
             MessageReceived(_pageOrigin!, "__bwv:" + JsonSerializer.Serialize<object[]>(["EndInvokeJS", id, false, result]));
         }
-        _unansweredCalls.Clear();
     }
 
     static long CallId(string message)

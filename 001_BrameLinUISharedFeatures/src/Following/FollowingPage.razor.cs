@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Localization;
 using BrameLin.Shared.Features.Following.Contracts.Responses;
 using BrameLin.UI.Shared.Features._Shared.Share;
+using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.UI.Shared.Localization;
 
 namespace BrameLin.UI.Shared.Features.Following;
@@ -14,6 +15,8 @@ public partial class FollowingPage : MgBaseComponent
 {
     [Inject]
     private FollowingFacade _followingFacade { get; set; } = default!;
+    [Inject]
+    private ISyncHelper _syncHelper { get; set; } = default!;
     [Inject]
     private IShareProvider _shareService { get; set; } = default!;
     [Inject]
@@ -67,6 +70,7 @@ public partial class FollowingPage : MgBaseComponent
         // EditContext.
         if (IsLoading)
         {
+            await _syncHelper.EnsureSyncedAsync();
             _followingPageResponse = await _followingFacade.GetPage();
 
             _searchUsersModalFormEditContext = new EditContext(_searchUsersFormModel);

@@ -146,6 +146,8 @@ public class DetailsPage: MgBasePageComponent
         finally
         {
             IsProcessing = false;
+            // Called as BuiInputFile's plain delegate, so the page renders the new images itself.
+            StateHasChanged();
         }
     }
 

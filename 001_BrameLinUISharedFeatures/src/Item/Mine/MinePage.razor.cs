@@ -625,6 +625,7 @@ public class MinePage : MgBasePageComponent
                     foreach (var tagListItem in Tags)
                     {
                         listGroup.OpenComponent<NbsTagListItem>(154);
+                        listGroup.SetKey(tagListItem);
                         listGroup.AddComponentParameter(155, "TagListItem", tagListItem);
                         listGroup.AddComponentParameter(156, "TagDeleted",
                             EventCallback.Factory.Create<TagListItem>(this, (TagListItem tag) => { Tags.Remove(tag); }));

@@ -213,12 +213,7 @@ public class ProfileFacade : InternalApiBaseService
                     }
 
                     // Populate local ItemPurchases
-                    if (item.PurchasedByUserIds?.Any() is true)
-                    {
-                        // Purchases are reconciled only when the server lists at least one
-                        // purchaser. An empty list leaves the stored purchases alone.
-                        await UpsertPurchasesAsync(context, item.Id, item.PurchasedByUserIds);
-                    }
+                    await UpsertPurchasesAsync(context, item.Id, item.PurchasedByUserIds ?? []);
                 }
             }
 
