@@ -2,6 +2,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Base.Shared.Services;
 using Base.UI.Clients.InternalApiHttpClient;
+using Base.UI.Services.AlertService;
 using BrameLin.Shared.Features.Auth.Contracts.Responses;
 using BrameLin.Shared.Features.Item.Mine.Contracts.Responses;
 using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
@@ -19,7 +20,7 @@ namespace BrameLin.App.Tests;
 public class ItemTests
 {
     /// <summary>Another person, straight against the API: signed up, confirmed, signed in.</summary>
-    private static async Task<HttpClient> OtherUser(AppHarness app, string name)
+    internal static async Task<HttpClient> OtherUser(AppHarness app, string name)
     {
         var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{app.ApiPort}/") };
         var email = $"{name}@example.com";
@@ -112,6 +113,27 @@ public class ItemTests
         var item = (await details.GetPage(id)).Item;
         Assert.Equal("Red", item.Questions.Single().Answer?.Text);
         Assert.Empty(item.PurchasedByUserIds);
+    }
+
+    /// <summary>In the Tags dialog, the row that moves up when a tag is deleted keeps to its own tag.</summary>
+    [Fact]
+    public async Task Tags_dialog_row_checks_its_own_tag_after_another_is_deleted()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = app.Page();
+        await app.SignUpAndIn(page, "mia");
+        var mine = page.ServiceProvider.GetRequiredService<MineFacade>();
+        var apple = await mine.CreateTag(new CreateTagCommand { Name = "Apple" });
+        var kept = await mine.CreateTag(new CreateTagCommand { Name = "Kept" });
+
+        using var browser = Browser(app, page);
+        browser.Services.AddScoped<IAlertService, AlertService>();
+        var cut = browser.Render<MinePage>();
+        cut.WaitForElement($"#DeleteTag_Button_{apple}", TimeSpan.FromSeconds(30)).Click();
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll($"#DeleteTag_Button_{apple}")));
+        cut.Find($"#Tag_Input_{kept}").Change("");
+        cut.Find($"#Tag_Input_{kept}").Closest("form")!.Submit();
+        cut.WaitForAssertion(() => Assert.Contains("The tag name is required.", cut.Markup));
     }
 
     /// <summary>/Items/Purchased lists what I purchased, with the owner and the link to the public item.</summary>

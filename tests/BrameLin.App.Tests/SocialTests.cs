@@ -95,6 +95,24 @@ public class SocialTests
         Assert.Empty((await following.GetFollowers()).Followers);
     }
 
+    /// <summary>/Following takes the server's word on load: a follow the other user has ended is gone.</summary>
+    [Fact]
+    public async Task Following_page_drops_a_follow_the_other_user_ended()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "bob");
+        var alice = await ItemTests.OtherUser(app, "alice");
+        (await alice.PostAsync("V1/Features/Following/FollowUser?userName=bob", null)).EnsureSuccessStatusCode();
+        Assert.Equal("alice", Assert.Single((await Get<FollowingFacade>(page).GetPage()).Followers).UserName);
+        (await alice.PostAsync("V1/Features/Following/UnfollowUser?userName=bob", null)).EnsureSuccessStatusCode();
+
+        using var browser = app.Browser(page);
+        browser.AddAuthorization().SetAuthorized("bob").SetRoles("Standard");
+        var view = browser.Render<FollowingPage>();
+        view.WaitForElement("form");
+        Assert.DoesNotContain("alice", view.Markup);
+    }
+
     /// <summary>
     /// alice approves followers and follows bob herself: that grants bob nothing on her page. Pending, bob sees
     /// the pending text; approved, her private item and about me. Signed out, a hidden or unknown user shows the message.
@@ -160,6 +178,23 @@ public class SocialTests
         await As(page, "bob");
         await items.Unpurchase(kettle);
         Assert.Empty((await items.GetPage(kettle))!.Item.PurchasedByUserIds);
+    }
+
+    /// <summary>A purchase withdrawn since the public profile was last stored no longer shows there.</summary>
+    [Fact]
+    public async Task The_public_profile_drops_a_withdrawn_purchase()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "alice", "carol");
+        var kettle = await Item(page, "Kettle");
+        var bob = await ItemTests.OtherUser(app, "bob");
+        (await bob.PatchAsync($"Public/Item/Purchase/{kettle}", null)).EnsureSuccessStatusCode();
+        await As(page, "alice");
+        var profile = Get<Public.ProfileFacade>(page);
+        Assert.Single(Assert.Single((await profile.GetPage("carol")).Items!).PurchasedByUserIds);
+        (await bob.PatchAsync($"Public/Item/Unpurchase/{kettle}", null)).EnsureSuccessStatusCode();
+
+        Assert.Empty(Assert.Single((await profile.GetPage("carol")).Items!).PurchasedByUserIds);
     }
 
     /// <summary>A purchase marked deleted locally (not yet synced) no longer counts on either public page.</summary>
