@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): the nightly purge of archived accounts.
+// Stand-in for the BrameLin back-end server, which this code does not hold: the nightly purge of archived accounts.
 using Base.API.Jobs;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): Auth endpoints, tokens, mails.
+// Stand-in for the BrameLin back-end server, which this code does not hold: Auth endpoints, tokens, mails.
 using System.Security.Claims;
 using System.Security.Cryptography;
 using Base.API.Exceptions;

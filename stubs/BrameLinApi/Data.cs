@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): its SQLite store.
+// Stand-in for the BrameLin back-end server, which this code does not hold: its SQLite store.
 using System.Buffers.Binary;
 using System.Text.Json;
 using BrameLin.Shared.Features._Shared;

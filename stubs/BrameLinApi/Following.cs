@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): following, search and the public profile.
+// Stand-in for the BrameLin back-end server, which this code does not hold: following, search and the public profile.
 using System.Security.Claims;
 using Base.API.Exceptions;
 using BrameLin.Shared.Features.Following.Contracts.Responses;

@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): the Mine, Purchased and Details pages, uploads.
+// Stand-in for the BrameLin back-end server, which this code does not hold: the Mine, Purchased and Details pages, uploads.
 using System.Security.Claims;
 using BrameLin.Shared.Features._Shared;
 using BrameLin.Shared.Features.Item.Details.Contracts.Responses;

@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): own profile and settings.
+// Stand-in for the BrameLin back-end server, which this code does not hold: own profile and settings.
 using System.Security.Claims;
 using System.Text.Json;
 using Base.API.Exceptions;

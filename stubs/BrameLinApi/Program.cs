@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): start-up, JSON errors, auth.
+// Stand-in for the BrameLin back-end server, which this code does not hold: start-up, JSON errors, auth.
 using System.ComponentModel.DataAnnotations;
 using System.Security.Claims;
 using Base.API.Exceptions;

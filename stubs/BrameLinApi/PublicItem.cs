@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): the public item page, purchases, questions.
+// Stand-in for the BrameLin back-end server, which this code does not hold: the public item page, purchases, questions.
 using System.Security.Claims;
 using Base.API.Exceptions;
 using BrameLin.Shared.Features._Shared;

@@ -1,4 +1,4 @@
-// Stand-in for the BrameLin back-end API (not part of the first commit): the 17 sync endpoints.
+// Stand-in for the BrameLin back-end server, which this code does not hold: the 17 sync endpoints.
 using System.Security.Claims;
 using BrameLin.Shared.Features._Shared;
 using Microsoft.EntityFrameworkCore;

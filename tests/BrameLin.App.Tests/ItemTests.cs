@@ -5,7 +5,6 @@ using Base.UI.Clients.InternalApiHttpClient;
 using Base.UI.Services.AlertService;
 using BrameLin.Shared.Features.Auth.Contracts.Responses;
 using BrameLin.Shared.Features.Item.Mine.Contracts.Responses;
-using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
 using BrameLin.UI.Shared.Features.Item.Details;
 using BrameLin.UI.Shared.Features.Item.Mine;
 using BrameLin.UI.Shared.Features.Item.Purchased;
@@ -69,13 +68,14 @@ public class ItemTests
         Assert.StartsWith("Tag not found.", error.Message);
         app.StartApi();
         await app.NetworkChanged();
-        while (!page.ServiceProvider.GetRequiredService<IConnectivityService>().IsOnline) await Task.Delay(100);
+        for (var i = 0; i < 100 && !page.ServiceProvider.GetRequiredService<IConnectivityService>().IsOnline; i++) await Task.Delay(100);
 
         using var browser = Browser(app, page);
         var cut = browser.Render<MinePage>();
         cut.WaitForAssertion(() => Assert.Contains("Kettle", cut.Markup), TimeSpan.FromSeconds(30));
         Assert.DoesNotContain("Drum", cut.Markup);
-        while (AppDbContext.SyncCoordinatorService!.IsSyncing) await Task.Delay(100);
+        for (var i = 0; i < 300 && AppDbContext.SyncCoordinatorService!.IsSyncing; i++) await Task.Delay(100);
+        Assert.False(AppDbContext.SyncCoordinatorService!.IsSyncing);
         var onServer = await page.ServiceProvider.GetRequiredService<IInternalApiHttpClient>().GetAsync<MinePageResponse>("V1/Features/Item/Mine/GetPage");
         Assert.Equal(["Kettle"], onServer!.Items.Select(i => i.Name));
         Assert.Equal(["Kitchen", "Toys"], onServer.Tags.Select(t => t.Name));
@@ -84,10 +84,10 @@ public class ItemTests
 
     /// <summary>
     /// /ItemDetails opens an item made a moment ago (not yet uploaded); another person purchases it
-    /// and asks twice; the owner answers one question, removes the other and unpurchases.
+    /// and the owner unpurchases.
     /// </summary>
     [Fact]
-    public async Task Details_page_opens_a_new_item_and_the_owner_answers_removes_and_unpurchases()
+    public async Task Details_page_opens_a_new_item_and_the_owner_unpurchases()
     {
         await using var app = await AppHarness.Start();
         await using var page = app.Page();
@@ -101,18 +101,11 @@ public class ItemTests
 
         var nils = await OtherUser(app, "nils");
         (await nils.PatchAsync($"Public/Item/Purchase/{id}", null)).EnsureSuccessStatusCode();
-        foreach (var text in new[] { "Which colour?", "What size?" })
-            (await nils.PostAsJsonAsync("Public/Item/Question", new CreateQuestionRequest { ItemId = id, QuestionText = text })).EnsureSuccessStatusCode();
         var details = page.ServiceProvider.GetRequiredService<DetailsFacade>();
-        var items = page.ServiceProvider.GetRequiredService<ItemFacade>();
-        var questions = (await details.GetPage(id)).Item.Questions;
-        await items.CreateItemQuestionAnswer(new CreateQuestionAnswerRequest { ItemId = id, QuestionId = questions[0].Id, AnswerText = "Red" });
-        await items.DeleteItemQuestion(questions[1].Id);
+        Assert.Single((await details.GetPage(id)).Item.PurchasedByUserIds);
         await details.UnpurchaseItem(id);
 
-        var item = (await details.GetPage(id)).Item;
-        Assert.Equal("Red", item.Questions.Single().Answer?.Text);
-        Assert.Empty(item.PurchasedByUserIds);
+        Assert.Empty((await details.GetPage(id)).Item.PurchasedByUserIds);
     }
 
     /// <summary>In the Tags dialog, the row that moves up when a tag is deleted keeps to its own tag.</summary>

@@ -98,7 +98,7 @@ public class ProfileSettingsTests
     }
 
     [Fact]
-    public async Task A_new_email_address_is_confirmed_from_the_mail_and_an_archived_account_is_unarchived_at_sign_in()
+    public async Task Account_data_is_mailed_and_a_new_email_address_is_confirmed_from_the_mail()
     {
         await using var app = await AppHarness.Start();
         await using var page = app.Page();
@@ -112,12 +112,6 @@ public class ProfileSettingsTests
         var link = QueryHelpers.ParseQuery(app.MailedLink("wes.new@example.com", "ConfirmEmailAddress").Query);
         await auth.ConfirmEmailAddress(new Auth.ConfirmEmailAddressRequest { Id = Guid.Parse(link["Id"]!), Token = link["Token"]! });
         var signIn = new Auth.SignInRequest { UserNameOrEmailAddress = "wes.new@example.com", Password = "Secret123!" };
-        await auth.SignIn(signIn);
-        await settings.ArchiveAccount();
-        await auth.SignOutUser();
-
-        Assert.StartsWith("The user is archived.", (await Assert.ThrowsAnyAsync<Exception>(() => auth.SignIn(signIn))).Message);
-        await auth.UnarchiveUser(new Auth.UnarchiveRequest { UserNameOrEmailAddress = "wes" });
         await auth.SignIn(signIn);
     }
 

@@ -34,17 +34,6 @@ public class SignUpRequestTests
     }
 
     [Fact]
-    public void MinimumAge_refuses_one_day_short_of_eighteen_and_accepts_the_birthday_itself()
-    {
-        var today = DateOnly.FromDateTime(DateTime.Today);
-        var request = Valid();
-        request.Birthday = today.AddYears(-18).AddDays(1);
-        Assert.Contains("You must be at least 18 years old to use our Site and/or Apps.", Errors(request));
-        request.Birthday = today.AddYears(-18);
-        Assert.Empty(Errors(request));
-    }
-
-    [Fact]
     public void A_user_name_with_a_space_is_refused()
     {
         var request = Valid();

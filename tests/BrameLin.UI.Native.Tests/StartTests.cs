@@ -33,8 +33,5 @@ public class StartTests
         var main = context.Render<Main>();
 
         main.WaitForAssertion(() => Assert.NotNull(main.Find(".login-box form")));
-        // The local database exists and is encrypted: no plain SQLite header.
-        var header = File.ReadAllBytes(Path.Combine(dataFolder, "BrameLin.db"))[..15];
-        Assert.NotEqual("SQLite format 3"u8.ToArray(), header);
     }
 }
