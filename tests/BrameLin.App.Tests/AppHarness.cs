@@ -1,7 +1,10 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using BrameLin.UI.Native;
 using BrameLin.UI.Shared.Features.Auth._Shared;
 using BrameLin.Shared.Features.Auth.Contracts.Requests;
+using BrameLin.Shared.Features.Auth.Contracts.Responses;
 using Bunit;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -102,6 +105,19 @@ public sealed class AppHarness : IAsyncDisposable
         var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(MailedLink(email, "ConfirmEmailAddress").Query);
         await auth.ConfirmEmailAddress(new ConfirmEmailAddressRequest { Id = Guid.Parse(query["Id"]!), Token = query["Token"]! });
         await auth.SignIn(new SignInRequest { UserNameOrEmailAddress = userName, Password = password });
+    }
+
+    /// <summary>Another person, straight against the API: signed up, confirmed, signed in.</summary>
+    public async Task<HttpClient> OtherUser(string name)
+    {
+        var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{ApiPort}/") };
+        var email = $"{name}@example.com";
+        (await http.PostAsJsonAsync("Auth/SignUp", new { userName = name, emailAddress = email, confirmEmailAddress = email, password = "Secret123!", confirmPassword = "Secret123!", firstName = name, lastName = "Other", agreeToTermsOfUseAndPrivacyPolicy = true })).EnsureSuccessStatusCode();
+        var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(MailedLink(email, "ConfirmEmailAddress").Query);
+        (await http.PostAsJsonAsync("Auth/ConfirmEmailAddress", new { id = query["Id"].ToString(), token = query["Token"].ToString() })).EnsureSuccessStatusCode();
+        var signIn = await (await http.PostAsJsonAsync("Auth/SignIn", new { userNameOrEmailAddress = name, password = "Secret123!" })).Content.ReadFromJsonAsync<SignInResponse>();
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", signIn!.AccessToken);
+        return http;
     }
 
     public async ValueTask DisposeAsync()

@@ -1,9 +1,7 @@
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Base.Shared.Services;
 using Base.UI.Clients.InternalApiHttpClient;
 using Base.UI.Services.AlertService;
-using BrameLin.Shared.Features.Auth.Contracts.Responses;
 using BrameLin.Shared.Features.Item.Mine.Contracts.Responses;
 using BrameLin.UI.Shared.Features.Item.Details;
 using BrameLin.UI.Shared.Features.Item.Mine;
@@ -18,19 +16,6 @@ namespace BrameLin.App.Tests;
 
 public class ItemTests
 {
-    /// <summary>Another person, straight against the API: signed up, confirmed, signed in.</summary>
-    internal static async Task<HttpClient> OtherUser(AppHarness app, string name)
-    {
-        var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{app.ApiPort}/") };
-        var email = $"{name}@example.com";
-        (await http.PostAsJsonAsync("Auth/SignUp", new { userName = name, emailAddress = email, confirmEmailAddress = email, password = "Secret123!", confirmPassword = "Secret123!", firstName = name, lastName = "Other", agreeToTermsOfUseAndPrivacyPolicy = true })).EnsureSuccessStatusCode();
-        var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(app.MailedLink(email, "ConfirmEmailAddress").Query);
-        (await http.PostAsJsonAsync("Auth/ConfirmEmailAddress", new { id = query["Id"].ToString(), token = query["Token"].ToString() })).EnsureSuccessStatusCode();
-        var signIn = await (await http.PostAsJsonAsync("Auth/SignIn", new { userNameOrEmailAddress = name, password = "Secret123!" })).Content.ReadFromJsonAsync<SignInResponse>();
-        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", signIn!.AccessToken);
-        return http;
-    }
-
     private static BunitContext Browser(AppHarness app, AsyncServiceScope page)
     {
         var browser = app.Browser(page);
@@ -99,7 +84,7 @@ public class ItemTests
         var cut = browser.Render<DetailsPage>(p => p.Add(d => d.ItemId, id));
         cut.WaitForAssertion(() => Assert.Equal("Kettle", cut.Find("[data-testid=NameInput]").GetAttribute("value")), TimeSpan.FromSeconds(30));
 
-        var nils = await OtherUser(app, "nils");
+        var nils = await app.OtherUser("nils");
         (await nils.PatchAsync($"Public/Item/Purchase/{id}", null)).EnsureSuccessStatusCode();
         var details = page.ServiceProvider.GetRequiredService<DetailsFacade>();
         Assert.Single((await details.GetPage(id)).Item.PurchasedByUserIds);
@@ -136,7 +121,7 @@ public class ItemTests
         await using var app = await AppHarness.Start();
         await using var page = app.Page();
         await app.SignUpAndIn(page, "pia");
-        var otto = await OtherUser(app, "otto");
+        var otto = await app.OtherUser("otto");
         var id = Guid.CreateVersion7();
         (await otto.PostAsJsonAsync("V1/Features/Sync/Item/Create", new { id, rowVersion = Array.Empty<byte>(), name = "Lamp", isPrivate = false, allowMultiplePurchases = false, images = Array.Empty<string>(), links = Array.Empty<string>() })).EnsureSuccessStatusCode();
         await page.ServiceProvider.GetRequiredService<ItemFacade>().Purchase(id);

@@ -101,7 +101,7 @@ public class SocialTests
     {
         await using var app = await AppHarness.Start();
         await using var page = await Users(app, "bob");
-        var alice = await ItemTests.OtherUser(app, "alice");
+        var alice = await app.OtherUser("alice");
         (await alice.PostAsync("V1/Features/Following/FollowUser?userName=bob", null)).EnsureSuccessStatusCode();
         Assert.Equal("alice", Assert.Single((await Get<FollowingFacade>(page).GetPage()).Followers).UserName);
         (await alice.PostAsync("V1/Features/Following/UnfollowUser?userName=bob", null)).EnsureSuccessStatusCode();
@@ -187,7 +187,7 @@ public class SocialTests
         await using var app = await AppHarness.Start();
         await using var page = await Users(app, "alice", "carol");
         var kettle = await Item(page, "Kettle");
-        var bob = await ItemTests.OtherUser(app, "bob");
+        var bob = await app.OtherUser("bob");
         (await bob.PatchAsync($"Public/Item/Purchase/{kettle}", null)).EnsureSuccessStatusCode();
         await As(page, "alice");
         var profile = Get<Public.ProfileFacade>(page);
