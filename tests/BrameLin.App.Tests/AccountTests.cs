@@ -29,13 +29,6 @@ public class AccountTests
         return browser;
     }
 
-    private sealed class Alerts(List<string> titles) : IAlertService
-    {
-        public ValueTask ShowAlert(string title, string message, AlertType alertType = AlertType.Info) { titles.Add(title); return ValueTask.CompletedTask; }
-        public ValueTask<bool> ShowPrompt(string title, string message, string acceptText = "Yes", string cancelText = "No", AlertType alertType = AlertType.Info) { titles.Add(title); return ValueTask.FromResult(true); }
-        public ValueTask<string> ShowActionSheet(string title, string cancelText, string destroyText, params string[] options) => ValueTask.FromResult(cancelText);
-    }
-
     private static IRenderedComponent<T> Open<T>(BunitContext browser, string url) where T : IComponent
     {
         browser.Services.GetRequiredService<NavigationManager>().NavigateTo(url);

@@ -1,6 +1,7 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.RegularExpressions;
+using Base.UI.Services.AlertService;
 using BrameLin.UI.Native;
 using BrameLin.UI.Shared.Features.Auth._Shared;
 using BrameLin.Shared.Features.Auth.Contracts.Requests;
@@ -125,4 +126,12 @@ public sealed class AppHarness : IAsyncDisposable
         if (_api != null) await _api.DisposeAsync();
         await Maui.DisposeAsync();
     }
+}
+
+/// <summary>Alerts and prompts noted by title; every prompt is answered Yes.</summary>
+public sealed class Alerts(List<string> titles) : IAlertService
+{
+    public ValueTask ShowAlert(string title, string message, AlertType alertType = AlertType.Info) { titles.Add(title); return ValueTask.CompletedTask; }
+    public ValueTask<bool> ShowPrompt(string title, string message, string acceptText = "Yes", string cancelText = "No", AlertType alertType = AlertType.Info) { titles.Add(title); return ValueTask.FromResult(true); }
+    public ValueTask<string> ShowActionSheet(string title, string cancelText, string destroyText, params string[] options) => ValueTask.FromResult(cancelText);
 }

@@ -40,13 +40,13 @@ public class ProfileSettingsTests
         await using var page = app.Page();
         await app.SignUpAndIn(page, "pat");
         await Get<SyncCoordinator>(page).SyncAllAsync();
-        await Get<MineFacade>(page).CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false });
+        await Get<MineFacade>(page).CreateItem(new CreateItemCommand { Name = "Tea <b>pot</b>", IsPrivate = false, AllowMultiplePurchases = false });
         await using var browser = app.Browser(page);
         browser.Services.AddScoped<IShareProvider, ShareProvider>();
 
         var profile = Show<ProfilePage>(browser);
 
-        profile.WaitForAssertion(() => Assert.Contains("Kettle</strong> Created", profile.Markup), Wait);
+        profile.WaitForAssertion(() => Assert.Contains("<strong>Tea &lt;b&gt;pot&lt;/b&gt;</strong> Created", profile.Markup), Wait);
         Assert.Contains("/Public/pat", profile.Markup);
         profile.FindAll("button").Single(b => b.TextContent == "Share").Click();
         Assert.EndsWith("/Public/pat", (string)browser.JSInterop.Invocations["jsinterop.share.shareText"].Single().Arguments[3]!);

@@ -1,3 +1,5 @@
+using Base.UI.Clients.InternalApiHttpClient;
+using Base.UI.Services.AlertService;
 using BrameLin.Shared.Features.Auth.Contracts.Requests;
 using BrameLin.Shared.Features.Public.Item.Contracts.Requests;
 using BrameLin.Shared.Features.Settings.Contracts.Requests;
@@ -216,5 +218,67 @@ public class SocialTests
 
         Assert.Empty((await Get<ItemFacade>(page).GetPage(kettle))!.Item.PurchasedByUserIds);
         Assert.Empty(Assert.Single((await Get<Public.ProfileFacade>(page).GetPage("alice")).Items!).PurchasedByUserIds);
+    }
+
+    /// <summary>On a new device, /Following stores a user who both follows and is followed once, in both lists.</summary>
+    [Fact]
+    public async Task Following_page_lists_a_mutual_follow_new_to_this_device()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "bob");
+        var alice = await app.OtherUser("alice");
+        (await alice.PostAsync("V1/Features/Following/FollowUser?userName=bob", null)).EnsureSuccessStatusCode();
+        await Get<IInternalApiHttpClient>(page).PostAsync<object>("V1/Features/Following/FollowUser?userName=alice");
+
+        var following = await Get<FollowingFacade>(page).GetPage();
+
+        Assert.Equal(("alice", "alice"), (Assert.Single(following.Followings).UserName, Assert.Single(following.Followers).UserName));
+    }
+
+    /// <summary>
+    /// The public profile page shows the user its route names when that changes, and drops a follow
+    /// ended on another device.
+    /// </summary>
+    [Fact]
+    public async Task A_public_profile_follows_its_route_and_the_servers_follow()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "carol", "alice");
+        await Item(page, "Kettle");
+        await As(page, "carol");
+        await Item(page, "Drum");
+        await app.SignUpAndIn(page, "bob");
+        await Get<Public.ProfileFacade>(page).FollowUser("alice");
+        using var browser = app.Browser(page);
+        var view = Profile(browser, "alice");
+        view.WaitForAssertion(() => Assert.Contains("Kettle", view.Markup));
+
+        view.Render(p => p.Add(x => x.UserName, "carol"));
+
+        view.WaitForAssertion(() => Assert.Contains("Drum", view.Markup));
+        Assert.DoesNotContain("Kettle", view.Markup);
+        await Get<IInternalApiHttpClient>(page).PostAsync<object>("V1/Features/Public/Profile/UnfollowUser?userName=alice");
+        Assert.False((await Get<Public.ProfileFacade>(page).GetPage("alice")).IsFollowing);
+    }
+
+    /// <summary>An unpurchase that fails for a reason other than a refusal is reported on the public item page.</summary>
+    [Fact]
+    public async Task A_failed_unpurchase_is_reported()
+    {
+        await using var app = await AppHarness.Start();
+        await using var page = await Users(app, "bob", "alice");
+        var kettle = await Item(page, "Kettle");
+        await As(page, "bob");
+        await Get<ItemFacade>(page).Purchase(kettle);
+        var alerts = new List<string>();
+        using var browser = app.Browser(page);
+        browser.Services.AddSingleton<IAlertService>(new Alerts(alerts));
+        var view = browser.Render<ItemPage>(p => p.Add(x => x.UserName, "alice").Add(x => x.ItemId, kettle));
+        view.WaitForElement("[data-testid=Unpurchase_Button]");
+        await app.StopApi();
+
+        view.Find("[data-testid=Unpurchase_Button]").Click();
+
+        view.WaitForAssertion(() => Assert.Contains("An error occurred while unpurchasing the item. It was not unpurchased.", alerts));
     }
 }

@@ -59,7 +59,7 @@ public class FollowingFacade(
 
         // A null body is turned into an exception so callers never get a null list.
         return await _internalApiHttpService.GetAsync<List<UserForFollowingListResponse>>(
-                   $"{BaseUrlPrefix}/SearchUsers?searchTerm={searchTerm}")
+                   $"{BaseUrlPrefix}/SearchUsers?searchTerm={Uri.EscapeDataString(searchTerm)}")
                ?? throw new InvalidOperationException("Failed to search users.");
     }
 
@@ -290,7 +290,8 @@ public class FollowingFacade(
             // requests stay pending.
             foreach (var apiFollower in response.Followers)
             {
-                var localUser = await dbContext.Users.FirstOrDefaultAsync(x => x.Id == apiFollower.Id);
+                // FindAsync also sees a user the loop above has just added, as in a mutual follow.
+                var localUser = await dbContext.Users.FindAsync(apiFollower.Id);
                 if (localUser is not null)
                 {
                     localUser.UserName = apiFollower.UserName;

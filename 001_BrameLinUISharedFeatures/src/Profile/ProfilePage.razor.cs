@@ -25,6 +25,7 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
+using System.Net;
 
 using BrameLin.Shared.Features.Profile.Contracts.Responses;
 using BrameLin.Shared.Features._Shared;
@@ -184,12 +185,12 @@ public class ProfilePage : MgBasePageComponent
                     ItemId = itemEvent.ItemId,
                     EventTitle = itemEvent.EventType switch
                     {
-                        ItemEventType.Generic => $"<strong>{itemEvent.EventTitle}</strong> {_l["Event"]}",
-                        ItemEventType.Created => $"<strong>{itemEvent.EventTitle}</strong> {_l["Created"]}",
-                        ItemEventType.Purchased => $"<strong>{itemEvent.EventTitle}</strong> {_l["Purchased"]}",
-                        ItemEventType.Unpurchased => $"<strong>{itemEvent.EventTitle}</strong> {_l["Unpurchased"]}",
-                        ItemEventType.Updated => $"<strong>{itemEvent.EventTitle}</strong> {_l["Updated"]}",
-                        _ => $"<strong>{itemEvent.EventTitle}</strong> {_l["Event"]}"
+                        ItemEventType.Generic => $"<strong>{WebUtility.HtmlEncode(itemEvent.EventTitle)}</strong> {_l["Event"]}",
+                        ItemEventType.Created => $"<strong>{WebUtility.HtmlEncode(itemEvent.EventTitle)}</strong> {_l["Created"]}",
+                        ItemEventType.Purchased => $"<strong>{WebUtility.HtmlEncode(itemEvent.EventTitle)}</strong> {_l["Purchased"]}",
+                        ItemEventType.Unpurchased => $"<strong>{WebUtility.HtmlEncode(itemEvent.EventTitle)}</strong> {_l["Unpurchased"]}",
+                        ItemEventType.Updated => $"<strong>{WebUtility.HtmlEncode(itemEvent.EventTitle)}</strong> {_l["Updated"]}",
+                        _ => $"<strong>{WebUtility.HtmlEncode(itemEvent.EventTitle)}</strong> {_l["Event"]}"
                     },
                     EventDetails = itemEvent.EventDetails ?? string.Empty,
                     Icon = itemEvent.EventType switch

@@ -113,7 +113,10 @@ public partial class UpdateProfilePage : MgBaseComponent
             // Navigates to sign-in without forcing a reload and without replacing the history
             // entry.
             if (!await _authFacade.IsInPolicy("StandardPolicy"))
+            {
                 _navigationManager.NavigateTo("/SignIn", false, false);
+                return;
+            }
 
             // Pending local edits go up first, so the server copy GetPage takes holds them.
             await _syncHelper.EnsureSyncedAsync();

@@ -310,6 +310,7 @@ public class SignInPage : MgBasePageComponent
         IsProcessing = true;
         _signInFormSubmitButtonText = _l["Signing In..."];
         _apiErrorText = string.Empty;
+        _emailNotConfirmed = _termsOfUseAndPrivacyPolicyNotAccepted = _isArchived = false;
 
         try
         {

@@ -64,10 +64,10 @@ public class DetailsFacade : Base.UI.Services.InternalApiBaseService.InternalApi
             await using var context = await _dbContextFactory.CreateDbContextAsync();
 
             // This lookup ignores SyncStatus, so it also matches rows marked New, Updated or
-            // Deleted. Server values replace the local fields and the status becomes Synced, which
-            // overwrites any pending local status on this row.
+            // Deleted. Only a Synced row takes the server values; a pending local change (an
+            // edit or a deletion) is kept for the next sync to carry.
             var item = await context.Items.FirstOrDefaultAsync(x => x.Id == itemId);
-            if (item is not null)
+            if (item is not null && item.SyncStatus == SyncStatus.Synced)
             {
                 item.Name = response.Item.Name;
                 item.Details = response.Item.Details;
@@ -85,7 +85,7 @@ public class DetailsFacade : Base.UI.Services.InternalApiBaseService.InternalApi
                 item.AllowMultiplePurchases = response.Item.AllowMultiplePurchases;
                 item.SyncStatus = SyncStatus.Synced;
             }
-            else
+            else if (item is null)
             {
                 var newItem = new Persistence.Entities.Item
                 {
@@ -121,13 +121,13 @@ public class DetailsFacade : Base.UI.Services.InternalApiBaseService.InternalApi
             foreach (var junction in existingJunctions)
             {
                 // Junctions missing from the server are soft-deleted rather than removed. A
-                // junction that reappears is flipped back to Synced, and one in the New or Updated
-                // state is left as it is.
-                if (!apiTagIds.Contains(junction.TagId))
+                // junction that reappears is flipped back to Synced unless the item holds a
+                // pending edit (its removal), and one in the New or Updated state is left as it is.
+                if (!apiTagIds.Contains(junction.TagId) && junction.SyncStatus is not (SyncStatus.New or SyncStatus.Updated))
                 {
                     junction.SyncStatus = SyncStatus.Deleted;
                 }
-                else if (junction.SyncStatus == SyncStatus.Deleted)
+                else if (junction.SyncStatus == SyncStatus.Deleted && item?.SyncStatus is null or SyncStatus.Synced)
                 {
                     junction.SyncStatus = SyncStatus.Synced;
                 }
@@ -153,19 +153,20 @@ public class DetailsFacade : Base.UI.Services.InternalApiBaseService.InternalApi
                 var existingTag = await context.ItemTags
                     .FirstOrDefaultAsync(x => x.Id == apiTag.Id);
 
-                if (existingTag is not null)
+                // A tag renamed or deleted here and not yet uploaded keeps its local change.
+                if (existingTag is not null && existingTag.SyncStatus == SyncStatus.Synced)
                 {
                     existingTag.Name = apiTag.Name;
                     existingTag.SyncStatus = SyncStatus.Synced;
 
                 }
-                else
+                else if (existingTag is null)
                 {
                     var newTag = new ItemTag
                     {
                         Id = apiTag.Id,
                         Name = apiTag.Name,
-                        UserId = currentUserId.Value,
+                        UserId = response.Item.User.Id,
                         SyncStatus = SyncStatus.Synced,
                         RowVersion = []
                     };

@@ -153,8 +153,7 @@ public class DetailsPage: MgBasePageComponent
 
     /// <summary>
     /// Downloads the pasted link to a temp file, checks its size, then uploads it like a selected
-    /// file. This method has no catch, so download or upload exceptions leave it after the finally
-    /// block runs.
+    /// file. A download or upload exception is shown as an alert, and the temp file is deleted.
     /// </summary>
     private async Task AddImageLink()
     {
@@ -164,6 +163,7 @@ public class DetailsPage: MgBasePageComponent
             return;
         }
 
+        string? tempFile = null;
         try
         {
             IsProcessing = true;
@@ -172,7 +172,7 @@ public class DetailsPage: MgBasePageComponent
             // Keeps the link's extension on a random name; a link ending in ".png" becomes
             // "{guid}.png". Path.GetExtension returns null for a null path, hence the fallback to
             // an empty string.
-            var tempFile = Path.Combine(tempDir, $"{Guid.NewGuid()}{Path.GetExtension(_imageLinksFormModel.Link) ?? string.Empty}");
+            tempFile = Path.Combine(tempDir, $"{Guid.NewGuid()}{Path.GetExtension(_imageLinksFormModel.Link) ?? string.Empty}");
 
             using (var httpClient = new HttpClient())
             {
@@ -208,10 +208,15 @@ public class DetailsPage: MgBasePageComponent
             
             _changesMadeButNotSaved = true;
         }
+        catch (Exception ex)
+        {
+            await _alertService.ShowAlert(_l["Error"], $"{_l["An error occurred while processing the file:"]} {ex.Message}", AlertType.Warning);
+        }
         finally
         {
             // Runs on every exit, including the too-large return and any exception, so the pasted
-            // link is always cleared and processing ends.
+            // link is always cleared, the downloaded file deleted and processing ends.
+            if (tempFile != null) File.Delete(tempFile);
             _imageLinksFormModel.Link = null;
             IsProcessing = false;
         }

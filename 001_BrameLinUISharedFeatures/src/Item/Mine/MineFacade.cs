@@ -150,16 +150,16 @@ public class MineFacade : InternalApiBaseService
             
             foreach (var apiItem in response.Items)
             {
-                // Server values win here: an existing row takes the server's name and row version
-                // and is marked Synced.
+                // Server values win here: an existing Synced row takes the server's name and row
+                // version. A row with a pending local change keeps it for the next sync to carry.
                 var item = await appDbContext.Items.FirstOrDefaultAsync(x => x.Id == apiItem.Id);
-                if (item != null)
+                if (item != null && item.SyncStatus == Persistence.Entities.SyncStatus.Synced)
                 {
                     item.Name = apiItem.Name;
                     item.RowVersion = [.. apiItem.RowVersion];
                     item.SyncStatus = Persistence.Entities.SyncStatus.Synced;
                 }
-                else
+                else if (item == null)
                 {
                     var newItem = new Persistence.Entities.Item
                     {
@@ -174,7 +174,8 @@ public class MineFacade : InternalApiBaseService
                 
                 // This brings the item's tag links in line with the server's list. Links the
                 // server no longer lists are soft-deleted rather than removed, and links it lists
-                // again are revived.
+                // again are revived; a link added or removed locally with the item's pending edit
+                // is left as it is.
                 var existingJunctions = await appDbContext.ItemTagJunctions
                     .Where(x => x.ItemId == apiItem.Id)
                     .ToListAsync();
@@ -184,11 +185,11 @@ public class MineFacade : InternalApiBaseService
                 
                 foreach (var junction in existingJunctions)
                 {
-                    if (!apiTagIds.Contains(junction.TagId))
+                    if (!apiTagIds.Contains(junction.TagId) && junction.SyncStatus is not (Persistence.Entities.SyncStatus.New or Persistence.Entities.SyncStatus.Updated))
                     {
                         junction.SyncStatus = Persistence.Entities.SyncStatus.Deleted;
                     }
-                    else if (junction.SyncStatus == Persistence.Entities.SyncStatus.Deleted)
+                    else if (junction.SyncStatus == Persistence.Entities.SyncStatus.Deleted && item?.SyncStatus is null or Persistence.Entities.SyncStatus.Synced)
                     {
                         junction.SyncStatus = Persistence.Entities.SyncStatus.Synced;
                     }
@@ -214,13 +215,14 @@ public class MineFacade : InternalApiBaseService
             foreach (var apiTag in response.Tags)
             {
                 var tag = await appDbContext.ItemTags.FirstOrDefaultAsync(x => x.Id == apiTag.Id);
-                if (tag != null)
+                // A tag renamed or deleted here and not yet uploaded keeps its local change.
+                if (tag != null && tag.SyncStatus == Persistence.Entities.SyncStatus.Synced)
                 {
                     tag.Name = apiTag.Name;
                     tag.RowVersion = [.. apiTag.RowVersion];
                     tag.SyncStatus = Persistence.Entities.SyncStatus.Synced;
                 }
-                else
+                else if (tag == null)
                 {
                     var newTag = new ItemTag
                     {

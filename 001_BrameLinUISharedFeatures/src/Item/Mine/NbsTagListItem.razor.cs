@@ -82,6 +82,7 @@ namespace BrameLin.UI.Shared.Features.Item.Mine
                 // as already deleted. The parent is still notified and no danger alert is shown.
                 if (ex.Message.StartsWith(_l["Tag not found."])){
                     await TagDeleted.InvokeAsync(TagListItem);
+                    IsProcessing = false;
                     return;
                 }
 

@@ -56,7 +56,8 @@ public class PurchasedFacade(
 
             foreach (var apiItem in response.Items)
             {
-                var user = await db.Users.FirstOrDefaultAsync(x => x.Id == apiItem.User.Id);
+                // FindAsync also sees an owner added for an earlier item of this response.
+                var user = await db.Users.FindAsync(apiItem.User.Id);
                 if (user != null)
                 {
                     user.UserName = apiItem.User.UserName;
@@ -100,7 +101,7 @@ public class PurchasedFacade(
             }
             
             var membershipsFromDb = await db.ItemPurchases
-                                         .Where(x => x.UserId == userId && x.SyncStatus != SyncStatus.Deleted)
+                                         .Where(x => x.UserId == userId)
                                          .ToListAsync();
             // The server's item list is the reference set: local purchase records are added or
             // removed to match it.

@@ -230,6 +230,11 @@ public partial class ItemPage : MgBasePageComponent
                         "You may only unpurchase items that you purchased, or items that are on your own list.",
                         AlertType.Warning);
                 }
+                else
+                {
+                    await _alertService.ShowAlert(_l["An error occurred while unpurchasing the item. It was not unpurchased."],
+                        e.Message ?? "", AlertType.Warning);
+                }
             }
         }
         finally

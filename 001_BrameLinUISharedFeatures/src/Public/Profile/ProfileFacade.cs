@@ -238,6 +238,11 @@ public class ProfileFacade : InternalApiBaseService
                     follower.IsApproved = response.IsApproved;
                 }
             }
+            else if (userId != null)
+            {
+                // The server no longer has this follow, for example after an unfollow elsewhere.
+                context.Followers.RemoveRange(context.Followers.Where(f => f.FollowerUserId == userId.Value && f.BeingFollowedUserId == targetUser.Id));
+            }
 
             // All inserts and updates above are committed in this single call. An exception before
             // it leaves the store unchanged.

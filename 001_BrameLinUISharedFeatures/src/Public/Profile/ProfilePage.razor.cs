@@ -39,6 +39,7 @@ namespace BrameLin.UI.Shared.Features.Public.Profile
         private ProfilePageResponse? _publicPageResponse;
         private AppUserModel? _appUserModel;
         private bool _userNotFound;
+        private string? _loadedUserName;
         private bool _isSignedIn;
         
         protected override async Task OnInitializedAsync()
@@ -80,10 +81,12 @@ namespace BrameLin.UI.Shared.Features.Public.Profile
 
         protected override async Task OnParametersSetAsync()
         {
-            // Fetch only while IsLoading is still true; once it is cleared below, later parameter
-            // updates never call GetPage again.
-            if(IsLoading)
+            // Fetch on the first load, and again when the route gives another user name; other
+            // parameter updates never call GetPage again.
+            if(IsLoading || UserName != _loadedUserName)
             {
+                _loadedUserName = UserName;
+                _userNotFound = false;
                 // Get from server
                 try
                 {

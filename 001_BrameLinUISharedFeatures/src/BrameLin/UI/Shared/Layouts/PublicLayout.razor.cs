@@ -92,7 +92,7 @@ public class PublicLayout : LayoutComponentBase
             builder.OpenElement(8, "p");
             builder.AddContent(9, _l["If you would also like to have your own list of items,"].Value);
             builder.AddContent(10, " ");
-            AddTextLink(builder, 11, "termsOfUseLink", "/SignUp", _l["Sign Up"].Value);
+            AddTextLink(builder, 11, null, "/SignUp", _l["Sign Up"].Value);
             builder.AddContent(17, " ");
             builder.AddContent(18, _l["with us,"].Value);
             builder.AddContent(19, " ");
