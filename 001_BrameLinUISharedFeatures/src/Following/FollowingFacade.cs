@@ -70,7 +70,7 @@ public class FollowingFacade(
 
         var response =
             await _internalApiHttpService.PostAsync<FollowingPageResponse.Following>(
-                $"{BaseUrlPrefix}/FollowUser?userName={userName}");
+                $"{BaseUrlPrefix}/FollowUser?userName={Uri.EscapeDataString(userName)}");
         // If the server returns nothing, the local copy is left untouched and the caller gets no
         // signal.
         if (response is null) return;
@@ -147,7 +147,7 @@ public class FollowingFacade(
         if (!_connectivityService.IsOnline)
             throw new InvalidOperationException("This operation requires an internet connection.");
 
-        await _internalApiHttpService.PostAsync<object>($"{BaseUrlPrefix}/UnfollowUser?userName={userName}");
+        await _internalApiHttpService.PostAsync<object>($"{BaseUrlPrefix}/UnfollowUser?userName={Uri.EscapeDataString(userName)}");
 
         var currentUserId = await _authFacade.GetSignedInUserId();
         if (currentUserId is null) return;

@@ -111,11 +111,10 @@ public class ProfilePage : MgBasePageComponent
             // The years line under the birthday is then left out.
             try
             {
-                // Age is the year difference, less one if today's day of the year is still before
-                // the birthday's. For example, a 30-year difference with today at day 100 and the
-                // birthday at day 150 gives 29.
+                // Age is the year difference, less one if this year's birthday is still to come.
+                // For example, a 30-year difference with today before this year's birthday gives 29.
                 var age = DateTime.UtcNow.Year - _profilePageResponse.Birthday.Value.Year;
-                if (DateOnly.FromDateTime(DateTime.UtcNow).DayOfYear < _profilePageResponse.Birthday.Value.DayOfYear)
+                if (DateOnly.FromDateTime(DateTime.UtcNow) < _profilePageResponse.Birthday.Value.AddYears(age))
                 {
                     age--;
                 }
@@ -204,17 +203,17 @@ public class ProfilePage : MgBasePageComponent
                     },
                 };
 
-                // Events are grouped under the short date string of Created in the current
-                // culture. Items from the same day share one list, in the order ItemEvents returns
+                // Events are grouped under the short date string of the local Created in the
+                // current culture. Items from the same day share one list, in the order ItemEvents returns
                 // them. For example, two events created on the same day give one key with a list
                 // of two entries.
-                if (TimelineEvents.ContainsKey(itemEvent.Created.ToShortDateString()))
+                if (TimelineEvents.ContainsKey(itemEvent.Created.ToLocalTime().ToShortDateString()))
                 {
-                    TimelineEvents[itemEvent.Created.ToShortDateString()].Add(timelineEvent);
+                    TimelineEvents[itemEvent.Created.ToLocalTime().ToShortDateString()].Add(timelineEvent);
                 }
                 else
                 {
-                    TimelineEvents[itemEvent.Created.ToShortDateString()] = new List<TimeLineEvent>
+                    TimelineEvents[itemEvent.Created.ToLocalTime().ToShortDateString()] = new List<TimeLineEvent>
                     {
                         timelineEvent,
                     };

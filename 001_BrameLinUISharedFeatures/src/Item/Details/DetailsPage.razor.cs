@@ -109,7 +109,7 @@ public class DetailsPage: MgBasePageComponent
     /// <summary>
     /// Callback for the upload component. The tuple tells it whether all files went through and
     /// what to show. Files are uploaded one at a time. An exception stops the loop, and images
-    /// uploaded before it stay in the list.
+    /// uploaded before it stay in the list, marked as unsaved changes.
     /// </summary>
     private async Task<(bool success, string userFeedback)> HandleItemImageSelected(List<string> tempFiles)
     {
@@ -134,9 +134,9 @@ public class DetailsPage: MgBasePageComponent
                 {
                     Link = imageLink
                 });
+                _changesMadeButNotSaved = true;
             }
 
-            _changesMadeButNotSaved = true;
             return (true, string.Empty);
         }
         catch (Exception ex)
@@ -169,10 +169,9 @@ public class DetailsPage: MgBasePageComponent
             IsProcessing = true;
             
             var tempDir = Path.GetTempPath();
-            // Keeps the link's extension on a random name; a link ending in ".png" becomes
-            // "{guid}.png". Path.GetExtension returns null for a null path, hence the fallback to
-            // an empty string.
-            tempFile = Path.Combine(tempDir, $"{Guid.NewGuid()}{Path.GetExtension(_imageLinksFormModel.Link) ?? string.Empty}");
+            // Keeps the extension of the link's path on a random name; a link ending in ".png" (or
+            // ".png?v=1") becomes "{guid}.png".
+            tempFile = Path.Combine(tempDir, $"{Guid.NewGuid()}{Path.GetExtension(new Uri(_imageLinksFormModel.Link!).AbsolutePath)}");
 
             using (var httpClient = new HttpClient())
             {

@@ -66,7 +66,7 @@ public class ProfileFacade : InternalApiBaseService
             throw new InvalidOperationException("This operation requires an internet connection.");
         }
 
-        await _internalApiHttpService.PostAsync<object>($"{BaseUrlPrefix}/FollowUser?userName={userName}");
+        await _internalApiHttpService.PostAsync<object>($"{BaseUrlPrefix}/FollowUser?userName={Uri.EscapeDataString(userName)}");
         // A full sync follows so the local follower rows reflect the server's new state before the
         // next page build.
         await _syncCoordinator.SyncAllAsync();
@@ -79,7 +79,7 @@ public class ProfileFacade : InternalApiBaseService
             throw new InvalidOperationException("This operation requires an internet connection.");
         }
 
-        await _internalApiHttpService.PostAsync<object>($"{BaseUrlPrefix}/UnfollowUser?userName={userName}");
+        await _internalApiHttpService.PostAsync<object>($"{BaseUrlPrefix}/UnfollowUser?userName={Uri.EscapeDataString(userName)}");
         await _syncCoordinator.SyncAllAsync();
     }
 
@@ -88,7 +88,7 @@ public class ProfileFacade : InternalApiBaseService
         try
         {
             // A null response is turned into an exception, which the catch below absorbs.
-            var response = await _internalApiHttpService.GetAsync<BrameLin.Shared.Features.Public.Profile.Contracts.Responses.ProfilePageResponse>($"{BaseUrlPrefix}/Page?UserName={userName}");
+            var response = await _internalApiHttpService.GetAsync<BrameLin.Shared.Features.Public.Profile.Contracts.Responses.ProfilePageResponse>($"{BaseUrlPrefix}/Page?UserName={Uri.EscapeDataString(userName)}");
             if (response == null) throw new InvalidOperationException("Failed to retrieve public profile data.");
 
             await using var context = await _dbContextFactory.CreateDbContextAsync();

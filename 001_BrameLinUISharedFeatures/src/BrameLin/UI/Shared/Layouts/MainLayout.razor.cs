@@ -68,7 +68,7 @@ public partial class MainLayout : LayoutComponentBase
     {
         // JS interop needs a rendered page, and the lightbox is initialised just once.
         if (firstRender)
-            await Task.Run(() => _jsRuntime.InvokeVoidAsync("jsinterop.ekkoLightbox.initialise"));
+            await _jsRuntime.InvokeVoidAsync("jsinterop.ekkoLightbox.initialise");
     }
 
     private async Task SignOutUser(bool force = false)

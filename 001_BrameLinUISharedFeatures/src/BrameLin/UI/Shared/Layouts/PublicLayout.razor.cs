@@ -42,7 +42,7 @@ public class PublicLayout : LayoutComponentBase
         if (firstRender)
         {
             // Runs only on the first render of this layout instance.
-            await Task.Run(() => _jsRuntime.InvokeVoidAsync("jsinterop.ekkoLightbox.initialise"));
+            await _jsRuntime.InvokeVoidAsync("jsinterop.ekkoLightbox.initialise");
         }
     }
 
