@@ -1,14 +1,19 @@
 using Base.UI.Components.Bootstrap.Components.Alert;
 using Base.UI.Components.Bootstrap.Components.Card.Link;
 using Base.UI.Components.Bootstrap.Components.Card.Paragraph;
+using Base.UI.Components.Bootstrap.Components.Forms.InputDate;
+using Base.UI.Components.Bootstrap.Components.Forms.InputNumber;
 using Base.UI.Components.Bootstrap.Components.Forms.InputSelect;
 using Base.UI.Components.Bootstrap.Components.Input;
 using Base.UI.Components.MivoTor.DropdownMenu;
 using Base.UI.Components.MivoTor.DualListBox;
 using Base.UI.Components.MivoTor.Headings;
 using Base.UI.Components.MivoTor.Rating;
+using Base.UI.Components.Bootstrap.Layout.Column;
 using Base.UI.Components.MivoTor.Sortable;
 using Bunit;
+using Microsoft.AspNetCore.Components.Forms;
+using System.Globalization;
 
 namespace Base.UI.Components.Tests;
 
@@ -41,6 +46,21 @@ public class ComponentTests : BunitContext
 
         Assert.Equal(["Test", "Ship", "Write"], reported);
         Assert.Equal("TestShipWrite", list.Find("#Tasks").TextContent);
+    }
+
+    [Fact]
+    public async Task Sortable_of_values_moves_an_item_to_another_list()
+    {
+        var to = Render<MgSortable<int>>(p => p.Add(s => s.Id, "To").Add(s => s.Items, [3]));
+        var from = Render<MgSortable<int>>(p => p.Add(s => s.Id, "From").Add(s => s.Items, [1, 2]));
+        from.Instance.GroupedSortables["To"] = to.Instance;
+        var move = new SortableEvent { From = "From", To = "To", OldIndex = 1, NewIndex = 0 };
+
+        await to.InvokeAsync(() => to.Instance.JSOnSort(move));
+        await from.InvokeAsync(() => from.Instance.JSOnSort(move));
+
+        Assert.Equal([1], from.Instance.Items);
+        Assert.Equal([2, 3], to.Instance.Items);
     }
 
     [Fact]
@@ -100,6 +120,39 @@ public class ComponentTests : BunitContext
         input.Find("input[type=number]").Change("42");
 
         Assert.Equal(42, value);
+    }
+
+    /// <summary>
+    /// Bounds are written as a date or number input reads them whatever the culture, a checkbox
+    /// shows and takes its value, and an extra small column has Bootstrap 4's class.
+    /// </summary>
+    [Fact]
+    public void Inputs_and_columns_write_what_the_browser_and_bootstrap_read()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            DateOnly? due = null;
+            var quantity = 0.0;
+            var date = Render<BuiInputDate>(p => p.Add(d => d.Minimum, new DateOnly(2025, 1, 2)).Add(d => d.ValueExpression, () => due).AddCascadingValue(new EditContext(this)));
+            Assert.Equal("2025-01-02", date.Find("input").GetAttribute("min"));
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var number = Render<BuiInputNumber<double>>(p => p.Add(n => n.Step, 0.5).Add(n => n.ValueExpression, () => quantity).AddCascadingValue(new EditContext(this)));
+            Assert.Equal("0.5", number.Find("input").GetAttribute("step"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        var agreed = true;
+        var checkbox = Render<BuiInput<bool>>(p => p.Add(i => i.InputType, InputType.Checkbox).Add(i => i.Value, true).Add(i => i.ValueChanged, v => agreed = v));
+        Assert.True(checkbox.Find("input").HasAttribute("checked"));
+        checkbox.Find("input").Change(false);
+        Assert.False(agreed);
+
+        Assert.Equal("col-3", new SizeColumnGrouping(Size.ExtraSmall, 3).ToString());
     }
 
     [Fact]

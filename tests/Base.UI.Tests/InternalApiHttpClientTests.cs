@@ -48,4 +48,19 @@ public class InternalApiHttpClientTests
 
         Assert.Null(Assert.Single(api.Requests).Headers.Authorization);
     }
+
+    [Fact]
+    public async Task A_get_the_server_refuses_as_a_protocol_violation_is_sent_again_as_a_post_with_its_headers()
+    {
+        var token = TestApp.Jwt(new { sub = "1", exp = TestApp.In(TimeSpan.FromHours(1)) });
+        var api = new FakeApi(r => r.Method == HttpMethod.Get ? throw new ProtocolViolationException() : new HttpResponseMessage(HttpStatusCode.NoContent));
+        var storage = new MemoryStorage();
+        storage.Items["AccessToken"] = token;
+        var client = TestApp.Services(api, storage).GetRequiredService<IInternalApiHttpClient>();
+
+        await client.GetAsync<object>("V1/Features/Profile/Page");
+
+        var post = api.Requests.Last();
+        Assert.Equal((HttpMethod.Post, $"Bearer {token}", "application/json"), (post.Method, post.Headers.Authorization!.ToString(), post.Headers.Accept.ToString()));
+    }
 }

@@ -108,7 +108,7 @@ public class MgSortable<T> : MgBaseComponent, IAsyncDisposable
     [JSInvokable]
     [ExcludeFromCodeCoverage(Justification = "These are covered by the Playwright Integration tests in " +
         "Base.UI.IntegrationTests.Tests.Components.MivoTor.MgSortableTests.cs")]
-    public void JSOnSort(SortableEvent eventArgs, T itemToMove = default!)
+    public async Task JSOnSort(SortableEvent eventArgs, object? itemToMove = null)
     {
         ArgumentNullException.ThrowIfNull(eventArgs);
 
@@ -123,8 +123,8 @@ public class MgSortable<T> : MgBaseComponent, IAsyncDisposable
         }
         else
         {
-            // A direct call on the target carries no item; the source list forwards the item
-            // instead, so this call is ignored.
+            // A direct call on the target carries no item (null, also for a value type, as the
+            // item is boxed); the source list forwards the item instead, so this call is ignored.
             if (eventArgs.To == Id && itemToMove is null)
             {
                 return;
@@ -145,11 +145,11 @@ public class MgSortable<T> : MgBaseComponent, IAsyncDisposable
                 // index.
                 if (eventArgs.NewIndex >= Items.Count)
                 {
-                    Items.Add(itemToMove);
+                    Items.Add((T)itemToMove);
                 }
                 else
                 {
-                    Items.Insert(eventArgs.NewIndex, itemToMove);
+                    Items.Insert(eventArgs.NewIndex, (T)itemToMove);
                 }
             }
             else
@@ -159,14 +159,14 @@ public class MgSortable<T> : MgBaseComponent, IAsyncDisposable
                     if (GroupedSortables?.ContainsKey(eventArgs.To) ?? false)
                     {
                         // The target inserts the same item instance taken from this list.
-                        GroupedSortables[eventArgs.To].JSOnSort(eventArgs, itemToMove);
+                        await GroupedSortables[eventArgs.To].JSOnSort(eventArgs, itemToMove);
                     }
                 }
             }
         }
 
         // The list has already changed in place before this is raised.
-        OnItemsChanged.InvokeAsync(Items);
+        await OnItemsChanged.InvokeAsync(Items);
         StateHasChanged();
     }
 }

@@ -144,6 +144,10 @@ public class MgSummernote : MgBaseComponent, IAsyncDisposable
         {
             // Ignore JS disposal exceptions
         }
+        catch (JSDisconnectedException)
+        {
+            // Ignore JS disposal exceptions
+        }
         _selfReference?.Dispose();
         // After this, UpdateValue and fallback input return at once.
         _isDisposed = true;
@@ -161,7 +165,8 @@ public class MgSummernote : MgBaseComponent, IAsyncDisposable
 
         // A null event value becomes an empty string.
         var newValue = e.Value?.ToString() ?? string.Empty;
-        Value = newValue;
+        // The field, not the setter, so the parent hears of the change once.
+        _value = newValue;
         await ValueChanged.InvokeAsync(newValue);
     }
 

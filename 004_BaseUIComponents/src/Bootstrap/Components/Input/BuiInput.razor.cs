@@ -133,9 +133,13 @@ public class BuiInput<T> : MgBaseComponent
             content.AddAttribute(9, "placeholder", Placeholder);
             content.AddAttribute(10, "value", BindConverter.FormatValue(FormattedValue));
             // The binder writes through FormattedValue, so the parsing above runs on every change
-            // event.
-            content.AddAttribute(11, "onchange", EventCallback.Factory.CreateBinder(this, value => FormattedValue = value, FormattedValue));
-            content.SetUpdatesAttributeName("value");
+            // event. A checkbox's change event sends its checked state, which becomes the value.
+            content.AddAttribute(11, "onchange", InputType == InputType.Checkbox
+                ? EventCallback.Factory.CreateBinder(this, isChecked => Value = (T?)(object)isChecked, Value is true)
+                : EventCallback.Factory.CreateBinder(this, value => FormattedValue = value, FormattedValue));
+            // A checkbox shows a true value as checked.
+            content.AddAttribute(12, "checked", InputType == InputType.Checkbox && Value is true);
+            content.SetUpdatesAttributeName(InputType == InputType.Checkbox ? "checked" : "value");
             content.CloseElement();
         }));
         builder.CloseComponent();

@@ -19,9 +19,9 @@ public class SizeColumnGrouping(Size size, int columns)
         switch (Size)
         {
             // Each breakpoint case appends its infix, then jumps to the All case to append the
-            // column count. For example, Large with 4 gives "col-lg-4".
+            // column count. For example, Large with 4 gives "col-lg-4". Bootstrap 4 has no "xs"
+            // infix: its extra small columns are the plain ones, so ExtraSmall with 3 gives "col-3".
             case Size.ExtraSmall:
-                output.Append("-xs");
                 goto case Size.All;
             case Size.Small:
                 output.Append("-sm");

@@ -111,12 +111,12 @@ public abstract class BuiFilterBase<TItem, TValue>: MgBaseComponent
                     __builder4.AddComponentParameter(28, "Text", (object)"Clear");
                     __builder4.AddComponentParameter(29, "IsDisabled", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(IsProcessing));
                     __builder4.AddComponentParameter(30, "OnClickCallback", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<string>>(
-                        Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>((object)this, (Action)(() =>
+                        Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>((object)this, (Func<Task>)(async () =>
                         {
                             // Clear sets the value to default(TValue), which is null for string
                             // and for nullable numbers, then refreshes the grid.
                             FilterModel.Value = default;
-                            Grid?.RefreshData();
+                            await (Grid?.RefreshData() ?? Task.CompletedTask);
                         }))
                     ));
                     __builder4.AddComponentParameter(31, "Parent", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)this));

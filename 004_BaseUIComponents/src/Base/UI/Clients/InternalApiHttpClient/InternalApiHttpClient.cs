@@ -134,7 +134,7 @@ public class InternalApiHttpClient : IInternalApiHttpClient
         try
         {
             // Policy execution with quick timeouts, retries with jittering and circuit breaking.
-            responseMessage = await _pollyPolicies.ExecuteAsync(async () =>
+            responseMessage = await _pollyPolicies.ExecuteAsync(async attemptToken =>
             {
                 // The file, content and request are rebuilt inside the lambda because a sent
                 // request cannot be sent again and the stream is already consumed. Every retry
@@ -167,8 +167,8 @@ public class InternalApiHttpClient : IInternalApiHttpClient
 
                 // ResponseHeadersRead returns once the headers arrive. The body is read later,
                 // outside the policies.
-                return await _httpClient.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-            });
+                return await _httpClient.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseHeadersRead, attemptToken);
+            }, cancellationToken);
         }
         catch (BrokenCircuitException e)
         {
@@ -259,15 +259,16 @@ public class InternalApiHttpClient : IInternalApiHttpClient
         try
         {
             // Policy execution with quick timeouts, retries with jittering and circuit breaking.
-            responseMessage = await _pollyPolicies.ExecuteAsync(async () =>
+            // Each attempt's token is the caller's, also cancelled by the per-attempt timeout.
+            responseMessage = await _pollyPolicies.ExecuteAsync(async attemptToken =>
             {
                 // A new HttpRequestMessage is built for each attempt because a message can be sent
                 // only once.
                 var httpRequestMessage = await CreateHttpRequestMessage(httpMethod, relativeUrl, requestObject);
                 SetRequestHeadersOnRequestMessage(httpRequestMessage, requestHeaders);
 
-                return await _httpClient.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-            });
+                return await _httpClient.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseHeadersRead, attemptToken);
+            }, cancellationToken);
         }
         catch (BrokenCircuitException e)
         {
@@ -284,12 +285,13 @@ public class InternalApiHttpClient : IInternalApiHttpClient
             // request again. If the API endpoint is coded to receive the POST payload body, the
             // request should succeed.
 
-            responseMessage = await _pollyPolicies.ExecuteAsync(async () =>
+            responseMessage = await _pollyPolicies.ExecuteAsync(async attemptToken =>
             {
                 var httpPostReplacementRequestMessage = await CreateHttpRequestMessage(HttpMethod.Post, relativeUrl, requestObject);
+                SetRequestHeadersOnRequestMessage(httpPostReplacementRequestMessage, requestHeaders);
 
-                return await _httpClient.SendAsync(httpPostReplacementRequestMessage, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-            });
+                return await _httpClient.SendAsync(httpPostReplacementRequestMessage, HttpCompletionOption.ResponseHeadersRead, attemptToken);
+            }, cancellationToken);
         }
 
         // A non-success status throws before any body is deserialized.

@@ -70,7 +70,7 @@ public class BuiFormGroup : MgBaseComponent
 	protected override void BuildRenderTree(RenderTreeBuilder __builder)
 	{
 		__builder.OpenComponent<MgBaseErrorBoundary>(0);
-		__builder.AddComponentParameter(1, "Parent", default(MgBaseComponent));
+		__builder.AddComponentParameter(1, "Parent", this);
 		__builder.AddAttribute(2, "ChildContent", (RenderFragment)(__builder2 =>
 		{
 			__builder2.OpenElement(3, "div");

@@ -75,9 +75,10 @@ public class BuiInputDate : InputDate<DateOnly?>
         builder.AddAttribute(8, "type", "date");
         builder.AddAttribute(9, "class", "form-control " + CssClass);
         builder.AddAttribute(10, "id", Id);
-        // min and max use the HTML date format; a null bound leaves the attribute out.
-        builder.AddAttribute(11, "min", Minimum?.ToString("yyyy-MM-dd"));
-        builder.AddAttribute(12, "max", Maximum?.ToString("yyyy-MM-dd"));
+        // min and max use the HTML date format in the invariant (Gregorian) calendar; a null
+        // bound leaves the attribute out.
+        builder.AddAttribute(11, "min", Minimum?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        builder.AddAttribute(12, "max", Maximum?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
         // A null Parent counts as not processing, so only Disabled applies then.
         builder.AddAttribute(13, "disabled", Disabled || (Parent?.IsProcessing ?? false));
         builder.AddAttribute(14, "data-testid", TestId);

@@ -115,7 +115,8 @@ public class BuiInputFile : MgBaseComponent
                     // callback can open it.
                     await using (var fs = new FileStream(filePath, FileMode.Create))
                     {
-                        await file.OpenReadStream(MaximumAllowedFileSize).CopyToAsync(fs);
+                        await using var readStream = file.OpenReadStream(MaximumAllowedFileSize);
+                        await readStream.CopyToAsync(fs);
                     }
                     filePaths.Add(filePath);
                 }
@@ -137,7 +138,8 @@ public class BuiInputFile : MgBaseComponent
 
                 await using (var fs = new FileStream(filePath, FileMode.Create))
                 {
-                    await e.File.OpenReadStream(MaximumAllowedFileSize).CopyToAsync(fs);
+                    await using var readStream = e.File.OpenReadStream(MaximumAllowedFileSize);
+                    await readStream.CopyToAsync(fs);
                 }
 
                 (_successfullyProcessed, _validationMessage) = await FileProcessedCallback.Invoke(filePath);

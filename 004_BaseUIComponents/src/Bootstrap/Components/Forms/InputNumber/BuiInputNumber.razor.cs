@@ -123,10 +123,10 @@ public class BuiInputNumber<TValue> : Microsoft.AspNetCore.Components.Forms.Inpu
             __builder2.AddAttribute(9, "class", "form-control " + CssClass);
             __builder2.AddAttribute(10, "id", Id);
             // A null minimum, maximum or step leaves that attribute out, so the browser applies no
-            // bound and its default step.
-            __builder2.AddAttribute(11, "min", Minimum);
-            __builder2.AddAttribute(12, "max", Maximum);
-            __builder2.AddAttribute(13, "step", Step);
+            // bound and its default step. They are written with a dot, as a number input reads them.
+            __builder2.AddAttribute(11, "min", Minimum?.ToString(CultureInfo.InvariantCulture));
+            __builder2.AddAttribute(12, "max", Maximum?.ToString(CultureInfo.InvariantCulture));
+            __builder2.AddAttribute(13, "step", Step?.ToString(CultureInfo.InvariantCulture));
             __builder2.AddAttribute(14, "placeholder", PlaceHolder);
             // Disabled by the own flag or while the parent is busy; a null parent counts as not
             // busy.
