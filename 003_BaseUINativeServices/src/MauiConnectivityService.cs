@@ -111,10 +111,11 @@ public class MauiConnectivityService : IConnectivityService, IDisposable
         try
         {
             // The loop ends once the timer is disposed, because the wait then returns false.
-            // Cancellation ends it through the swallowed exception.
-            while (await _periodicTimer.WaitForNextTickAsync(cancellationToken))
+            // Cancellation ends it through the swallowed exception. It never resumes on the
+            // starting thread's context, so Dispose can wait for it from that (UI) thread.
+            while (await _periodicTimer.WaitForNextTickAsync(cancellationToken).ConfigureAwait(false))
             {
-                await CheckConnectivityAsync(cancellationToken);
+                await CheckConnectivityAsync(cancellationToken).ConfigureAwait(false);
             }
         }
         catch (OperationCanceledException)
