@@ -11,6 +11,7 @@ public abstract class JobBase : IHostedService, IDisposable
 {
     private Timer _timer;
     private bool _isDisposed;
+    private bool _isStopped;
     public abstract Task DoWork(object state);
     protected virtual bool RunImmediately { get; set; }
     
@@ -32,6 +33,7 @@ public abstract class JobBase : IHostedService, IDisposable
 
     public Task StartAsync(CancellationToken cancellationToken)
     {
+        _isStopped = false;
         ScheduleNextRun(DateTime.Now);
         return Task.CompletedTask;
     }
@@ -41,7 +43,8 @@ public abstract class JobBase : IHostedService, IDisposable
         DateTime scheduledTime;
         TimeSpan delay;
 
-        if (RunImmediately)
+        // Only the first run starts immediately; later runs keep to the off-peak schedule.
+        if (RunImmediately && _lastRun == DateTime.MinValue)
         {
             delay = TimeSpan.Zero;
             scheduledTime = DateTime.Now;
@@ -62,7 +65,9 @@ public abstract class JobBase : IHostedService, IDisposable
             delay = scheduledTime > fromTime ? scheduledTime - fromTime : scheduledTime.AddDays(1) - fromTime;
         }
 
-        // One-shot timer: the period is infinite and each run schedules the next one itself.
+        // One-shot timer: the period is infinite and each run schedules the next one itself,
+        // releasing the timer of the run before.
+        _timer?.Dispose();
         _timer = new Timer(
             async state => await TimerCallbackAsync(state),
             null,
@@ -109,10 +114,18 @@ public abstract class JobBase : IHostedService, IDisposable
             
             await DoWork(state);
         }
+        catch (Exception e)
+        {
+            // The timer's callback has no caller to take the exception; it would end the process.
+            Logger.LogError(e, "{TypeName} failed.", GetType().Name);
+        }
         finally
         {
-            // Schedule next run regardless of success/failure
-            ScheduleNextRun(DateTime.Now);
+            // Schedule next run regardless of success/failure, unless the host is stopping
+            if (!_isStopped)
+            {
+                ScheduleNextRun(DateTime.Now);
+            }
         }
     }
 
@@ -120,7 +133,9 @@ public abstract class JobBase : IHostedService, IDisposable
     {
         Logger.LogInformation("{TypeName} is stopping.", GetType().Name);
 
-        // This only stops a pending fire; a run already in progress is not cancelled.
+        // This only stops a pending fire; a run already in progress is not cancelled, but it
+        // schedules no next run.
+        _isStopped = true;
         _timer?.Change(Timeout.Infinite, 0);
 
         return Task.CompletedTask;
