@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Base.UI.Services.AlertService;
 using BrameLin.UI.Native;
 using BrameLin.UI.Shared.Features.Auth._Shared;
+using BrameLin.UI.Shared.Features.Sync;
 using BrameLin.Shared.Features.Auth.Contracts.Requests;
 using BrameLin.Shared.Features.Auth.Contracts.Responses;
 using Bunit;
@@ -106,6 +107,18 @@ public sealed class AppHarness : IAsyncDisposable
         var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(MailedLink(email, "ConfirmEmailAddress").Query);
         await auth.ConfirmEmailAddress(new ConfirmEmailAddressRequest { Id = Guid.Parse(query["Id"]!), Token = query["Token"]! });
         await auth.SignIn(new SignInRequest { UserNameOrEmailAddress = userName, Password = password });
+    }
+
+    /// <summary>
+    /// A page where new users have signed up and in, the last one staying signed in, and synced
+    /// as the sign-in page does.
+    /// </summary>
+    public async Task<AsyncServiceScope> SignedIn(params string[] users)
+    {
+        var page = Page();
+        foreach (var user in users) await SignUpAndIn(page, user);
+        Assert.True((await page.ServiceProvider.GetRequiredService<SyncCoordinator>().SyncAllAsync()).Success);
+        return page;
     }
 
     /// <summary>Another person, straight against the API: signed up, confirmed, signed in.</summary>

@@ -35,10 +35,8 @@ public class ItemTests
     public async Task Items_page_keeps_offline_changes_and_uploads_them()
     {
         await using var app = await AppHarness.Start();
-        await using var page = app.Page();
-        await app.SignUpAndIn(page, "mia");
+        await using var page = await app.SignedIn("mia");
         var sync = page.ServiceProvider.GetRequiredService<SyncCoordinator>();
-        Assert.True((await sync.SyncAllAsync()).Success);
         var mine = page.ServiceProvider.GetRequiredService<MineFacade>();
         var details = page.ServiceProvider.GetRequiredService<DetailsFacade>();
         var kept = await mine.CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false });
@@ -78,9 +76,7 @@ public class ItemTests
     public async Task Details_page_opens_a_new_item_and_the_owner_unpurchases()
     {
         await using var app = await AppHarness.Start();
-        await using var page = app.Page();
-        await app.SignUpAndIn(page, "mia");
-        Assert.True((await page.ServiceProvider.GetRequiredService<SyncCoordinator>().SyncAllAsync()).Success);
+        await using var page = await app.SignedIn("mia");
         var id = await page.ServiceProvider.GetRequiredService<MineFacade>().CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false });
 
         using var browser = Browser(app, page);
@@ -146,10 +142,8 @@ public class ItemTests
     public async Task A_refresh_before_the_sync_keeps_the_local_changes()
     {
         await using var app = await AppHarness.Start();
-        await using var page = app.Page();
-        await app.SignUpAndIn(page, "mia");
+        await using var page = await app.SignedIn("mia");
         var sync = page.ServiceProvider.GetRequiredService<SyncCoordinator>();
-        Assert.True((await sync.SyncAllAsync()).Success);
         var mine = page.ServiceProvider.GetRequiredService<MineFacade>();
         var details = page.ServiceProvider.GetRequiredService<DetailsFacade>();
         var (kettle, drum) = (await mine.CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false }), await mine.CreateItem(new CreateItemCommand { Name = "Drum", IsPrivate = false, AllowMultiplePurchases = false }));
@@ -181,9 +175,7 @@ public class ItemTests
     public async Task Details_page_alerts_when_an_image_link_cannot_be_downloaded()
     {
         await using var app = await AppHarness.Start();
-        await using var page = app.Page();
-        await app.SignUpAndIn(page, "mia");
-        await page.ServiceProvider.GetRequiredService<SyncCoordinator>().SyncAllAsync();
+        await using var page = await app.SignedIn("mia");
         var id = await page.ServiceProvider.GetRequiredService<MineFacade>().CreateItem(new CreateItemCommand { Name = "Kettle", IsPrivate = false, AllowMultiplePurchases = false });
         var alerts = new List<string>();
         using var browser = Browser(app, page);

@@ -37,9 +37,7 @@ public class ProfileSettingsTests
     public async Task The_profile_shows_counts_item_events_and_the_public_link_which_Share_sends()
     {
         await using var app = await AppHarness.Start();
-        await using var page = app.Page();
-        await app.SignUpAndIn(page, "pat");
-        await Get<SyncCoordinator>(page).SyncAllAsync();
+        await using var page = await app.SignedIn("pat");
         await Get<MineFacade>(page).CreateItem(new CreateItemCommand { Name = "Tea <b>pot</b>", IsPrivate = false, AllowMultiplePurchases = false });
         await using var browser = app.Browser(page);
         browser.Services.AddScoped<IShareProvider, ShareProvider>();
@@ -56,9 +54,7 @@ public class ProfileSettingsTests
     public async Task A_saved_profile_survives_the_next_page_load_and_bad_user_names_and_minors_are_refused()
     {
         await using var app = await AppHarness.Start();
-        await using var page = app.Page();
-        await app.SignUpAndIn(page, "uma");
-        await Get<SyncCoordinator>(page).SyncAllAsync();
+        await using var page = await app.SignedIn("uma");
         await Get<UpdateProfileFacade>(page).UpdateProfile(new ProfileRequest
         {
             UserName = "uma2", FirstName = "Uma", LastName = "Lind", Birthday = new DateOnly(1990, 5, 4),
@@ -82,9 +78,7 @@ public class ProfileSettingsTests
     public async Task Settings_keep_Hide_Item_Updates_apart_and_a_wrong_current_password_is_refused()
     {
         await using var app = await AppHarness.Start();
-        await using var page = app.Page();
-        await app.SignUpAndIn(page, "val");
-        await Get<SyncCoordinator>(page).SyncAllAsync();
+        await using var page = await app.SignedIn("val");
         var settings = Get<SettingsFacade>(page);
         var before = await settings.GetPage();
 

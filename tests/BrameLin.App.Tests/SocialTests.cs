@@ -24,14 +24,6 @@ public class SocialTests
 {
     private static T Get<T>(AsyncServiceScope page) where T : notnull => page.ServiceProvider.GetRequiredService<T>();
 
-    private static async Task<AsyncServiceScope> Users(AppHarness app, params string[] users)
-    {
-        var page = app.Page();
-        foreach (var user in users) await app.SignUpAndIn(page, user);
-        await Get<SyncCoordinator>(page).SyncAllAsync();
-        return page;
-    }
-
     /// <summary>Signs in and syncs, as the sign-in page does.</summary>
     private static async Task As(AsyncServiceScope page, string user)
     {
@@ -59,7 +51,7 @@ public class SocialTests
     public async Task Following_searches_users_invites_on_no_match_and_approves_rejects_and_unfollows()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "alice", "bob");
+        await using var page = await app.SignedIn("alice", "bob");
         await As(page, "alice");
         await Settings(page, allowPublicLink: true);
         await As(page, "bob");
@@ -102,7 +94,7 @@ public class SocialTests
     public async Task Following_page_drops_a_follow_the_other_user_ended()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "bob");
+        await using var page = await app.SignedIn("bob");
         var alice = await app.OtherUser("alice");
         (await alice.PostAsync("V1/Features/Following/FollowUser?userName=bob", null)).EnsureSuccessStatusCode();
         Assert.Equal("alice", Assert.Single((await Get<FollowingFacade>(page).GetPage()).Followers).UserName);
@@ -123,7 +115,7 @@ public class SocialTests
     public async Task A_public_profile_shows_a_viewer_what_the_follow_allows()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "bob", "alice");
+        await using var page = await app.SignedIn("bob", "alice");
         await Settings(page, allowPublicLink: true);
         await Item(page, "Kettle");
         await Item(page, "Diary", isPrivate: true);
@@ -158,7 +150,7 @@ public class SocialTests
     public async Task A_public_item_is_purchased_and_unpurchased_only_by_its_purchaser_and_takes_questions_the_owner_answers()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "carol", "bob", "alice");
+        await using var page = await app.SignedIn("carol", "bob", "alice");
         var kettle = await Item(page, "Kettle");
         await As(page, "bob");
         var bob = (await Get<AuthFacade>(page).GetSignedInUserId())!.Value;
@@ -187,7 +179,7 @@ public class SocialTests
     public async Task The_public_profile_drops_a_withdrawn_purchase()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "alice", "carol");
+        await using var page = await app.SignedIn("alice", "carol");
         var kettle = await Item(page, "Kettle");
         var bob = await app.OtherUser("bob");
         (await bob.PatchAsync($"Public/Item/Purchase/{kettle}", null)).EnsureSuccessStatusCode();
@@ -204,7 +196,7 @@ public class SocialTests
     public async Task The_public_pages_do_not_count_a_purchase_marked_deleted()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "bob", "alice");
+        await using var page = await app.SignedIn("bob", "alice");
         var kettle = await Item(page, "Kettle");
         await As(page, "bob");
         await Get<ItemFacade>(page).Purchase(kettle);
@@ -225,7 +217,7 @@ public class SocialTests
     public async Task Following_page_lists_a_mutual_follow_new_to_this_device()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "bob");
+        await using var page = await app.SignedIn("bob");
         var alice = await app.OtherUser("alice");
         (await alice.PostAsync("V1/Features/Following/FollowUser?userName=bob", null)).EnsureSuccessStatusCode();
         await Get<IInternalApiHttpClient>(page).PostAsync<object>("V1/Features/Following/FollowUser?userName=alice");
@@ -243,7 +235,7 @@ public class SocialTests
     public async Task A_public_profile_follows_its_route_and_the_servers_follow()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "carol", "alice");
+        await using var page = await app.SignedIn("carol", "alice");
         await Item(page, "Kettle");
         await As(page, "carol");
         await Item(page, "Drum");
@@ -266,7 +258,7 @@ public class SocialTests
     public async Task A_failed_unpurchase_is_reported()
     {
         await using var app = await AppHarness.Start();
-        await using var page = await Users(app, "bob", "alice");
+        await using var page = await app.SignedIn("bob", "alice");
         var kettle = await Item(page, "Kettle");
         await As(page, "bob");
         await Get<ItemFacade>(page).Purchase(kettle);
