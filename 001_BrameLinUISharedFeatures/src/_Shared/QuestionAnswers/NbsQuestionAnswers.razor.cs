@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
 using Base.Shared.Services;
 using Base.UI.Components.Bootstrap.Components.Button;
+using Base.UI.Components.Bootstrap.Components.Forms;
 using Base.UI.Components.Bootstrap.Components.Forms.InputText;
 using Base.UI.Components.Bootstrap.Components.InputGroup;
 using Base.UI.Components.Bootstrap.Utilities.Colors;
 using Base.UI.Components.MivoTor;
 using Base.UI.Services.AlertService;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
@@ -19,151 +19,153 @@ using BrameLin.UI.Shared.Localization;
 
 namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers
 {
-    public partial class NbsQuestionAnswers
+    public partial class NbsQuestionAnswers : MgBaseComponent
     {
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        private readonly QuestionFormModel _questionFormModel = new();
+
+        // Validation's going to work like this, we're going to use the model where we bind our input.
+        private EditContext _questionFormEditContext = default!;
+
+        [Inject] private IAlertService _alertService { get; set; } = default!;
+
+        [Inject] private ItemFacade _itemFacade { get; set; } = default!;
+
+        [Inject] private NavigationManager _navigationManager { get; set; } = default!;
+
+        [Inject] private IStringLocalizer<SharedResource> _l { get; set; } = default!;
+        [Inject] private IConnectivityService _connectivityService { get; set; } = default!;
+
+        [Parameter] [EditorRequired] public bool? IsSignedIn { get; set; }
+
+        [Parameter] [EditorRequired] public ItemUserDto ItemUser { get; set; } = default!;
+
+        [Parameter] [EditorRequired] public ItemDto Item { get; set; } = default!;
+
+        [Parameter] [EditorRequired] public AppUserModel? AppUserModel { get; set; } = default!;
+
+        [Parameter] [EditorRequired] public Guid? ItemId { get; set; } = default!;
+
+        [Parameter] [EditorRequired] public string UserName { get; set; } = default!;
+
+        [Parameter] [EditorRequired] public EventCallback QuestionAnswersUpdated { get; set; } = default!;
+
+        [Parameter] public string? TestId { get; set; } = default!;
+
+        private async Task QuestionFormSubmit()
         {
-            // Questions are listed only for signed-in visitors. Anyone else, including a null
-            // IsSignedIn, gets the no-questions message even when questions exist. So does a null
-            // Item or an empty list.
-            if (IsSignedIn == true && Item?.Questions.Any() == true)
+            // Runs before the connection check, so a missing ItemId throws ArgumentNullException
+            // even when offline or signed out, and no alert is shown.
+            ArgumentNullException.ThrowIfNull(ItemId);
+
+            // This check sits outside the try, so an offline submit returns without touching
+            // IsProcessing. The Ask button is also disabled offline, but only as of the last
+            // render.
+            if (!_connectivityService.IsOnline)
             {
-                __builder.OpenElement(0, "div");
-                __builder.AddAttribute(1, "data-testid", TestId);
-                for (int i = 0; i < Item?.Questions.Count; i++)
+                await _alertService.ShowAlert(
+                    _l["No connection"],
+                    _l["You need an internet connection to ask a question."],
+                    AlertType.Error);
+
+                return;
+            }
+
+            try
+            {
+                // The finally resets this on every path below. That covers the early returns and
+                // an exception from CreateItemQuestion, which still propagates.
+                IsProcessing = true;
+
+                // A null IsSignedIn counts as signed out.
+                if (IsSignedIn != true)
                 {
-                    var scopedIndex = i;
-                    __builder.OpenElement(2, "div");
-                    __builder.AddAttribute(3, "class", "card-footer card-comments mb-2");
+                    // The alert is awaited before navigating. The return URL is
+                    // Public/{UserName}/{ItemId}, so signing in brings the visitor back to this
+                    // item's page.
+                    await _alertService.ShowAlert(
+                        "Not signed in!",
+                        "You are not signed in. You will be redirected to the sign in page. After signing in you will be able to ask a question.",
+                        AlertType.Warning);
 
-                    __builder.OpenComponent<NbsQuestionAnswer>(4);
-                    __builder.AddComponentParameter(5, "ProfilePictureUrl", RuntimeHelpers.TypeCheck<string>(Item.Questions[scopedIndex].UserProfilePictureUrl));
-                    // Askers are shown by position, not by name. The third question reads
-                    // "Question 3" (index 2 plus one), while its TestId uses the zero-based index,
-                    // "{TestId}_Question_2". Reordering the list renumbers them.
-                    __builder.AddComponentParameter(6, "UserName", RuntimeHelpers.TypeCheck<string>((string)$"{_l["Question"]} {scopedIndex + 1}"));
-                    __builder.AddComponentParameter(7, "Created", RuntimeHelpers.TypeCheck<DateTime?>(Item.Questions[scopedIndex].Created));
-                    __builder.AddComponentParameter(8, "QuestionAnswerText", RuntimeHelpers.TypeCheck<string>(Item.Questions[scopedIndex].Text));
-                    // Every question is offered for removal. This component only reacts by asking
-                    // the parent to reload through QuestionAnswersUpdated.
-                    __builder.AddComponentParameter(9, "CanRemoveQuestion", RuntimeHelpers.TypeCheck<bool?>(true));
-                    __builder.AddComponentParameter(10, "ItemQuestionId", RuntimeHelpers.TypeCheck<Guid?>(Item.Questions[scopedIndex].Id));
-                    __builder.AddComponentParameter(11, "OnRemoveQuestion", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, async () =>
-                    {
-                        await QuestionAnswersUpdated.InvokeAsync();
-                    })));
-                    __builder.AddComponentParameter(12, "TestId", RuntimeHelpers.TypeCheck<string>((string)$"{TestId}_Question_{scopedIndex}"));
-                    __builder.AddComponentParameter(13, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
-                    __builder.CloseComponent();
+                    // Make sure we have a returnUrl if they're signed in while we go off to Account
+                    _navigationManager.NavigateTo($"/SignIn?ReturnUrl=Public/{UserName}/{ItemId}");
 
-                    // AnswerDto carries no name, so an answer always renders under the item
-                    // owner's name from ItemUser. Only its picture comes from the answer. A null
-                    // ItemUser gives a name of a single space.
-                    if (Item.Questions[scopedIndex].Answer is not null)
-                    {
-                        __builder.OpenComponent<NbsQuestionAnswer>(14);
-                        __builder.AddComponentParameter(15, "ProfilePictureUrl", RuntimeHelpers.TypeCheck<string>(Item.Questions[scopedIndex].Answer!.UserProfilePictureUrl));
-                        __builder.AddComponentParameter(16, "UserName", RuntimeHelpers.TypeCheck<string>(ItemUser?.FirstName + " " + ItemUser?.LastName));
-                        __builder.AddComponentParameter(17, "Created", RuntimeHelpers.TypeCheck<DateTime?>(Item.Questions[scopedIndex].Answer?.Created));
-                        __builder.AddComponentParameter(18, "QuestionAnswerText", RuntimeHelpers.TypeCheck<string>(Item.Questions[scopedIndex].Answer!.Text));
-                        __builder.AddComponentParameter(19, "CanRemoveQuestion", RuntimeHelpers.TypeCheck<bool?>(false));
-                        __builder.AddComponentParameter(20, "TestId", RuntimeHelpers.TypeCheck<string>((string)$"{TestId}_Answer_{scopedIndex}"));
-                        __builder.AddComponentParameter(21, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
-                        __builder.CloseComponent();
-                    }
-                    else if ((AppUserModel?.Id) == (ItemUser?.Id))
-                    {
-                        __builder.OpenComponent<NbsAnswerForm>(22);
-                        __builder.AddComponentParameter(23, "ItemId", RuntimeHelpers.TypeCheck<Guid?>(ItemId));
-                        __builder.AddComponentParameter(24, "QuestionId", RuntimeHelpers.TypeCheck<Guid?>(Item.Questions[scopedIndex].Id));
-                        __builder.AddComponentParameter(25, "OnAnswerSubmitted", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, async () =>
-                        {
-                            await QuestionAnswersUpdated.InvokeAsync();
-                        })));
-                        __builder.AddComponentParameter(26, "ProfilePictureUrl", RuntimeHelpers.TypeCheck<string>(AppUserModel?.ProfilePictureUrl));
-                        // Shares the _Answer_ test id with the answer view, since only one of the
-                        // two renders per question.
-                        __builder.AddComponentParameter(27, "TestId", RuntimeHelpers.TypeCheck<string>((string)$"{TestId}_Answer_{scopedIndex}"));
-                        __builder.AddComponentParameter(28, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
-                        __builder.CloseComponent();
-                    }
-
-                    __builder.CloseElement();
+                    return;
                 }
 
-                __builder.CloseElement();
-            }
-            else
-            {
-                __builder.OpenElement(29, "p");
-                __builder.AddAttribute(30, "data-testid", "NoQuestions_Message");
-                __builder.AddContent(31, _l["There are no questions."]);
-                __builder.CloseElement();
-            }
-            // The ask form is for everyone except a signed-in owner. Signed-out visitors see it so
-            // that submitting sends them to sign in. A signed-in visitor with a null AppUserModel
-            // sees it whenever ItemUser is set.
-            if (IsSignedIn != true || (AppUserModel?.Id != ItemUser?.Id))
-            {
-                __builder.OpenComponent<EditForm>(32);
-                __builder.AddComponentParameter(33, "id", "QuestionForm");
-                __builder.AddComponentParameter(34, "EditContext", RuntimeHelpers.TypeCheck<EditContext>(_questionFormEditContext));
-                // QuestionFormSubmit runs only after the DataAnnotationsValidator below accepts
-                // the model.
-                __builder.AddComponentParameter(35, "OnValidSubmit", RuntimeHelpers.TypeCheck<EventCallback<EditContext>>(EventCallback.Factory.Create<EditContext>(this, QuestionFormSubmit)));
-                __builder.AddAttribute(36, "ChildContent", (RenderFragment<EditContext>)((context) => (__builder2) =>
+                // Whitespace-only text is rejected here as well, after form validation has already
+                // passed.
+                if (string.IsNullOrWhiteSpace(_questionFormModel.Question))
                 {
-                    __builder2.OpenComponent<DataAnnotationsValidator>(37);
-                    __builder2.CloseComponent();
-                    __builder2.AddMarkupContent(38, "\r\n            ");
-                    __builder2.OpenElement(39, "div");
-                    __builder2.AddAttribute(40, "class", "card-footer mb-2");
-                    __builder2.OpenElement(41, "img");
-                    __builder2.AddAttribute(42, "class", "img-fluid img-circle img-sm");
-                    __builder2.AddAttribute(43, "alt", "Profile Picture");
-                    // Signed-out visitors and users without a picture get the bundled blank
-                    // picture.
-                    __builder2.AddAttribute(44, "src", AppUserModel?.ProfilePictureUrl ?? "_content/BrameLin.UI.Shared/custom/images/blank_profile_picture.png");
-                    __builder2.CloseElement();
-                    __builder2.AddMarkupContent(45, "\r\n                ");
-                    __builder2.OpenElement(46, "div");
-                    __builder2.AddAttribute(47, "class", "img-push");
-                    __builder2.OpenComponent<BuiInputGroup>(48);
-                    __builder2.AddComponentParameter(49, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
-                    __builder2.AddAttribute(50, "ChildContent", (RenderFragment)((__builder3) =>
-                    {
-                        __builder3.OpenComponent<BuiInputText>(51);
-                        __builder3.AddComponentParameter(52, "Id", "AskQuestion_Input");
-                        __builder3.AddComponentParameter(53, "TestId", "AskQuestion_Input");
-                        __builder3.AddComponentParameter(54, "PlaceHolder", RuntimeHelpers.TypeCheck<string>((string)$"{_l["Ask"]} {ItemUser?.FirstName} {ItemUser?.LastName} {_l["a question about this item."]}"));
-                        // Inline validation text is hidden. A blank question that passes
-                        // validation is reported by an alert from QuestionFormSubmit.
-                        __builder3.AddComponentParameter(55, "HideValidationMessage", RuntimeHelpers.TypeCheck<bool>(true));
-                        __builder3.AddComponentParameter(56, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
-                        __builder3.AddComponentParameter(57, "Value", RuntimeHelpers.TypeCheck<string>((string)(_questionFormModel.Question)));
-                        __builder3.AddComponentParameter(58, "ValueChanged", RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>((object)this, RuntimeHelpers.CreateInferredEventCallback<string>((object)this, (System.Action<string>)((__value) => _questionFormModel.Question = __value), (string)(_questionFormModel.Question)))));
-                        __builder3.AddComponentParameter(59, "ValueExpression", RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<Func<string>>>((System.Linq.Expressions.Expression<Func<string>>)(() => _questionFormModel.Question)));
-                        __builder3.CloseComponent();
-                    }));
-                    __builder2.AddAttribute(60, "AppendContent", (RenderFragment)((__builder3) =>
-                    {
-                        __builder3.OpenComponent<BuiButton>(61);
-                        __builder3.AddComponentParameter(62, "TestId", "AskQuestion_Submit_Button");
-                        __builder3.AddComponentParameter(63, "ElementType", RuntimeHelpers.TypeCheck<ElementType>(ElementType.Submit));
-                        __builder3.AddComponentParameter(64, "Style", RuntimeHelpers.TypeCheck<Style>(Style.Primary));
-                        __builder3.AddComponentParameter(65, "Size", RuntimeHelpers.TypeCheck<Size>(Size.Small));
-                        __builder3.AddComponentParameter(66, "Text", RuntimeHelpers.TypeCheck<string>((string)(_l["Ask"])));
-                        // This reflects connectivity as of the last render, so QuestionFormSubmit
-                        // checks again before sending.
-                        __builder3.AddComponentParameter(67, "IsDisabled", RuntimeHelpers.TypeCheck<bool>(!_connectivityService.IsOnline));
-                        __builder3.AddComponentParameter(68, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
-                        __builder3.CloseComponent();
-                    }));
-                    __builder2.CloseComponent();
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
-                }));
-                __builder.CloseComponent();
+                    await _alertService.ShowAlert(
+                        "No question text!",
+                        "You did not enter anything to ask.",
+                        AlertType.Error);
+
+                    return;
+                }
+
+                var request = new CreateQuestionRequest
+                {
+                    ItemId = ItemId ?? throw new InvalidOperationException("ItemId is not set."),
+                    QuestionText = _questionFormModel.Question
+                };
+
+                // Order matters. The parent is told to refresh only after the create succeeds, and
+                // the text is cleared last, so a failed create keeps the typed question for
+                // another try.
+                await _itemFacade.CreateItemQuestion(request);
+
+                await QuestionAnswersUpdated.InvokeAsync();
+
+                _questionFormModel.Question = null;
+            }
+            finally
+            {
+                IsProcessing = false;
+            }
+        }
+
+        protected override void OnInitialized()
+        {
+            // The context wraps the single readonly model instance, so clearing Question after a
+            // submit empties the bound input without rebuilding the context.
+            _questionFormEditContext = new EditContext(_questionFormModel);
+            _questionFormEditContext.SetFieldCssClassProvider(new BootstrapFieldClassProvider());
+
+            base.OnInitialized();
+        }
+
+        public record ItemUserDto
+        {
+            public required Guid Id { get; set; } = default!;
+            public required string FirstName { get; set; } = default!;
+            public required string LastName { get; set; } = default!;
+        }
+
+        public record ItemDto
+        {
+            public required string Name { get; set; } = default!;
+            public string? Details { get; set; } = default!;
+            public required bool HasBeenPurchased { get; set; } = default!;
+            public List<string> Images { get; set; } = [];
+            public List<string> Links { get; set; } = [];
+            public List<QuestionDto> Questions { get; init; } = [];
+
+            public record QuestionDto
+            {
+                public required Guid Id { get; set; } = default!;
+                public required DateTime Created { get; set; } = default!;
+                public required string Text { get; set; } = default!;
+                public string? UserProfilePictureUrl { get; set; } = default!;
+                public AnswerDto? Answer { get; set; } = default!;
+
+                public record AnswerDto
+                {
+                    public required DateTime Created { get; set; } = default!;
+                    public required string Text { get; set; } = default!;
+                    public string? UserProfilePictureUrl { get; set; } = default!;
+                }
             }
         }
     }
