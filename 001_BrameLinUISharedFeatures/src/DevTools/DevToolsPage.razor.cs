@@ -33,7 +33,7 @@ namespace BrameLin.UI.Shared.Features.DevTools
     private IStringLocalizer<SharedResource> _l { get; set; } = null!;
 
     [Inject]
-    private IDatabaseOrchestrator _databaseService { get; set; } = null!;
+    private IDatabaseOrchestrator _databaseOrchestrator { get; set; } = null!;
 
     #endregion
 
@@ -201,7 +201,7 @@ namespace BrameLin.UI.Shared.Features.DevTools
 
       try
       {
-        await _databaseService.DownloadDatabaseAsync();
+        await _databaseOrchestrator.DownloadDatabaseAsync();
       }
       finally
       {

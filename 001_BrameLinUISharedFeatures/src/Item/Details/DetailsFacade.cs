@@ -180,12 +180,12 @@ public class DetailsFacade : Base.UI.Services.InternalApiBaseService.InternalApi
                 .ToListAsync();
 
             // A user id listed twice by the server collapses to one purchase row.
-            var apiPurchaseuserids = response.Item.PurchasedByUserIds.ToHashSet();
+            var apiPurchaseUserIds = response.Item.PurchasedByUserIds.ToHashSet();
             var existingPurchaseUserIds = existingPurchases.Select(x => x.UserId).ToHashSet();
 
             foreach (var purchase in existingPurchases)
             {
-                if (!apiPurchaseuserids.Contains(purchase.UserId))
+                if (!apiPurchaseUserIds.Contains(purchase.UserId))
                 {
                     purchase.SyncStatus = SyncStatus.Deleted;
                 }
@@ -195,7 +195,7 @@ public class DetailsFacade : Base.UI.Services.InternalApiBaseService.InternalApi
                 }
             }
 
-            foreach (var userId in apiPurchaseuserids.Where(x => !existingPurchaseUserIds.Contains(x)))
+            foreach (var userId in apiPurchaseUserIds.Where(x => !existingPurchaseUserIds.Contains(x)))
             {
                 var newPurchase = new Persistence.Entities.ItemPurchase
                 {

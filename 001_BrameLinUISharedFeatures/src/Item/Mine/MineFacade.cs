@@ -40,10 +40,10 @@ public class MineFacade : InternalApiBaseService
         {
             // Refreshing runs only when online, and any exception thrown during it is caught
             // inside, so the page is still answered from the local store.
-            await UpdateIndexedDbFromApi();
+            await UpdateLocalDatabaseFromApi();
         }
         
-        return await GetPageFromIndexedDb();
+        return await GetPageFromLocalDatabase();
     }
 
     public async Task<Guid> CreateItem(CreateItemCommand command)
@@ -127,11 +127,11 @@ public class MineFacade : InternalApiBaseService
         Console.WriteLine($"Tag soft deleted with ID: {id}");
     }
 
-    #region IndexedDb-specific methods
+    #region Local database methods
     /// <summary>
     /// Pulls the server's page and merges its items, tag links and tags into the local store.
     /// </summary>
-    private async Task UpdateIndexedDbFromApi()
+    private async Task UpdateLocalDatabaseFromApi()
     {
         try
         {
@@ -245,7 +245,7 @@ public class MineFacade : InternalApiBaseService
         }
     }
 
-    private async Task<MinePageResponse> GetPageFromIndexedDb()
+    private async Task<MinePageResponse> GetPageFromLocalDatabase()
     {
         var userId = await _authFacade.GetSignedInUserId();
         // A signed-out user gets empty lists rather than an exception.

@@ -317,7 +317,7 @@ public class MinePage : MgBasePageComponent
     private bool SearchMatchesItem(ItemListItem item) =>
         item.Name.ToUpperInvariant().Contains(_searchFormModel.Name.ToUpperInvariant());
 
-    private bool ContainsAtLeastOnSelectedTag(ItemListItem item) =>
+    private bool ContainsAtLeastOneSelectedTag(ItemListItem item) =>
         item.Tags.Any(tagId => Tags.Any(t => t.Id == tagId && t.Selected));
 
     /// <summary>

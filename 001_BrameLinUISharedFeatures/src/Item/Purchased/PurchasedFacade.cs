@@ -100,25 +100,25 @@ public class PurchasedFacade(
                 }
             }
             
-            var membershipsFromDb = await db.ItemPurchases
+            var purchasesFromDb = await db.ItemPurchases
                                          .Where(x => x.UserId == userId)
                                          .ToListAsync();
             // The server's item list is the reference set: local purchase records are added or
             // removed to match it.
             var remote = response.Items.Select(x => x.Id).ToHashSet();
-            var existingPurchasedItemIds = membershipsFromDb.Select(x => x.ItemId).ToHashSet();
+            var existingPurchasedItemIds = purchasesFromDb.Select(x => x.ItemId).ToHashSet();
 
             // Bring all local purchase records in sync with the server.
-            foreach (var membership in membershipsFromDb)
+            foreach (var purchase in purchasesFromDb)
             {
                 // A purchase the server no longer reports is removed locally.
-                if (!remote.Contains(membership.ItemId))
+                if (!remote.Contains(purchase.ItemId))
                 {
-                    db.ItemPurchases.Remove(membership);
+                    db.ItemPurchases.Remove(purchase);
                 }
-                else if (membership.SyncStatus == SyncStatus.Deleted)
+                else if (purchase.SyncStatus == SyncStatus.Deleted)
                 {
-                    membership.SyncStatus = SyncStatus.Synced;
+                    purchase.SyncStatus = SyncStatus.Synced;
                 }
             }
             // Each server item without a local purchase record gets a new one. Version 7 ids are

@@ -63,8 +63,8 @@ public partial class ItemPage : MgBasePageComponent
 
     private async Task LoadCurrentUserFromLocalAsync()
     {
-        var out_currentUserId = await _keyValueStorageService.GetItem<string>("UserIdentifier");
-        if (!Guid.TryParse(out_currentUserId, out Guid currentUserId))
+        var storedUserId = await _keyValueStorageService.GetItem<string>("UserIdentifier");
+        if (!Guid.TryParse(storedUserId, out Guid currentUserId))
         {
             _isSignedIn = false;
             return;

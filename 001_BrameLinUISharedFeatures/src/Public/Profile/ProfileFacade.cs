@@ -290,11 +290,11 @@ public class ProfileFacade : InternalApiBaseService
         else if (userId.HasValue && !isApproved)
         {
             // Double check isApproved dynamically
-            var isApprovedFollower = await context.Followers
+            var approvedFollower = await context.Followers
                 .Where(f => f.SyncStatus != SyncStatus.Deleted)
                 .FirstOrDefaultAsync(f => f.FollowerUserId == userId.Value && f.BeingFollowedUserId == targetUser.Id && f.IsApproved);
                 
-            if (isApprovedFollower != null)
+            if (approvedFollower != null)
             {
                 isApproved = true;
             }

@@ -208,11 +208,11 @@ public class     NbsAboutMe:     MgBaseComponent
                 __builder2.AddMarkupContent(67, "\r\n                ");
                 __builder2.OpenElement(68, "ul");
                 
-                foreach (var id in this.AboutMe.StockingFillers)
+                foreach (var stockingFiller in this.AboutMe.StockingFillers)
                 {
                     __builder2.OpenElement(69, "li");
                     // Each entry is shown as text, one list item per entry, in list order.
-                    __builder2.AddContent(70, id);
+                    __builder2.AddContent(70, stockingFiller);
                     __builder2.CloseElement();
                 }
                 

@@ -87,15 +87,15 @@ public class NbsItems : MgBaseComponent
     }
     private List<Guid> _selectedTags = [];
     private readonly SearchFormModel _searchFormModel = new();
-    private EditContext _searchFormFormEditContext;
+    private EditContext _searchFormEditContext;
     private EventCallback<List<Guid>> SelectedTagsChanged { get; set; }
 
     protected override void OnInitialized()
     {
         // The edit context is built once, for the one model instance, so the search form keeps its
         // state across renders.
-        _searchFormFormEditContext = new(_searchFormModel);
-        _searchFormFormEditContext.SetFieldCssClassProvider(new BootstrapFieldClassProvider());
+        _searchFormEditContext = new(_searchFormModel);
+        _searchFormEditContext.SetFieldCssClassProvider(new BootstrapFieldClassProvider());
         // The callback is created with this component as receiver, so the new selection is handled
         // on this component. The received list becomes the filter from then on.
         SelectedTagsChanged = EventCallback.Factory.Create<List<Guid>>(this, tags =>
@@ -164,7 +164,7 @@ public class NbsItems : MgBaseComponent
         builder.OpenElement(12, "div");
         builder.AddAttribute(13, "class", "text-left");
         builder.OpenComponent<EditForm>(14);
-        builder.AddComponentParameter(15, "EditContext", _searchFormFormEditContext);
+        builder.AddComponentParameter(15, "EditContext", _searchFormEditContext);
         // The form's own context argument is unused; the form is bound to the shared edit context.
         builder.AddAttribute(16, "ChildContent", (RenderFragment<EditContext>)(context => BuildSearchModal));
         builder.CloseComponent();

@@ -88,12 +88,12 @@ public partial class NbsProfile : MgBaseComponent
             }
             else
             {
-                var signIntAreas = await _alertService.ShowPrompt(_l["Not signed in"],
+                var goToSignIn = await _alertService.ShowPrompt(_l["Not signed in"],
                     $"{_l["You need to sign in to follow"]} {FirstName} {LastName}. {_l["Click Sign In below to do this."]}",
                     _l["Sign In"], _l["Cancel"], AlertType.Info);
 
                 // Cancelling resets the label and busy state right away.
-                if (!signIntAreas)
+                if (!goToSignIn)
                 {
                     _followText = _l["Follow"];
                     IsProcessing = false;
