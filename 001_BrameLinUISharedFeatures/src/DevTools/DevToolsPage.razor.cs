@@ -87,7 +87,7 @@ namespace BrameLin.UI.Shared.Features.DevTools
               {
                 var parentPages = new Dictionary<string, string> { { _l["Home"], "/" } };
                 columnBuilder.OpenComponent<BuiBreadcrumb>(24);
-                columnBuilder.AddComponentParameter(25, "ParentPages", (IDictionary<string, string>)parentPages);
+                columnBuilder.AddComponentParameter(25, "ParentPages", parentPages);
                 columnBuilder.AddComponentParameter(26, "CurrentPageName", (string)_l["Development Tools"]);
                 columnBuilder.AddComponentParameter(27, "Parent", this);
                 columnBuilder.CloseComponent();

@@ -50,8 +50,8 @@ public partial class FollowingUserCard : MgBaseComponent
         var confirmation = await _alertService.ShowPrompt(
             _l["Are you sure?"],
             $"{_l["You will no longer see"]} {this.FollowingUser?.FirstName + " " + this.FollowingUser?.LastName} {_l["in your Following list!"]}",
-            (string)_l["Yes"],
-            (string)_l["Cancel"],
+            _l["Yes"],
+            _l["Cancel"],
             AlertType.Error);
 
         if (confirmation)

@@ -30,7 +30,6 @@ public partial class SearchUserListItem : MgBaseComponent
         // While this is set, the markup renders only the loading indicator; clearing it shows the
         // card.
         this.IsLoading = false;
-        return;
     }
 
     private async Task CloseModalAndNavigate()

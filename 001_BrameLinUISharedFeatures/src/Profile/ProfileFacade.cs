@@ -76,7 +76,7 @@ public class ProfileFacade : InternalApiBaseService
         {
             try
             {
-                ProfilePageResponse? liveData = await _internalApiHttpService.GetAsync<ProfilePageResponse?>(BaseUrlPrefix ?? "");
+                ProfilePageResponse? liveData = await _internalApiHttpService.GetAsync<ProfilePageResponse?>(BaseUrlPrefix);
                 if (liveData == null) throw new InvalidOperationException("Failed to retrieve profile.");
 
                 // The user and event changes share one context and one SaveChangesAsync, so a
@@ -295,7 +295,7 @@ public class ProfileFacade : InternalApiBaseService
             // in GetPage.
             try
             {
-                ProfilePageResponse? liveData = await _internalApiHttpService.GetAsync<ProfilePageResponse?>(BaseUrlPrefix ?? "");
+                ProfilePageResponse? liveData = await _internalApiHttpService.GetAsync<ProfilePageResponse?>(BaseUrlPrefix);
                 if (liveData == null) throw new InvalidOperationException("Failed to retrieve profile.");
 
                 await using AppDbContext context = await _dbContextFactory.CreateDbContextAsync();

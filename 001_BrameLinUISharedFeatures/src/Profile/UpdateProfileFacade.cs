@@ -118,13 +118,12 @@ public class UpdateProfileFacade : InternalApiBaseService
             ["userId"] = userId.ToString()
         };
 
+        // A null response is treated as a failed upload.
         var imageUrl = await _internalApiHttpService.PostFile<string>(
             localImageUri,
             $"{BaseUrlPrefix}/ProfilePicture",
-            queryParameters);
-
-        // A null response is treated as a failed upload.
-        imageUrl = imageUrl ?? throw new InvalidOperationException("Failed to upload profile picture.");
+            queryParameters)
+            ?? throw new InvalidOperationException("Failed to upload profile picture.");
 
         // Runs a full sync after the upload so the local database reflects the server before the
         // URL is returned.

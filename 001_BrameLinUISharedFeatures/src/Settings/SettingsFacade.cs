@@ -164,9 +164,8 @@ public class SettingsFacade : InternalApiBaseService
         try
         {
             var liveData = await _internalApiHttpService.GetAsync<SettingsPageResponse>(
-                $"{BaseUrlPrefix}/GetPage");
-
-            liveData = liveData ?? throw new InvalidOperationException("Failed to retrieve user settings.");
+                $"{BaseUrlPrefix}/GetPage")
+                ?? throw new InvalidOperationException("Failed to retrieve user settings.");
 
             await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 

@@ -432,7 +432,7 @@ public class SettingsPage : MgBaseComponent
                         [_l["Profile"].Value] = "/Profile"
                     };
                     column.OpenComponent<BuiBreadcrumb>(0);
-                    column.AddComponentParameter(1, "ParentPages", (IDictionary<string, string>)parentPages);
+                    column.AddComponentParameter(1, "ParentPages", parentPages);
                     column.AddComponentParameter(2, "CurrentPageName", _l["Settings"].Value);
                     column.AddComponentParameter(3, "Parent", this);
                     column.CloseComponent();

@@ -49,11 +49,11 @@ public class SyncCoordinator : IAsyncDisposable
     /// <summary>
     /// Until this runs, no automatic sync happens when the connection comes back.
     /// </summary>
-    public async Task InitializeAsync()
+    public Task InitializeAsync()
     {
         _connectivityService.ConnectivityChanged += OnConnectivityChanged;
         Console.WriteLine("SyncCoordinator initialized and listening for connectivity changes");
-        await Task.CompletedTask;
+        return Task.CompletedTask;
     }
 
     /// <summary>
@@ -207,7 +207,7 @@ public class SyncCoordinator : IAsyncDisposable
             await UploadEntityAsync<TEntity>(cancellationToken);
 
             // Step 2: Download full dataset
-            Console.WriteLine($"Step 3: Downloading {entityType.Name} data...");
+            Console.WriteLine($"Step 2: Downloading {entityType.Name} data...");
             await DownloadEntityAsync<TEntity>(cancellationToken);
 
             result.LastSyncTime = DateTime.UtcNow;

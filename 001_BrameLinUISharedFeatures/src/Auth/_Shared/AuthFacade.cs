@@ -56,8 +56,8 @@ public class AuthFacade(
         // UserIdentifier. The notify call runs only when the provider is an
         // ApplicationAuthenticationStateProvider and is skipped otherwise.
         await _keyValueStorageService.SetItem("UserIdentifier", signInResponse.UserId.ToString());
-        await _keyValueStorageService.SetItem("AccessToken", signInResponse.AccessToken);
-        await _keyValueStorageService.SetItem("RefreshToken", signInResponse.RefreshToken);
+        await _keyValueStorageService.SetItem(Constants.ACCESS_TOKEN_KEY, signInResponse.AccessToken);
+        await _keyValueStorageService.SetItem(Constants.REFRESH_TOKEN_KEY, signInResponse.RefreshToken);
         (_authenticationStateProvider as ApplicationAuthenticationStateProvider)?.NotifyUserSignedIn(signInResponse.AccessToken);
     }
 
@@ -67,8 +67,8 @@ public class AuthFacade(
     /// </summary>
     public async Task SignOutUser()
     {
-        await _keyValueStorageService.RemoveItem("AccessToken");
-        await _keyValueStorageService.RemoveItem("RefreshToken");
+        await _keyValueStorageService.RemoveItem(Constants.ACCESS_TOKEN_KEY);
+        await _keyValueStorageService.RemoveItem(Constants.REFRESH_TOKEN_KEY);
         await _keyValueStorageService.RemoveItem("UserIdentifier");
         
         (_authenticationStateProvider as ApplicationAuthenticationStateProvider)?.NotifyUserSignedOut();

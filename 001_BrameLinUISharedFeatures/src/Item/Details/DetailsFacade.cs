@@ -46,11 +46,10 @@ public class DetailsFacade : Base.UI.Services.InternalApiBaseService.InternalApi
 
         async Task SyncFromNetwork()
         {
-            var response = await _internalApiHttpService.GetAsync<DetailsPageResponse>(
-                $"{BaseUrlPrefix}/GetPage/{itemId}");
-
             // A null response throws instead of falling back to local data.
-            response = response ?? throw new InvalidOperationException("API response was null.");
+            var response = await _internalApiHttpService.GetAsync<DetailsPageResponse>(
+                $"{BaseUrlPrefix}/GetPage/{itemId}")
+                ?? throw new InvalidOperationException("API response was null.");
 
             var currentUserId = await _authFacade.GetSignedInUserId();
 

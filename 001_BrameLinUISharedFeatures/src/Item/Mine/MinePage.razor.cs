@@ -139,7 +139,7 @@ public class MinePage : MgBasePageComponent
                 // With no tags loaded, the tag filter does not apply and every item passes.
                 result = items;
             }
-            else if (Tags.All(t => t.Selected == false))
+            else if (Tags.All(t => !t.Selected))
             {
                 // Tags exist but none is selected. Treat this the same as no filter, otherwise
                 // nothing would ever show until a tag is picked.
@@ -247,7 +247,7 @@ public class MinePage : MgBasePageComponent
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
-        if (IsLoading == false)
+        if (!IsLoading)
         {
             return;
         }
@@ -415,7 +415,7 @@ public class MinePage : MgBasePageComponent
             row.AddComponentParameter(24, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<BuiBreadcrumb>(25);
-                column.AddComponentParameter(26, "ParentPages", (IDictionary<string, string>?)null);
+                column.AddComponentParameter(26, "ParentPages", null);
                 column.AddComponentParameter(27, "CurrentPageName", _l["Items"].Value);
                 column.AddComponentParameter(28, "Parent", this);
                 column.CloseComponent();

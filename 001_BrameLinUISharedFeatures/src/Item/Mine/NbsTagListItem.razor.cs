@@ -90,7 +90,6 @@ namespace BrameLin.UI.Shared.Features.Item.Mine
             }
 
             IsProcessing = false;
-            return;
         }
 
         protected override void OnParametersSet()

@@ -172,7 +172,7 @@ public class FollowerSyncStrategy : ISyncStrategy<Follower>
                 }
             }
 
-            Console.WriteLine($"Related users processed");
+            Console.WriteLine("Related users processed");
         }
 
         // Followers and users are committed together, or not at all if saving fails.

@@ -47,14 +47,13 @@ public class ItemTagSyncStrategy : ISyncStrategy<ItemTag>
                 }).ToList()
             };
 
-            var response = await _httpClient.PostAsync<BrameLin.Shared.Features.Sync.Contracts.ItemTag.Responses.SyncResponse, BrameLin.Shared.Features.Sync.Contracts.ItemTag.Requests.SyncRequest>(
-                "V1/Features/Sync/ItemTag/Sync",
-                request,
-                cancellationToken: cancellationToken);
-
             // A null response throws before anything is changed locally, so the local database
             // stays as it was.
-            var syncResponse = response ?? throw new InvalidOperationException("Failed to download item tags from server");
+            var syncResponse = await _httpClient.PostAsync<BrameLin.Shared.Features.Sync.Contracts.ItemTag.Responses.SyncResponse, BrameLin.Shared.Features.Sync.Contracts.ItemTag.Requests.SyncRequest>(
+                "V1/Features/Sync/ItemTag/Sync",
+                request,
+                cancellationToken: cancellationToken)
+                ?? throw new InvalidOperationException("Failed to download item tags from server");
 
             // ToDictionary throws if two local tags share an Id.
             var localTagsDict = localTags.ToDictionary(t => t.Id);

@@ -46,13 +46,12 @@ public class UserSyncStrategy : ISyncStrategy<User>
                 }).ToList()
             };
 
-            var response = await _httpClient.PostAsync<BrameLin.Shared.Features.Sync.Contracts.User.Responses.SyncResponse, BrameLin.Shared.Features.Sync.Contracts.User.Requests.SyncRequest>(
+            // A null response throws before any local change is made.
+            var syncResponse = await _httpClient.PostAsync<BrameLin.Shared.Features.Sync.Contracts.User.Responses.SyncResponse, BrameLin.Shared.Features.Sync.Contracts.User.Requests.SyncRequest>(
                 "V1/Features/Sync/User/Sync",
                 request,
-                cancellationToken: cancellationToken);
-
-            // A null response throws before any local change is made.
-            var syncResponse = response ?? throw new InvalidOperationException("Failed to download users from server");
+                cancellationToken: cancellationToken)
+                ?? throw new InvalidOperationException("Failed to download users from server");
 
             // ToDictionary throws if two local users share an Id.
             var localUsersDict = localUsers.ToDictionary(u => u.Id);

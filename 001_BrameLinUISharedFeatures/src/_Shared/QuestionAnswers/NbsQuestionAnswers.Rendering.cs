@@ -41,7 +41,7 @@ namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers
                     // Askers are shown by position, not by name. The third question reads
                     // "Question 3" (index 2 plus one), while its TestId uses the zero-based index,
                     // "{TestId}_Question_2". Reordering the list renumbers them.
-                    __builder.AddComponentParameter(6, "UserName", RuntimeHelpers.TypeCheck<string>((string)$"{_l["Question"]} {scopedIndex + 1}"));
+                    __builder.AddComponentParameter(6, "UserName", RuntimeHelpers.TypeCheck<string>($"{_l["Question"]} {scopedIndex + 1}"));
                     __builder.AddComponentParameter(7, "Created", RuntimeHelpers.TypeCheck<DateTime?>(Item.Questions[scopedIndex].Created));
                     __builder.AddComponentParameter(8, "QuestionAnswerText", RuntimeHelpers.TypeCheck<string>(Item.Questions[scopedIndex].Text));
                     // Every question is offered for removal. This component only reacts by asking
@@ -52,8 +52,8 @@ namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers
                     {
                         await QuestionAnswersUpdated.InvokeAsync();
                     })));
-                    __builder.AddComponentParameter(12, "TestId", RuntimeHelpers.TypeCheck<string>((string)$"{TestId}_Question_{scopedIndex}"));
-                    __builder.AddComponentParameter(13, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
+                    __builder.AddComponentParameter(12, "TestId", RuntimeHelpers.TypeCheck<string>($"{TestId}_Question_{scopedIndex}"));
+                    __builder.AddComponentParameter(13, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>(this));
                     __builder.CloseComponent();
 
                     // AnswerDto carries no name, so an answer always renders under the item
@@ -67,8 +67,8 @@ namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers
                         __builder.AddComponentParameter(17, "Created", RuntimeHelpers.TypeCheck<DateTime?>(Item.Questions[scopedIndex].Answer?.Created));
                         __builder.AddComponentParameter(18, "QuestionAnswerText", RuntimeHelpers.TypeCheck<string>(Item.Questions[scopedIndex].Answer!.Text));
                         __builder.AddComponentParameter(19, "CanRemoveQuestion", RuntimeHelpers.TypeCheck<bool?>(false));
-                        __builder.AddComponentParameter(20, "TestId", RuntimeHelpers.TypeCheck<string>((string)$"{TestId}_Answer_{scopedIndex}"));
-                        __builder.AddComponentParameter(21, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
+                        __builder.AddComponentParameter(20, "TestId", RuntimeHelpers.TypeCheck<string>($"{TestId}_Answer_{scopedIndex}"));
+                        __builder.AddComponentParameter(21, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>(this));
                         __builder.CloseComponent();
                     }
                     else if ((AppUserModel?.Id) == (ItemUser?.Id))
@@ -83,8 +83,8 @@ namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers
                         __builder.AddComponentParameter(26, "ProfilePictureUrl", RuntimeHelpers.TypeCheck<string>(AppUserModel?.ProfilePictureUrl));
                         // Shares the _Answer_ test id with the answer view, since only one of the
                         // two renders per question.
-                        __builder.AddComponentParameter(27, "TestId", RuntimeHelpers.TypeCheck<string>((string)$"{TestId}_Answer_{scopedIndex}"));
-                        __builder.AddComponentParameter(28, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
+                        __builder.AddComponentParameter(27, "TestId", RuntimeHelpers.TypeCheck<string>($"{TestId}_Answer_{scopedIndex}"));
+                        __builder.AddComponentParameter(28, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>(this));
                         __builder.CloseComponent();
                     }
 
@@ -129,17 +129,17 @@ namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers
                     __builder2.OpenElement(46, "div");
                     __builder2.AddAttribute(47, "class", "img-push");
                     __builder2.OpenComponent<BuiInputGroup>(48);
-                    __builder2.AddComponentParameter(49, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
+                    __builder2.AddComponentParameter(49, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>(this));
                     __builder2.AddAttribute(50, "ChildContent", (RenderFragment)((__builder3) =>
                     {
                         __builder3.OpenComponent<BuiInputText>(51);
                         __builder3.AddComponentParameter(52, "Id", "AskQuestion_Input");
                         __builder3.AddComponentParameter(53, "TestId", "AskQuestion_Input");
-                        __builder3.AddComponentParameter(54, "PlaceHolder", RuntimeHelpers.TypeCheck<string>((string)$"{_l["Ask"]} {ItemUser?.FirstName} {ItemUser?.LastName} {_l["a question about this item."]}"));
+                        __builder3.AddComponentParameter(54, "PlaceHolder", RuntimeHelpers.TypeCheck<string>($"{_l["Ask"]} {ItemUser?.FirstName} {ItemUser?.LastName} {_l["a question about this item."]}"));
                         // Inline validation text is hidden. A blank question that passes
                         // validation is reported by an alert from QuestionFormSubmit.
                         __builder3.AddComponentParameter(55, "HideValidationMessage", RuntimeHelpers.TypeCheck<bool>(true));
-                        __builder3.AddComponentParameter(56, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
+                        __builder3.AddComponentParameter(56, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>(this));
                         __builder3.AddComponentParameter(57, "Value", RuntimeHelpers.TypeCheck<string>((string)(_questionFormModel.Question)));
                         __builder3.AddComponentParameter(58, "ValueChanged", RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>((object)this, RuntimeHelpers.CreateInferredEventCallback<string>((object)this, (System.Action<string>)((__value) => _questionFormModel.Question = __value), (string)(_questionFormModel.Question)))));
                         __builder3.AddComponentParameter(59, "ValueExpression", RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<Func<string>>>((System.Linq.Expressions.Expression<Func<string>>)(() => _questionFormModel.Question)));
@@ -156,7 +156,7 @@ namespace BrameLin.UI.Shared.Features._Shared.QuestionAnswers
                         // This reflects connectivity as of the last render, so QuestionFormSubmit
                         // checks again before sending.
                         __builder3.AddComponentParameter(67, "IsDisabled", RuntimeHelpers.TypeCheck<bool>(!_connectivityService.IsOnline));
-                        __builder3.AddComponentParameter(68, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>((MgBaseComponent)((MgBaseComponent)this)));
+                        __builder3.AddComponentParameter(68, "Parent", RuntimeHelpers.TypeCheck<MgBaseComponent>(this));
                         __builder3.CloseComponent();
                     }));
                     __builder2.CloseComponent();

@@ -6,9 +6,9 @@ public class ShareProvider : IShareProvider
 {
 	private readonly IJSRuntime _jsRuntime;
 
-	public ShareProvider(IJSRuntime jSRuntime)
+	public ShareProvider(IJSRuntime jsRuntime)
 	{
-		_jsRuntime = jSRuntime;
+		_jsRuntime = jsRuntime;
 	}
 
 	/// <summary>

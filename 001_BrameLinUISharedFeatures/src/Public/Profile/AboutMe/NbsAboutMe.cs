@@ -19,7 +19,7 @@ namespace BrameLin.UI.Shared.Features.Public.Profile.AboutMe;
 /// Profile "About Me" card. It shows a loading indicator until parameters arrive. After that, each
 /// section renders only when its data is present, and each section ends with a rule.
 /// </summary>
-public class     NbsAboutMe:     MgBaseComponent
+public class NbsAboutMe : MgBaseComponent
 {
     [Inject] 
     private IStringLocalizer<SharedResource> _l { get; set; }
@@ -82,7 +82,7 @@ public class     NbsAboutMe:     MgBaseComponent
                     // The year difference is one too high until this year's birthday has passed.
                     // Example: born 15 Aug 1990, today 10 Mar 2025: 2025 - 1990 = 35, and 15 Aug
                     // 2025 is still ahead, so the age is 34.
-                    var age = (DateTime.Now.Year - this.AboutMe.Birthday.Value.Year);
+                    var age = DateTime.Now.Year - this.AboutMe.Birthday.Value.Year;
                     // A 29 Feb birthday moved into a non-leap year lands on 28 Feb, so the age
                     // goes up on 28 Feb. The comparison uses local time from DateTime.Now.
                     if (DateOnly.FromDateTime(DateTime.Now) < this.AboutMe.Birthday.Value.AddYears(age))

@@ -126,7 +126,7 @@ public class NbsHeader : MgBaseComponent
 					column.OpenElement(22, "div");
 					column.AddAttribute(23, "class", "d-flex align-items-center w-100 mb-1 public-header-top-row");
 					column.OpenComponent<MgConnectivityIndicator>(25);
-					column.AddComponentParameter(26, "Parent", (MgBaseComponent)null);
+					column.AddComponentParameter(26, "Parent", null);
 					column.CloseComponent();
 					column.OpenElement(28, "div");
 					column.AddAttribute(29, "class", "ml-auto flex-shrink-0 public-header-culture-wrap");

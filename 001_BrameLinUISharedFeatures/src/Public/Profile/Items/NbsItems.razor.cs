@@ -187,7 +187,7 @@ public class NbsItems : MgBaseComponent
                 modalBody.AddComponentParameter(57, "Tags", Tags);
                 // This passes the same list instance that Clear empties in place, so the two never
                 // hold separate lists.
-                modalBody.AddComponentParameter(58, "SelectedTags", (IEnumerable<Guid>)_selectedTags);
+                modalBody.AddComponentParameter(58, "SelectedTags", _selectedTags);
                 modalBody.AddComponentParameter(59, "Parent", this);
                 modalBody.CloseComponent();
             }));

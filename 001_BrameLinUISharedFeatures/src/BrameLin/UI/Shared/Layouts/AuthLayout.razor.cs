@@ -14,7 +14,7 @@ public class AuthLayout : LayoutComponentBase
 		builder.OpenComponent<BuiAuthLayout>(0);
 		builder.AddComponentParameter(1, "BackgroundColor", "#065471");
 		builder.AddComponentParameter(2, "BackgroundImage", "_content/BrameLin.UI.Shared/custom/images/branding/auth_bg.jpg");
-		builder.AddComponentParameter(3, "MinimumHeight", new int?(1080));
+		builder.AddComponentParameter(3, "MinimumHeight", 1080);
 		builder.AddComponentParameter(4, "Parent", null);
 		builder.AddAttribute(5, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder2)
 		{

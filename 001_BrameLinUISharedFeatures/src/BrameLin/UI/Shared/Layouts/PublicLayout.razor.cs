@@ -49,14 +49,7 @@ public class PublicLayout : LayoutComponentBase
     private async Task SetupAuthentication()
     {
         // Any visitor without a valid access token is treated as signed out.
-        if (await _authTokenService.HasValidAccessToken())
-        {
-            IsLoggedIn = true;
-        }
-        else
-        {
-            IsLoggedIn = false;
-        }
+        IsLoggedIn = await _authTokenService.HasValidAccessToken();
 
         // Requests a re-render so the footer reflects the sign-in state.
         StateHasChanged();

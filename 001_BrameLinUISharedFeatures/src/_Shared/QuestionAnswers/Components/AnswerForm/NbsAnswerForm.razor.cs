@@ -141,7 +141,7 @@ public class NbsAnswerForm : MgBaseComponent
             formBuilder.AddAttribute(15, "class", "img-push");
 
             formBuilder.OpenComponent<BuiInputGroup>(16);
-            formBuilder.AddComponentParameter(17, "Parent", (MgBaseComponent)this);
+            formBuilder.AddComponentParameter(17, "Parent", this);
             formBuilder.AddComponentParameter(18, "ChildContent", (RenderFragment)(groupBuilder =>
             {
                 groupBuilder.OpenComponent<BuiInputText>(19);
@@ -149,7 +149,7 @@ public class NbsAnswerForm : MgBaseComponent
                 groupBuilder.AddComponentParameter(21, "TestId", TestId + "_AnswerInput");
                 groupBuilder.AddComponentParameter(22, "PlaceHolder", _l["Answer the question."].Value);
                 groupBuilder.AddComponentParameter(23, "HideValidationMessage", true);
-                groupBuilder.AddComponentParameter(24, "Parent", (MgBaseComponent)this);
+                groupBuilder.AddComponentParameter(24, "Parent", this);
                 // Value, ValueChanged and ValueExpression together bind the input to Answer. The
                 // expression names the field the EditContext validates.
                 groupBuilder.AddComponentParameter(25, "Value", _answerFormModel.Answer);
@@ -170,7 +170,7 @@ public class NbsAnswerForm : MgBaseComponent
                 // This is re-evaluated on each render, so the button only reflects connectivity as
                 // of the last render.
                 appendBuilder.AddComponentParameter(35, "IsDisabled", !_connectivityService.IsOnline);
-                appendBuilder.AddComponentParameter(36, "Parent", (MgBaseComponent)this);
+                appendBuilder.AddComponentParameter(36, "Parent", this);
                 appendBuilder.CloseComponent();
             }));
             formBuilder.CloseComponent();

@@ -54,7 +54,7 @@ public class NbsQuestionAnswer : MgBaseComponent
         {
             await _alertService.ShowAlert(_l["No connection"],
                 _l["You need an internet connection to delete a question."],
-                Base.UI.Services.AlertService.AlertType.Warning);
+                AlertType.Warning);
             return;
         }
 

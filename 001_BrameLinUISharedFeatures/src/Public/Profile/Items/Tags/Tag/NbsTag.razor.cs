@@ -49,7 +49,7 @@ public class NbsTag : MgBaseComponent
 		builder.AddComponentParameter(5, "OnClickCallback", EventCallback.Factory.Create<string>(this, SelectTag));
 		// The highlight follows the Selected parameter, not _selected, so it changes only when the
 		// parent re-renders. When unselected, an empty class entry is passed.
-		builder.AddComponentParameter(6, "AdditionalClasses", (IEnumerable<string>)new[]
+		builder.AddComponentParameter(6, "AdditionalClasses", new[]
 		{
 			"list-group-item", "d-flex", "justify-content-between", "align-items-center", "list-group-item-action",
 			Selected ? "active" : string.Empty
