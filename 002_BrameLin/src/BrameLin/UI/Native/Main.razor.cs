@@ -195,19 +195,19 @@ public class Main : ComponentBase
                     }
                     // Each %0d%0a is an escaped CR LF pair. Two of them leave a blank line between
                     // the error text and the request for details.
-                    var emailBody = $"mailto:support@app-support.example?subject=Error report&body=Error report: {System.Uri.EscapeDataString(subject)}%0d%0a%0d%0a{System.Web.HttpUtility.HtmlEncode("Please explain what you were doing when the error occurred.")}";
+                    var mailTo = $"mailto:support@app-support.example?subject=Error report&body=Error report: {System.Uri.EscapeDataString(subject)}%0d%0a%0d%0a{System.Web.HttpUtility.HtmlEncode("Please explain what you were doing when the error occurred.")}";
 
                     // Email has links, which can only be 2,000 chars
-                    if (emailBody.Length > 2000)
+                    if (mailTo.Length > 2000)
                     {
                         // Only the first 2000 characters are kept, so the closing request text in
                         // the body is lost first when the subject is long.
-                        emailBody = emailBody.Substring(0, 2000);
+                        mailTo = mailTo.Substring(0, 2000);
                     }
                     __builder2.OpenElement(sequence: 74, elementName: "div");
                     __builder2.AddAttribute(sequence: 75, name: "class", value: "btn-group");
                     __builder2.OpenElement(sequence: 76, elementName: "a");
-                    __builder2.AddAttribute(sequence: 77, name: "href", value: emailBody);
+                    __builder2.AddAttribute(sequence: 77, name: "href", value: mailTo);
                     __builder2.AddAttribute(sequence: 78, name: "class", value: "btn btn-primary");
                     __builder2.AddContent(sequence: 79, "Contact Us");
                     __builder2.CloseElement();

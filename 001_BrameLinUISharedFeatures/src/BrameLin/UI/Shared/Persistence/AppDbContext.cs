@@ -10,7 +10,7 @@ namespace BrameLin.UI.Shared.Persistence;
 /// <summary>
 /// The local database. The schema is made by EnsureCreated, not migrations. Callers open one
 /// short-lived context per operation through IDbContextFactory, so the context cannot take other
-/// services; Program.cs sets the statics instead.
+/// services; MauiProgram sets the statics instead.
 /// </summary>
 public class AppDbContext : DbContext
 {

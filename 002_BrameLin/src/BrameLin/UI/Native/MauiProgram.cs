@@ -66,7 +66,7 @@ public static class MauiProgram
             builder.Configuration.AddConfiguration(configuration);
         }
         
-        builder.Services.AddHttpClient("NamedHttpClient_InternalApi", (c) =>
+        builder.Services.AddHttpClient(Constants.NAMED_HTTP_CLIENT_INTERNAL_API, (c) =>
         {
             // This runs each time the named client is created, not at registration. A missing or
             // blank URL therefore throws on first use, and a malformed one makes Uri throw.
@@ -101,7 +101,7 @@ public static class MauiProgram
         builder.Services.AddSingleton<IConnectivityService, MauiConnectivityService>();
         builder.Services.AddScoped<IShareProvider, ShareProvider>();
         
-        // Features: 2. To add a new service implementation register it here.
+        // Features: to add a new service implementation, register it here.
         builder.Services.AddScoped<AuthFacade>();
         builder.Services.AddScoped<MineFacade>();
         builder.Services.AddScoped<DetailsFacade>();
@@ -110,7 +110,6 @@ public static class MauiProgram
         builder.Services.AddScoped<BrameLin.UI.Shared.Features.Profile.ProfileFacade>();
         builder.Services.AddScoped<UpdateProfileFacade>();
         builder.Services.AddScoped<SettingsFacade>();
-        builder.Services.AddScoped<BrameLin.UI.Shared.Features.Profile.ProfileFacade>();
         // Several ProfileFacade types exist, and the namespace picks the one that is registered.
         builder.Services.AddScoped<Shared.Features.Public.Profile.ProfileFacade>();
         builder.Services.AddScoped<Shared.Features.Public.Item.ItemFacade>();
@@ -133,11 +132,11 @@ public static class MauiProgram
         var host = builder.Build();
         
         // Get the database orchestrator and set it when initialized
-        var databaseInitializationService = host.Services.GetRequiredService<IDatabaseOrchestrator>();
+        var databaseOrchestrator = host.Services.GetRequiredService<IDatabaseOrchestrator>();
         // These statics are assigned before the initialization below, so they are set whenever it
         // runs. The sync coordinator is resolved from the root provider, so one instance lasts for
         // the app's lifetime.
-        AppDbContext.DatabaseOrchestrator = databaseInitializationService; 
+        AppDbContext.DatabaseOrchestrator = databaseOrchestrator; 
         
         // Get the connectivity service and set it when initialized
         var connectivityService = host.Services.GetRequiredService<IConnectivityService>();
@@ -155,7 +154,7 @@ public static class MauiProgram
         {
             // The order matters: the database comes first, connectivity comes before sync, and the
             // culture is set last.
-            await databaseInitializationService.EnsureInitializedAsync();
+            await databaseOrchestrator.EnsureInitializedAsync();
             await connectivityService.InitializeAsync("Health",TimeSpan.FromSeconds(30));
             await syncCoordinator.InitializeAsync();
             await host.SetDefaultUICulture();
