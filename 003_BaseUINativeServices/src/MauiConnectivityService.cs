@@ -92,7 +92,7 @@ public class MauiConnectivityService : IConnectivityService, IDisposable
             // failure counts as offline.
             cts.CancelAfter(TimeSpan.FromSeconds(_timeoutSeconds));
 
-            using var client = _httpClientFactory.CreateClient("NamedHttpClient_InternalApi");
+            using var client = _httpClientFactory.CreateClient(Constants.NAMED_HTTP_CLIENT_INTERNAL_API);
             var response = await client.GetAsync(_healthCheckUrl, cts.Token);
 
             // A non-success status throws and is treated as offline in the catch.
