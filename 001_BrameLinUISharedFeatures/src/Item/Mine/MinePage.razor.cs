@@ -15,7 +15,7 @@ using Base.UI.Components.Bootstrap.Layout.Column;
 using Base.UI.Components.Bootstrap.Layout.Container;
 using Base.UI.Components.Bootstrap.Layout.Row;
 using Base.UI.Components.Bootstrap.Utilities.Colors;
-using Base.UI.Components.Complex.NotUnauthorized;
+using Base.UI.Components.Complex.NotAuthorized;
 using Base.UI.Components.MivoTor;
 using Base.UI.Components.MivoTor.Headings;
 using Base.UI.Components.MivoTor.LoadingIndicator;

@@ -1,7 +1,7 @@
 using Base.UI.Components.MivoTor;
 using Microsoft.AspNetCore.Components;
 
-namespace Base.UI.Components.Complex.NotUnauthorized
+namespace Base.UI.Components.Complex.NotAuthorized
 {
     public partial class BuiNotAuthorized : MgBaseComponent
     {
