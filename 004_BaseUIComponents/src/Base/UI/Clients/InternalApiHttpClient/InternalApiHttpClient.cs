@@ -1,4 +1,3 @@
-using Base.UI.Clients.InternalApiHttpClient;
 using Base.UI.Services.AuthTokenService;
 using Base.UI.Services.InternalApiBaseService.Dtos;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -37,9 +36,9 @@ public class InternalApiHttpClient : IInternalApiHttpClient
     private HttpClient? _httpClient;
 
     // Constants for HTTP headers and values.
-    private const string AuthorizationHeaderHeader          = "Authorization";
+    private const string AuthorizationHeader                = "Authorization";
     private const string AcceptHeaderValue_ApplicationJson = "application/json";
-    private const string AcceptHeaderValue_ApplicationOctetStream = "application/octet-stream";
+    private const string ContentTypeHeaderValue_ApplicationOctetStream = "application/octet-stream";
     private const string ContentTypeHeaderValue_ApplicationJson = "application/json";
 
     // Policies are defined in static fields, so they are instantiated only once.
@@ -148,7 +147,7 @@ public class InternalApiHttpClient : IInternalApiHttpClient
                     Name     = "file",                      // A "file" name is what the API side expects.
                     FileName = Path.GetFileName(filePath)
                 };
-                fileStreamContent.Headers.ContentType = new MediaTypeHeaderValue(AcceptHeaderValue_ApplicationOctetStream);
+                fileStreamContent.Headers.ContentType = new MediaTypeHeaderValue(ContentTypeHeaderValue_ApplicationOctetStream);
 
                 using var formData = new MultipartFormDataContent
                 {
@@ -204,7 +203,7 @@ public class InternalApiHttpClient : IInternalApiHttpClient
         IDictionary<string, string>? requestHeaders = null,
         CancellationToken cancellationToken = default)
     {
-        return await SendAsync<TResponseObject, TRequestObject>(relativeUrl, new HttpMethod("PATCH"), requestObject, requestHeaders, cancellationToken);
+        return await SendAsync<TResponseObject, TRequestObject>(relativeUrl, HttpMethod.Patch, requestObject, requestHeaders, cancellationToken);
     }
 
     public async Task<TResponseObject?> PatchAsync<TResponseObject>(
@@ -326,16 +325,14 @@ public class InternalApiHttpClient : IInternalApiHttpClient
         var stream = await responseMessage.Content.ReadAsStreamAsync();
 
         // A JSON literal null body also yields default.
-        var contentJsonNullable = await JsonSerializer.DeserializeAsync<TResponseObject>(stream, _serializeOptions);
-        return contentJsonNullable;
+        return await JsonSerializer.DeserializeAsync<TResponseObject>(stream, _serializeOptions);
     }
 
     private async Task AddAuthenticationTokenToHeadersIfExists(IDictionary<string, string> headers)
     {
         ArgumentNullException.ThrowIfNull(headers, nameof(headers));
 
-        var authService = _serviceProvider.GetRequiredService<IAuthTokenService>()
-                          ?? throw new InvalidOperationException($"{nameof(IAuthTokenService)} has not been registered.");
+        var authService = _serviceProvider.GetRequiredService<IAuthTokenService>();
 
         // The order is check, refresh once, check again. If the token is still invalid, the front
         // end is signed out and the method returns without an Authorization header, so the request
@@ -360,7 +357,7 @@ public class InternalApiHttpClient : IInternalApiHttpClient
                         ?? throw new InternalApiHttpClientException("An authentication token was expected, but was not found.");
 
         // This overwrites any Authorization value the caller supplied.
-        headers[AuthorizationHeaderHeader] = $"Bearer {tokenValue}";
+        headers[AuthorizationHeader] = $"Bearer {tokenValue}";
     }
 
     /// <summary>
@@ -384,7 +381,7 @@ public class InternalApiHttpClient : IInternalApiHttpClient
     /// A null request object gives a message with no body. A value-type default is not null,
     /// though: an int request object of 0 is sent as the body "0".
     /// </summary>
-    private async Task<HttpRequestMessage> CreateHttpRequestMessage<TTRequestObject>(HttpMethod httpMethod, string relativeUrl, TTRequestObject requestObject = default!)
+    private async Task<HttpRequestMessage> CreateHttpRequestMessage<TRequestObject>(HttpMethod httpMethod, string relativeUrl, TRequestObject requestObject = default!)
     {
         var requestMessage = new HttpRequestMessage(httpMethod, relativeUrl);
 
