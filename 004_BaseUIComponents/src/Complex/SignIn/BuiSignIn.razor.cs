@@ -79,7 +79,7 @@ public partial class BuiSignIn : MgBaseComponent, IAsyncDisposable
     /// Initializes a new instance of the BuiSignIn class.
     /// Sets up the lazy module task with lazy-loaded JavaScript import of the component's JS module.
     /// </summary>
-    public BuiSignIn() => _moduleTask = new(() => _jsRuntime.InvokeAsync<IJSObjectReference>("import", $"./_content/Base.UI/Components/Complex/SignIn/BuiSignIn.razor.js").AsTask());
+    public BuiSignIn() => _moduleTask = new(() => _jsRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/Base.UI/Components/Complex/SignIn/BuiSignIn.razor.js").AsTask());
 
     /// <summary>
     /// Lifecycle method called after component rendering completes.

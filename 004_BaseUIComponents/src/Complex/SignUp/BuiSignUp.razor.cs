@@ -80,7 +80,7 @@ public partial class BuiSignUp : MgBaseComponent, IAsyncDisposable
     /// Initializes a new instance of the BuiSignUp class.
     /// Sets up the lazy module task with lazy-loaded JavaScript import of the component's JS module.
     /// </summary>
-    public BuiSignUp() => _moduleTask = new(() => _jsRuntime.InvokeAsync<IJSObjectReference>("import", $"./_content/Base.UI/Components/Complex/SignUp/BuiSignUp.razor.js").AsTask());
+    public BuiSignUp() => _moduleTask = new(() => _jsRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/Base.UI/Components/Complex/SignUp/BuiSignUp.razor.js").AsTask());
 
     /// <summary>
     /// Lifecycle method called after component rendering completes.

@@ -42,10 +42,10 @@ public partial class MgConnectivityIndicator : MgBaseComponent, IAsyncDisposable
     /// Initializes the connectivity indicator by subscribing to connectivity change events.
     /// Sets up event handler for real-time network status updates.
     /// </summary>
-    protected override async Task OnInitializedAsync()
+    protected override Task OnInitializedAsync()
     {
         ConnectivityService.ConnectivityChanged += OnConnectivityChanged;
-        await Task.CompletedTask;
+        return Task.CompletedTask;
     }
 
     /// <summary>

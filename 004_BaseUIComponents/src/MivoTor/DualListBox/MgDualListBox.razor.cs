@@ -55,7 +55,7 @@ public class MgDualListBox<T>: MgBaseComponent, IAsyncDisposable where T : struc
         // The module is imported lazily on first use, not in the constructor, because the injected
         // runtime is not yet set at that point.
         _moduleTask = new Lazy<Task<IJSObjectReference>>(() => _jsRuntime.InvokeAsync<IJSObjectReference>("import",
-            $"./_content/Base.UI/Components/MivoTor/DualListBox/MgDualListBox.razor.js").AsTask());
+            "./_content/Base.UI/Components/MivoTor/DualListBox/MgDualListBox.razor.js").AsTask());
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

@@ -22,7 +22,7 @@ public class MgLevel1Heading: MgBaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<MgBaseErrorBoundary>(0);
-        __builder.AddComponentParameter(1, "Parent", (MgBaseComponent)this);
+        __builder.AddComponentParameter(1, "Parent", this);
         __builder.AddAttribute(2, "ChildContent", (RenderFragment)((__builder2) =>
         {
             __builder2.OpenElement(3, "h1");

@@ -24,7 +24,7 @@ public class MgRating : MgBaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MgBaseErrorBoundary>(0);
-        builder.AddComponentParameter(1, "Parent", (MgBaseComponent)this);
+        builder.AddComponentParameter(1, "Parent", this);
         builder.AddAttribute(2, "ChildContent", (RenderFragment)(content =>
         {
             for (var star = 1; star <= Total; star++)

@@ -58,7 +58,7 @@ public class MgSortable<T> : MgBaseComponent, IAsyncDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MgBaseErrorBoundary>(0);
-        builder.AddComponentParameter(1, "Parent", (MgBaseComponent)this);
+        builder.AddComponentParameter(1, "Parent", this);
         builder.AddAttribute(2, "ChildContent", (RenderFragment)(content =>
         {
             content.OpenElement(3, "div");

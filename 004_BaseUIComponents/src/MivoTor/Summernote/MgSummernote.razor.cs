@@ -66,7 +66,7 @@ public class MgSummernote : MgBaseComponent, IAsyncDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MgBaseErrorBoundary>(0);
-        builder.AddComponentParameter(1, "Parent", (MgBaseComponent)this);
+        builder.AddComponentParameter(1, "Parent", this);
         builder.AddAttribute(2, "ChildContent", (RenderFragment)(content =>
         {
             // Once the flag is set, every later render shows the textarea bound to Value instead

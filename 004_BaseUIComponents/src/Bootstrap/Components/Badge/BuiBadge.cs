@@ -31,14 +31,14 @@ namespace Base.UI.Components.Bootstrap.Components.Badge
             {
                 // Class order is badge, badge-light, badge-pill, then the style class. IsPill with
                 // Danger gives "badge badge-pill badge-danger".
-                List<string> style = new() { "badge" };
+                List<string> classes = new() { "badge" };
                 // IsLight with Style Light yields badge-light twice, which the browser treats as
                 // one class.
-                if (this.IsLight) { style.Add("badge-light"); }
-                if (this.IsPill) { style.Add("badge-pill"); }
+                if (this.IsLight) { classes.Add("badge-light"); }
+                if (this.IsPill) { classes.Add("badge-pill"); }
                 
-                style.Add(GetStyleClass());
-                return String.Join(' ', style);
+                classes.Add(GetStyleClass());
+                return String.Join(' ', classes);
 
                 string GetStyleClass()
                 {

@@ -34,8 +34,7 @@ namespace Base.UI.Components.Bootstrap.Components.ButtonGroup
                 // entry, so there is no group size class.
                 classes.AddRange(AdditionalClasses);//additional classes
                 classes.Add(this.GetSizeClass());//Size
-                string all = String.Join(' ', classes);
-                return all;
+                return String.Join(' ', classes);
             }
         }
 

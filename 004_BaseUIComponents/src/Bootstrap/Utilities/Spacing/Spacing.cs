@@ -26,11 +26,8 @@ public class Spacing(
     {
         get
         {
-            #pragma warning disable IDE0066
-            var classString = string.Empty;
-
             // The first character of the class should be the spacing property
-            classString = Property switch
+            var classString = Property switch
             {
                 SpacingProperty.Margin => "m",
                 SpacingProperty.Padding => "p",
@@ -79,7 +76,6 @@ public class Spacing(
             };
 
             return classString;
-            #pragma warning restore CA2249
         }
     }
 }

@@ -24,7 +24,7 @@ public class BuiNumberFilter<TItem, TValue>: BuiFilterBase<TItem, TValue>
         builder.AddAttribute(1, "autofocus", true);
         builder.AddAttribute(2, "PlaceHolder", PlaceHolder);
         builder.AddAttribute(3, "Value", FilterModel.Value);
-        builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<TValue>(this, (Action<TValue>)((value) => { FilterModel.Value = value; })));
+        builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<TValue>(this, value => FilterModel.Value = value));
         // ValueExpression names FilterModel.Value as the field, so the input's validation state
         // matches the message the base renders below.
         builder.AddAttribute(5, "ValueExpression", (System.Linq.Expressions.Expression<Func<TValue>>)(() => FilterModel.Value));

@@ -14,12 +14,12 @@ public class BuiTextFilter<TItem>: BuiFilterBase<TItem, string>
         builder.OpenComponent<BuiInputText>(0);
         builder.AddAttribute(1, "PlaceHolder", this.PlaceHolder);
         builder.AddAttribute(2, "Value", this.FilterModel.Value);
-        builder.AddAttribute<string>(3, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>((object)this, (Action<string>)((value) => { FilterModel.Value = value; })));
+        builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => FilterModel.Value = value));
         // ValueExpression names FilterModel.Value as the field, which ties the input's validation
         // state to the message rendered below.
         builder.AddAttribute(4, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => FilterModel.Value));
         builder.AddAttribute(5, "HideValidationMessage", true);
-        builder.AddAttribute(6, "Parent", (MgBaseComponent)this);
+        builder.AddAttribute(6, "Parent", this);
         builder.AddAttribute(7, "TestId", TestId);
         // autofocus puts the cursor in the box when the filter renders.
         builder.AddAttribute(8, "autofocus", true);

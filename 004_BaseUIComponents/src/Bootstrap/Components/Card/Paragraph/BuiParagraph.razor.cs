@@ -15,7 +15,7 @@ public class BuiParagraph : MgBaseComponent
 	/// <summary>
 	/// The text element.
 	/// </summary>
-	[Microsoft.AspNetCore.Components.Parameter] public string Text { get; set; }
+	[Parameter] public string Text { get; set; }
 
 	/// <inheritdoc/>
 	protected override void BuildRenderTree(RenderTreeBuilder __builder)

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Diagnostics.CodeAnalysis;
-using System.Globalization;
 
 namespace Base.UI.Components.Bootstrap.Components.Forms.InputCheckbox;
 
@@ -34,7 +33,7 @@ public class BuiInputCheckbox : BuiInputCheckboxBase<bool>
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MgBaseErrorBoundary>(0);
-        builder.AddComponentParameter(1, "Parent", (MgBaseComponent)null);
+        builder.AddComponentParameter(1, "Parent", null);
         builder.AddAttribute(2, "ChildContent", (RenderFragment)BuildContent);
         builder.CloseComponent();
     }
@@ -55,8 +54,8 @@ public class BuiInputCheckbox : BuiInputCheckboxBase<bool>
         builder.AddAttribute(11, "data-testid", TestId);
         // The binder reads the checkbox's checked state back as a bool, so no culture is needed in
         // either direction.
-        builder.AddAttribute(12, "checked", BindConverter.FormatValue(CurrentValue, (CultureInfo)null));
-        builder.AddAttribute(13, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => CurrentValue = value, CurrentValue, (CultureInfo)null));
+        builder.AddAttribute(12, "checked", BindConverter.FormatValue(CurrentValue));
+        builder.AddAttribute(13, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => CurrentValue = value, CurrentValue));
         // Tells the renderer that the browser toggles checked itself, so diffing treats the DOM
         // state as current.
         builder.SetUpdatesAttributeName("checked");

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Diagnostics.CodeAnalysis;
-using BuiValidationmessage = Base.UI.Components.Bootstrap.Components.Forms.ValidationMessage.BuiValidationMessage;
+using Base.UI.Components.Bootstrap.Components.Forms.ValidationMessage;
 
 namespace Base.UI.Components.Bootstrap.Components.Forms.InputCheckbox;
 
@@ -88,7 +88,7 @@ public class BuiInputCheckboxNullable : BuiInputCheckboxBase<bool?>
 
 			if (!HideValidationMessage)
 			{
-				__builder2.OpenComponent<BuiValidationmessage>(22);
+				__builder2.OpenComponent<BuiValidationMessage>(22);
 				__builder2.AddComponentParameter(23, "TestId", TestId + "_ValidationMessage");
 				__builder2.AddComponentParameter(24, "Parent", Parent);
 				__builder2.AddAttribute(25, "ChildContent", (RenderFragment)(__builder3 =>

@@ -56,7 +56,7 @@ public class BuiInputDateTime : InputDate<DateTime?>
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MgBaseErrorBoundary>(0);
-        builder.AddComponentParameter(1, "Parent", (MgBaseComponent)null);
+        builder.AddComponentParameter(1, "Parent", null);
         builder.AddAttribute(2, "ChildContent", (RenderFragment)BuildContent);
         builder.CloseComponent();
     }
