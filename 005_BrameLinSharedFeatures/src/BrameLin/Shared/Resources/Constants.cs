@@ -32,7 +32,7 @@ public static class Constants
 	// Http Client
 	public const string NAMED_HTTP_CLIENT_EXTERNAL_API  = "NamedHttpClient_ExternalApi";
 
-    // Signalr
+    // SignalR
     public const string USER_ID_KEY                     = "UserIdentifier";
 
 	// Environments

@@ -28,7 +28,7 @@ public record UpdateProfilePageResponse
     public Dictionary<string, string> AdditionalInformation { get; set; } = [];
     public List<string> StockingFillers { get; set; } = [];
     
-    public record ItemEvent()
+    public record ItemEvent
     {
         public required DateTime Created { get; set; }
         public required ItemEventType EventType { get; set; }

@@ -4,8 +4,6 @@ namespace BrameLin.Shared.Attributes.Validation;
  
 public sealed class MinimumAgeAttribute(int minimumAge) : ValidationAttribute
 {
-  private readonly int _minimumAge = minimumAge;
- 
   public override bool IsValid(object? value)
   {
     // Null counts as valid; add [Required] to make the date mandatory.
@@ -14,14 +12,14 @@ public sealed class MinimumAgeAttribute(int minimumAge) : ValidationAttribute
       return true;
     }
 
-    DateOnly dobStructOnly;
-    if (value is DateTime dobStructDateTime)
+    DateOnly birthDate;
+    if (value is DateTime birthDateTime)
     {
-      dobStructOnly = DateOnly.FromDateTime(dobStructDateTime);
+      birthDate = DateOnly.FromDateTime(birthDateTime);
     }
-    else if (value is DateOnly dobStructDateOnly)
+    else if (value is DateOnly birthDateOnly)
     {
-      dobStructOnly = dobStructDateOnly;
+      birthDate = birthDateOnly;
     }
     else
     {
@@ -31,15 +29,15 @@ public sealed class MinimumAgeAttribute(int minimumAge) : ValidationAttribute
     var currentDate = DateOnly.FromDateTime(DateTime.Today);
     // Someone born on 15 June, checked on 1 March 24 calendar years later, gets 24 here and then
     // 23 below.
-    var age = currentDate.Year - dobStructOnly.Year;
+    var age = currentDate.Year - birthDate.Year;
 
     // Adjust age if birthday hasn't occurred yet this year
-    if (dobStructOnly > currentDate.AddYears(-age))
+    if (birthDate > currentDate.AddYears(-age))
     {
       age--;
     }
 
-    return age >= _minimumAge;
+    return age >= MinimumAge;
   }
  
   public int MinimumAge { get; } = minimumAge;

@@ -1,4 +1,3 @@
-
 namespace BrameLin.Shared.Features.Sync.Contracts.ItemTag.Responses;
 
 public record SyncResponse
